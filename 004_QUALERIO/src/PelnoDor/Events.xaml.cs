@@ -1,0 +1,38 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace PelnoDor
+{
+
+    /// <summary>
+    /// Interaction logic for Events.xaml
+    /// </summary>
+    public partial class Events : ResourceDictionary
+    {
+
+        #region Navigation
+        /// <summary>
+        /// Handlers for help, update and info buttons declared in this shared dictionary; each
+        /// forwards to the main window and does nothing if no main window exists yet.
+        /// </summary>
+        private void HelpButton_Click(object sender, RoutedEventArgs e)
+        {
+            var nav = QUALERIO.MainWindow.main;
+            nav?.HelpButton_Click(sender, e);
+        }
+
+        private void UpdateButton_Click(object sender, RoutedEventArgs e)
+        {
+            var nav = QUALERIO.MainWindow.main;
+            nav?.UpdateButton_Click(sender, e);
+        }
+
+        private void InfoButton_Click(object sender, RoutedEventArgs e)
+        {
+            var nav = QUALERIO.MainWindow.main;
+            nav?.InfoButton_Click(sender, e);
+        }
+
+        #endregion
+    }
+}
