@@ -150,7 +150,7 @@ namespace FunctionNano
                 foreach (BaseTask bt in TasksToExecute.MarkedForExecution)
                 {
                     var ufo = bt.UserSelectedFileSystemObjects;
-                    bool save = (bt as DiskEraseTask).SaveTotalEraseReport;
+                    bool save = (bt as DiskEraseTask)?.SaveTotalEraseReport ?? false;
                     var method = SettingClass.MethodForPE;
                     bool te = SettingClass.TotalErase;
                     var ac = new ActionSerializable(bt.Id, ufo, method, save, te);

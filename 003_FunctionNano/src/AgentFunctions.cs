@@ -1084,9 +1084,19 @@ namespace FunctionNano {
       return false;
     }
 
+    /// <summary>
+    /// Hands the engine's questions (unlock a drive, overwrite a file) to the prompt handler that
+    /// the running erase class has set.
+    /// </summary>
+    private static int PromptCallback(IntPtr param0) {
+      var prompt = (NativeMethods.PROMPT_CALLBACK)Marshal.PtrToStructure(param0, typeof(NativeMethods.PROMPT_CALLBACK));
+      return (int)ServiceInterface._userPrompt(prompt);
+    }
+
     internal static bool InitEal()
     {
       NativeMethods.InitEalIntern();
+      NativeMethods.SetPromptCallback(PromptCallback);
       return true;
     }
   }

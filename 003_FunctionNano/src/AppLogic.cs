@@ -32,7 +32,7 @@ namespace FunctionNano
         public static void InitService(string productName)
         {
             // The engine executable is looked for next to this assembly, not on the path.
-            string engine = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), Globals.OOSEAExecutableName);
+            string engine = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), SafeEraseResources.Config.Globals.OOSEAExecutableName);
             string args = CommandLineArgs.AddParameter(@"/PING", productName);
             Process p = new Process { StartInfo = { FileName = engine, UseShellExecute = true, Arguments = args } };
             p.Start();

@@ -253,7 +253,7 @@ namespace FunctionNano
 
             var binaryPath = System.IO.Path.Combine(binaryFolder, Globals.SafeEraseFunctionDll);
 
-            var assembly = System.Reflection.Assembly.LoadFile(binaryPath);
+            var assembly = System.Reflection.Assembly.LoadFrom(binaryPath);
 
             try
             {

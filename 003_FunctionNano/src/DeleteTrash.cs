@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Security.Principal;
 using System.Threading;
 using FunctionNative;
-using Utilities;
 using SafeEraseResources;
 
 namespace FunctionNano
@@ -79,13 +78,13 @@ namespace FunctionNano
 
             if (ptArgs.isStepChange)
             {
-                if (ptArgs.processStep.HasFlag(NativeMethods.EProcessingStep.CalculatingRemainingTime))
+                if (ptArgs.processStep.HasFlag(NativeMethods.EProcessingStep.ePsCalculateTime))
                 {
                     var ee1 = new ExecutionEventArgs(DeleteRecyclerTask.Instance) { Status = Strings.CalculatingRemainingTime, Result = true };
                     DeleteTrashChangedState(null, ee1);
                 }
 
-                if (ptArgs.processStep.HasFlag(NativeMethods.EProcessingStep.DeletingObjects))
+                if (ptArgs.processStep.HasFlag(NativeMethods.EProcessingStep.ePsMarkHdrs))
                 {
                     var ee1 = new ExecutionEventArgs(DeleteRecyclerTask.Instance) { Status = Strings.DeletingObjects, Result = true };
                     DeleteTrashChangedState(null, ee1);
@@ -177,7 +176,7 @@ namespace FunctionNano
                 return 1;
             }
 
-            if (ptArgs.processStep.HasFlag(NativeMethods.EProcessingStep.CalculatingObjectCount))
+            if (ptArgs.processStep.HasFlag(NativeMethods.EProcessingStep.ePsSearch))
             {
                 e.Status = Strings.CalculatingObjectCount;
                 DeleteTrashChangedState(null, e);  //inform the caller
@@ -185,7 +184,7 @@ namespace FunctionNano
                 return 1;
             }
 
-            if (ptArgs.processStep.HasFlag(NativeMethods.EProcessingStep.EnumeratingSimpleItem))
+            if (ptArgs.processStep.HasFlag(NativeMethods.EProcessingStep.ePrepareOneToDo))
             {
                 if (string.IsNullOrEmpty(e.ObjectName)) e.ObjectName = _cachedObjectName;
 
@@ -197,7 +196,7 @@ namespace FunctionNano
             }
 
 
-            if (ptArgs.processStep.HasFlag(NativeMethods.EProcessingStep.Finished))
+            if (ptArgs.processStep.HasFlag(NativeMethods.EProcessingStep.ePsIsFinished))
             {
                 e.ProgressInPercent = 100;
                 e.Result = true;

@@ -65,6 +65,11 @@ namespace FunctionNano
 
         public static Guid guid = new Guid(@"{24EE8C9D-2E7C-456f-8933-5777B6CB55CF}");
 
+        /// <summary>
+        /// Whether the total erase in the boot environment saves its report (TotalEraseDialog).
+        /// </summary>
+        public bool SaveTotalEraseReport { get; set; }
+
         private static XmlFileSystemObject GetObjectForEraseViaDriveLetter(string driveLetter)
         {
             if (String.IsNullOrEmpty(driveLetter)) return null;

@@ -225,7 +225,7 @@ namespace FunctionNano
         private static NativeMethods.ESafeErasePromptAnswer DiskErasePromptCallback(NativeMethods.PROMPT_CALLBACK args)
         {
             rememberDecision = false;
-            if (args.iPromptReason == NativeMethods.ESafeErasePrompt.DISMOUT_VOLUME)
+            if (args.iPromptReason == NativeMethods.ESafeErasePrompt.eSafeErasePromptLockVolume)
             {
                 if (MessageChannel.QuestionEventListenersExist)
                 {
@@ -259,47 +259,47 @@ namespace FunctionNano
                             if (MessageChannel.PressedButtonResult == Strings.Yes)
                             {
                                 SettingClass.CbLockVolume = "AlwaysUnlock";
-                                return NativeMethods.ESafeErasePromptAnswer.DISMOUT_VOLUME_UNLOCK;
+                                return NativeMethods.ESafeErasePromptAnswer.eSafeErasePromptAnswerTakeOfflineAndContinue;
                             }
                             else if (MessageChannel.PressedButtonResult == Strings.Ignore)
                             {
                                 SettingClass.CbLockVolume = "AlwaysIgnore";
-                                return NativeMethods.ESafeErasePromptAnswer.DISMOUT_VOLUME_IGNORE;
+                                return NativeMethods.ESafeErasePromptAnswer.eSafeErasePromptAnswerCancelProcessing;
                             }
                             else if (MessageChannel.PressedButtonResult == Strings.Retry)
                             {
                                 // Retry keeps the setting at asking, so a remembered retry still
                                 // asks the next time.
                                 SettingClass.CbLockVolume = "AlwaysAsk";
-                                return NativeMethods.ESafeErasePromptAnswer.DISMOUT_VOLUME_RETRY;
+                                return NativeMethods.ESafeErasePromptAnswer.eSafeErasePromptAnswerRetry;
                             }
-                            else return NativeMethods.ESafeErasePromptAnswer.DISMOUT_VOLUME_IGNORE;
+                            else return NativeMethods.ESafeErasePromptAnswer.eSafeErasePromptAnswerCancelProcessing;
                         }
                         else 
                         {
-                            if (MessageChannel.PressedButtonResult == Strings.Yes) return NativeMethods.ESafeErasePromptAnswer.DISMOUT_VOLUME_UNLOCK;
-                            else if (MessageChannel.PressedButtonResult == Strings.Ignore) return NativeMethods.ESafeErasePromptAnswer.DISMOUT_VOLUME_IGNORE;
-                            else if (MessageChannel.PressedButtonResult == Strings.Retry) return NativeMethods.ESafeErasePromptAnswer.DISMOUT_VOLUME_RETRY;
-                            else return NativeMethods.ESafeErasePromptAnswer.DISMOUT_VOLUME_IGNORE;
+                            if (MessageChannel.PressedButtonResult == Strings.Yes) return NativeMethods.ESafeErasePromptAnswer.eSafeErasePromptAnswerTakeOfflineAndContinue;
+                            else if (MessageChannel.PressedButtonResult == Strings.Ignore) return NativeMethods.ESafeErasePromptAnswer.eSafeErasePromptAnswerCancelProcessing;
+                            else if (MessageChannel.PressedButtonResult == Strings.Retry) return NativeMethods.ESafeErasePromptAnswer.eSafeErasePromptAnswerRetry;
+                            else return NativeMethods.ESafeErasePromptAnswer.eSafeErasePromptAnswerCancelProcessing;
                         }
                     }
                     else if (SettingClass.CbLockVolume == "AlwaysUnlock")
                     {
-                        return NativeMethods.ESafeErasePromptAnswer.DISMOUT_VOLUME_UNLOCK;                        
+                        return NativeMethods.ESafeErasePromptAnswer.eSafeErasePromptAnswerTakeOfflineAndContinue;                        
                     }
                     else if (SettingClass.CbLockVolume == "AlwaysIgnore")
                     {
-                        return NativeMethods.ESafeErasePromptAnswer.DISMOUT_VOLUME_IGNORE;
+                        return NativeMethods.ESafeErasePromptAnswer.eSafeErasePromptAnswerCancelProcessing;
                     }
                     else
                     {
-                        return NativeMethods.ESafeErasePromptAnswer.DISMOUT_VOLUME_RETRY;
+                        return NativeMethods.ESafeErasePromptAnswer.eSafeErasePromptAnswerRetry;
                     }
                 }
-                else return NativeMethods.ESafeErasePromptAnswer.DISMOUT_VOLUME_IGNORE;
+                else return NativeMethods.ESafeErasePromptAnswer.eSafeErasePromptAnswerCancelProcessing;
 
             }
-            else return NativeMethods.ESafeErasePromptAnswer.ESEPA_QUIT;
+            else return NativeMethods.ESafeErasePromptAnswer.eSafeErasePromptAnswerCancelAll;
         }
 
         /// <summary>

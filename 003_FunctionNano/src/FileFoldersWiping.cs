@@ -4,7 +4,7 @@ using System.Threading;
 using System.Management;
 using System.Globalization;
 using FunctionNative;
-using FunctionNative.NativeMethods;
+using static FunctionNative.NativeMethods;
 using SafeEraseResources;
 
 namespace FunctionNano

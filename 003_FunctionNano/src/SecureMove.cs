@@ -194,13 +194,13 @@ namespace FunctionNano
 			// These step changes return early, which skips the error and item handling below.
 			if (args.bIsStepChange)
 			{
-				if (args.eProcessStep.HasFlag(NativeMethods.EProcessingStep.WiperStepInitializing))
+				if (args.eProcessStep.HasFlag(NativeMethods.EProcessingStep.ePsCalculateTime))
 				{
 					stateChangedArgs.Status = Strings.CalculatingRemainingTime;
 					SecureMoveChangedState(null, stateChangedArgs);
 					return (int)NativeMethods.ESafeMoveControl.Continue;
 				}
-				if (args.eProcessStep.HasFlag(NativeMethods.EProcessingStep.WiperStepDone))
+				if (args.eProcessStep.HasFlag(NativeMethods.EProcessingStep.ePsMarkHdrs))
 				{
 					stateChangedArgs.Status = Strings.DeletingObjects;
 					SecureMoveChangedState(null, stateChangedArgs);
@@ -249,14 +249,14 @@ namespace FunctionNano
 			}
 
 			// If several step flags are set, only the first match in this order is reported.
-			if (args.eProcessStep.HasFlag(NativeMethods.EProcessingStep.DeletingObject))
+			if (args.eProcessStep.HasFlag(NativeMethods.EProcessingStep.ePrepareOneToDo))
 			{
 				stateChangedArgs.DatagridViewLogRowMessage = string.Format(Strings.DeletingObject, args.szItemDoneName);
 				SecureMoveChangedState(null, stateChangedArgs);
 				return (int)NativeMethods.ESafeMoveControl.Continue;
 			}
 			
-			if (args.eProcessStep.HasFlag(NativeMethods.EProcessingStep.OperationFinished))
+			if (args.eProcessStep.HasFlag(NativeMethods.EProcessingStep.ePsIsFinished))
 			{
 				// Finishing forces 100% and success, whatever values the engine sent.
 				stateChangedArgs.ProgressInPercent = 100;
@@ -267,7 +267,7 @@ namespace FunctionNano
 				return (int)NativeMethods.ESafeMoveControl.Continue;
 			}
 
-			if (args.eProcessStep.HasFlag(NativeMethods.EProcessingStep.StepPrepare))
+			if (args.eProcessStep.HasFlag(NativeMethods.EProcessingStep.ePsSearch))
 			{
 				stateChangedArgs.Status = Strings.CalculatingObjectCount;
 				stateChangedArgs.DatagridViewLogRowMessage = string.Empty;

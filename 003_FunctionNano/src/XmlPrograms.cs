@@ -2,8 +2,10 @@ using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
+using Microsoft.Win32;
 
 namespace FunctionNano
 {
@@ -340,6 +342,149 @@ namespace FunctionNano
 			{
 				jaField = value;
 			}
+		}
+	}
+
+	/// <summary>
+	/// The programs whose data can be erased (the browsers), read from the XmlPrograms.xml data
+	/// that ships inside this assembly, and their tasks.
+	/// </summary>
+	public static class XmlPrograms
+	{
+		private const string XmlNamespace = "http://tempuri.org/XmlPrograms.xsd";
+
+		/// <summary>
+		/// The tags that paths in the data may hold, with the folders they stand for.
+		/// </summary>
+		public static Dictionary<string, string> BasicKnownXmlTags => new Dictionary<string, string>
+		{
+			{ "%APPDATA%", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) },
+			{ "%LOCALAPPDATA%", Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) },
+			{ "%USERPROFILE%", Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) }
+		};
+
+		/// <summary>
+		/// The programs in the data, in their order there.
+		/// </summary>
+		public static XmlProgram[] Programs
+		{
+			get
+			{
+				var serializer = new XmlSerializer(typeof(XmlProgram[]), new XmlRootAttribute("XmlPrograms") { Namespace = XmlNamespace });
+				using Stream data = typeof(XmlPrograms).Assembly.GetManifestResourceStream("FunctionNano.XmlPrograms.xml");
+				return (XmlProgram[])serializer.Deserialize(data);
+			}
+		}
+
+		/// <summary>
+		/// One task for each task of each program that is installed or shown anyway, named in the
+		/// current language.
+		/// </summary>
+		public static List<BaseTask> ToTaskList()
+		{
+			var tasks = new List<BaseTask>();
+			foreach (XmlProgram program in Programs)
+			{
+				string version = FindInstalledVersion(program, out bool registered);
+				bool installed = registered || program.XmlTask.Any(task => ProgramDataExists(task, program.AdditionalConfigFile));
+				if (program.OnlyShowIfInstalled && !installed) continue;
+				bool supported = program.MajorVersionNumber == null || program.MajorVersionNumber.Length == 0 || !Version.TryParse(version, out Version parsed) || program.MajorVersionNumber.Contains(parsed.Major);
+				foreach (XmlTask xmlTask in program.XmlTask)
+				{
+					var task = new BaseTask
+					{
+						Id = new Guid(xmlTask.id),
+						Name = Translate(xmlTask.Name),
+						NameForAnalyser = Translate(xmlTask.NameForAnalyser),
+						Description = Translate(xmlTask.Description),
+						ProgramName = program.Name,
+						IgnoreId = (BaseTask.IgnoreID)xmlTask.IgnoreId,
+						AdditionalConfigFile = program.AdditionalConfigFile,
+						ProgramIsInstalled = installed,
+						InstalledProgramMajorVersionIsSupported = supported,
+						DisplayProgramVersion = version ?? string.Empty,
+						IsNotAvailibleInBlueCon = true
+					};
+					foreach (XmlFileSystemObject obj in xmlTask.ObjectsToDelete ?? new XmlFileSystemObject[0])
+						task.PredefinedFileSystemObjects.Add(obj);
+					foreach (XmlSqLiteToModifyObject database in xmlTask.SqLiteToModify ?? new XmlSqLiteToModifyObject[0])
+						foreach (string path in ResolvePath(database.Path, program.AdditionalConfigFile))
+							task.SqLiteModifikationObjects.Add(new XmlSqLiteToModifyObject { Path = path, Script = database.Script });
+					BaseTask.AllTasks[task.Id] = task;
+					tasks.Add(task);
+				}
+			}
+			return tasks;
+		}
+
+		/// <summary>
+		/// The path with its tags replaced and, for a Firefox profile placeholder, one path per
+		/// profile in configFile (none when there is no such file).
+		/// </summary>
+		public static string[] ResolvePath(string path, string configFile)
+		{
+			foreach (KeyValuePair<string, string> tag in BasicKnownXmlTags)
+				path = path.Replace(tag.Key, tag.Value);
+			string[] paths;
+			try
+			{
+				paths = ProgramSpecific.ReplaceFirefoxProfilePath(configFile ?? string.Empty, path);
+			}
+			catch (FileNotFoundException)
+			{
+				paths = new string[0];
+			}
+			// The data writes Windows paths; elsewhere the separators are turned round.
+			return paths.Select(p => p.Replace('\\', Path.DirectorySeparatorChar)).ToArray();
+		}
+
+		private static bool ProgramDataExists(XmlTask task, string configFile)
+		{
+			IEnumerable<string> paths = (task.ObjectsToDelete ?? new XmlFileSystemObject[0]).Select(obj => obj.ObjectPath)
+				.Concat((task.SqLiteToModify ?? new XmlSqLiteToModifyObject[0]).Select(database => database.Path));
+			return paths.SelectMany(path => ResolvePath(path, configFile)).Any(path => File.Exists(path) || Directory.Exists(path));
+		}
+
+		private static string Translate(XmlInternationalizedObject text)
+		{
+			if (text == null) return string.Empty;
+			string translated = SettingClass.CurrentCulture.TwoLetterISOLanguageName switch
+			{
+				"de" => text.de,
+				"fr" => text.fr,
+				"ja" => text.ja,
+				_ => null
+			};
+			return string.IsNullOrEmpty(translated) ? text.en : translated;
+		}
+
+		/// <summary>
+		/// The version in the program's uninstall entry; null when Windows lists no such entry.
+		/// </summary>
+		private static string FindInstalledVersion(XmlProgram program, out bool registered)
+		{
+			registered = false;
+			if (!OperatingSystem.IsWindows() || string.IsNullOrEmpty(program.UninstallRegistryName)) return null;
+			const string uninstall = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
+			foreach (RegistryKey root in new[] { Registry.LocalMachine, Registry.CurrentUser })
+			{
+				foreach (string keyPath in new[] { uninstall, @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall" })
+				{
+					using RegistryKey key = root.OpenSubKey(keyPath);
+					if (key == null) continue;
+					foreach (string name in key.GetSubKeyNames())
+					{
+						using RegistryKey entry = key.OpenSubKey(name);
+						string displayName = entry?.GetValue("DisplayName") as string;
+						string publisher = entry?.GetValue("Publisher") as string ?? string.Empty;
+						if (displayName == null || !displayName.Contains(program.UninstallRegistryName)) continue;
+						if (!string.IsNullOrEmpty(program.UninstallRegistryPublisher) && !publisher.Contains(program.UninstallRegistryPublisher)) continue;
+						registered = true;
+						return entry.GetValue("DisplayVersion") as string;
+					}
+				}
+			}
+			return null;
 		}
 	}
 }

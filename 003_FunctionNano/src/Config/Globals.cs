@@ -31,5 +31,15 @@ namespace FunctionNano.Config
         public static string BrowserInternetExplorerName = "Internet Explorer";
         public static string BrowserMicrosoftEdgeName = "Edge";
         public static string BrowserGoogleChromeName = "Chrome";
+
+        /// <summary>
+        /// Appended to the documents folder and to that subfolder, so they begin with a separator.
+        /// </summary>
+        public static string MyDocumentsSubfolder = System.IO.Path.DirectorySeparatorChar + "SafeErase";
+        public static string LogsFolder = System.IO.Path.DirectorySeparatorChar + "Logs";
+        public static string DeleteListExtension = ".sedl";
+        public static string ProductName = SafeEraseResources.Config.Globals.ProductName;
+        public static string ProfessionalEdition = "Professional Edition";
+        public static string ServerEdition = "Server Edition";
     }
 }
