@@ -99,6 +99,11 @@ namespace FunctionNano.Config
                 {
                     StartService = true;
                 }
+                else if (argsStream.EndsWith(Constants.DeleteListExtention(), StringComparison.CurrentCultureIgnoreCase))
+                {
+                    // A delete list saved by the program, e.g. opened from the Explorer.
+                    StartedFromThisFile = argsStream;
+                }
             }
         }
     }
