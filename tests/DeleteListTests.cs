@@ -8,7 +8,7 @@ namespace SafeErase.Tests
     public class DeleteListTests
     {
         [Fact]
-        public void ASavedDeleteListQueuesTheSameTasksAndObjectsAgain()
+        public void ASavedDeleteListQueuesTheSameTasksObjectsAndMoveTargetAgain()
         {
             TestEnvironment.ResetRun();
             string root = TestEnvironment.NewFolder();
@@ -17,16 +17,23 @@ namespace SafeErase.Tests
             task.UserSelectedFileSystemObjects.Clear();
             task.AddObjectNamesToSelectedObjects(new[] { file, root });
             Assert.True(TasksToExecute.Add(task));
+            SecureMoveTask move = SecureMoveTask.Instance;
+            move.UserSelectedFileSystemObjects.Clear();
+            move.AddObjectNamesToSelectedObjects(new[] { file });
+            move.TargetForFileMove = "/media/usb";
+            Assert.True(TasksToExecute.Add(move));
             SettingClass.MethodForPE = "GostMethod";
             string list = Path.Combine(root, "PEDeleteList" + Constants.DeleteListExtention());
 
             Assert.True(ActionSerializable.SaveDeleteList(list));
             TasksToExecute.Clear();
             task.UserSelectedFileSystemObjects.Clear();
+            move.TargetForFileMove = null;
             SettingClass.MethodForPE = string.Empty;
 
             Assert.True(ActionSerializable.LoadDeleteListFromFile(list));
-            Assert.Same(task, TasksToExecute.MarkedForExecution.Single());
+            Assert.Equal(new BaseTask[] { task, move }, TasksToExecute.MarkedForExecution);
+            Assert.Equal("/media/usb", move.TargetForFileMove);
             Assert.Equal(new[] { file, root }, task.UserSelectedFileSystemObjects.Select(o => o.ObjectPath));
             Assert.Equal("GostMethod", SettingClass.MethodForPE);
         }

@@ -18,19 +18,22 @@ namespace FunctionNano
         private readonly string _method;
         private static bool _pathToReport;
         private bool _totalErase;
+        private readonly string _target;
 
         public ActionSerializable(
             Guid id,
             IEnumerable<XmlFileSystemObject> objectsToDelete,
             string method,
             bool pathToReport,
-            bool totalErase)
+            bool totalErase,
+            string target)
         {
             _id = id;
             _objectsToDelete = objectsToDelete;
             _method = method;
             _pathToReport = pathToReport;
             _totalErase = totalErase;
+            _target = target;
         }
 
         public ActionSerializable(SerializationInfo info, StreamingContext ctxt)
@@ -40,6 +43,7 @@ namespace FunctionNano
             _method = (string)info.GetValue("METHOD", typeof(string));
             _pathToReport = (bool)info.GetValue("REPORT", typeof(bool));
             _totalErase = (bool)info.GetValue("TOTALERASE", typeof(bool));
+            _target = (string)info.GetValue("TARGET", typeof(string));
         }
 
         public Guid Id { get { return _id; } }
@@ -47,6 +51,7 @@ namespace FunctionNano
         public string SelectedMethod { get { return _method; } }
         public static bool SaveReport { get { return _pathToReport; } }
         public bool TotalErase { get { return _totalErase; } }
+        public string TargetForFileMove { get { return _target; } }
 
         public static bool LoadDeleteListFromFile(string path)
         {
@@ -70,6 +75,7 @@ namespace FunctionNano
                 else
                 {
                     BaseTask.AllTasks[action.Id].UserSelectedFileSystemObjects = objects;
+                    BaseTask.AllTasks[action.Id].TargetForFileMove = action.TargetForFileMove;
                     bool added = TasksToExecute.Add(BaseTask.AllTasks[action.Id]);
                     if (added)
                     {
@@ -153,7 +159,7 @@ namespace FunctionNano
                     bool save = (bt as DiskEraseTask)?.SaveTotalEraseReport ?? false;
                     var method = SettingClass.MethodForPE;
                     bool te = SettingClass.TotalErase;
-                    var ac = new ActionSerializable(bt.Id, ufo, method, save, te);
+                    var ac = new ActionSerializable(bt.Id, ufo, method, save, te, bt.TargetForFileMove);
                     deleteActions.Add(ac);
                 }
 
@@ -182,6 +188,7 @@ namespace FunctionNano
             info.AddValue("METHOD", _method);
             info.AddValue("REPORT", _pathToReport);
             info.AddValue("TOTALERASE", _totalErase);
+            info.AddValue("TARGET", _target);
         }
     }
 }
