@@ -426,15 +426,16 @@ namespace FunctionNano
 			foreach (KeyValuePair<string, string> tag in BasicKnownXmlTags)
 				path = path.Replace(tag.Key, tag.Value);
 			string[] paths;
+			// The data writes Windows paths; elsewhere the separators are turned round (the config
+			// file's before it is read, the results' below).
 			try
 			{
-				paths = ProgramSpecific.ReplaceFirefoxProfilePath(configFile ?? string.Empty, path);
+				paths = ProgramSpecific.ReplaceFirefoxProfilePath((configFile ?? string.Empty).Replace('\\', Path.DirectorySeparatorChar), path);
 			}
 			catch (FileNotFoundException)
 			{
 				paths = new string[0];
 			}
-			// The data writes Windows paths; elsewhere the separators are turned round.
 			return paths.Select(p => p.Replace('\\', Path.DirectorySeparatorChar)).ToArray();
 		}
 
