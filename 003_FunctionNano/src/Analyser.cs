@@ -393,7 +393,7 @@ namespace FunctionNano
 
                 _report = new XmlAnalyserReport
                 {
-                    Username = WindowsIdentity.GetCurrent().Name,
+                    Username = OperatingSystem.IsWindows() ? WindowsIdentity.GetCurrent().Name : Environment.UserName,
                     DeleteMethod = Strings.Analysis,
                     DeleteMethodBriefDescription = string.Empty,
                     ProductName = Constants.ProductName,

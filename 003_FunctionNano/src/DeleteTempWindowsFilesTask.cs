@@ -34,10 +34,11 @@ namespace FunctionNano
 					long size = 0;
 					string tempFilesDirUser = string.Empty;
 					// User and machine TEMP are read separately; each is added only if set, and a
-					// failure in one still lets the other be added.
+					// failure in one still lets the other be added. Only Windows keeps user and
+					// machine variables; elsewhere the process's TEMP stands for the user's.
 					try
 					{
-						tempFilesDirUser = Environment.GetEnvironmentVariable("TEMP", EnvironmentVariableTarget.User);
+						tempFilesDirUser = Environment.GetEnvironmentVariable("TEMP", OperatingSystem.IsWindows() ? EnvironmentVariableTarget.User : EnvironmentVariableTarget.Process);
 						if (!string.IsNullOrEmpty(tempFilesDirUser))
 							_instance.PredefinedFileSystemObjects.Add(new XmlFileSystemObject(tempFilesDirUser,
 							                                                                  XmlFileSystemObjectType.Folder, true,
