@@ -17,6 +17,11 @@ namespace SafeErase.Tests
     {
         public static readonly string Home = Directory.CreateTempSubdirectory("safeerase-home").FullName;
 
+        /// <summary>
+        /// The folder TEMP names: the temp-files task takes its folder from TEMP when it is built.
+        /// </summary>
+        public static readonly string Temp = Path.Combine(Home, "Temp");
+
         [ModuleInitializer]
         internal static void Init()
         {
@@ -24,6 +29,7 @@ namespace SafeErase.Tests
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Home, ".config"));
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Home, ".local", "share"));
             Environment.SetEnvironmentVariable("SAFEERASE_DEVICE_TABLE", null);
+            Environment.SetEnvironmentVariable("TEMP", Directory.CreateDirectory(Temp).FullName);
             // The engine classes assert on lookups that the stand-in's region ids can trip; an
             // assert must not end the test run.
             Trace.Listeners.Clear();
