@@ -46,6 +46,7 @@ namespace SafeErase.Tests
 
             Assert.All(files, file => Assert.False(File.Exists(file)));
             Assert.All(files, file => Assert.True(Traces.Lists(report, file, Strings.SecurelyDeleted)));
+            Assert.True(Directory.Exists(Environment.GetEnvironmentVariable("TEMP")));
         }
 
         [Fact]
