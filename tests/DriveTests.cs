@@ -138,28 +138,34 @@ namespace SafeErase.Tests
         }
 
         [Fact]
-        public void AnInUseRegionIsLeftAloneWhenTheSettingSaysIgnore()
+        public void AnInUseRegionIsErasedOnlyWhenTheUserUnlocksIt()
         {
             CreateDisks(1, inUse: true);
-            SettingClass.CbLockVolume = "AlwaysIgnore";
-            MessageChannel.QuestionEvent += AnswerNothing;
             Select(DiskEraseTask.Instance, ManagedMethods.GetRegionsOfDisk(0));
+            MessageChannel.QuestionEvent += Answer;
             try
             {
+                _answer = Strings.Ignore;
                 EraseDisk.StartProcessing(DiskEraseTask.Instance, NativeMethods.ESafeEraseMethode.Zeroes, false);
+                Assert.All(Image(0, _folder), b => Assert.Equal(Pattern, b));
+                Assert.Contains(_reported, e => e.Result != Strings.SecurelyDeleted);
+
+                _answer = Strings.Yes;
+                EraseDisk.StartProcessing(DiskEraseTask.Instance, NativeMethods.ESafeEraseMethode.Zeroes, false);
+                Assert.All(Image(0, _folder).Skip(1 << 20).Take(1 << 20), b => Assert.Equal(0, b));
             }
             finally
             {
-                MessageChannel.QuestionEvent -= AnswerNothing;
+                MessageChannel.QuestionEvent -= Answer;
             }
-
-            Assert.All(Image(0, _folder), b => Assert.Equal(Pattern, b));
-            Assert.Contains(_reported, e => e.Result != Strings.SecurelyDeleted);
         }
 
-        private static void AnswerNothing(object sender, MessageChannel.QuestionEventArgs e)
+        private string _answer;
+
+        private void Answer(object sender, MessageChannel.QuestionEventArgs e)
         {
-            MessageChannel.SendAnswer(e.QuestionParameters.DefaultDialogResult);
+            Assert.Equal(Strings.UnlockDrive, e.QuestionParameters.Caption);
+            MessageChannel.SendAnswer(_answer);
         }
 
         [Fact]
