@@ -1,6 +1,6 @@
 using FunctionNano;
 using SafeEraseResources;
-using MelsaRa.Shared.Lib.UI.Support;
+using OOSoftware.Shared.Lib.UI.Support;
 using SafeEraseGUI.UI.Controls.Main;
 using SafeEraseGUI.UI.Controls.Support;
 using System;

@@ -5,9 +5,8 @@ using System.Windows.Controls;
 
 using FunctionNano;
 
-using QUALERIO.UI.Support;
 
-using MelsaRa.Shared.Lib.UI.Support;
+using OOSoftware.Shared.Lib.UI.Support;
 
 using SafeEraseGUI.UI.Controls.Main;
 using SafeEraseGUI.UI.Controls.Support;
@@ -70,7 +69,7 @@ namespace QUALERIO
         {
             var i = DrivesGrid.Children.IndexOf(DriveList.drives);
             this.DrivesGrid.Children.RemoveAt(i);
-            DriveList newList = new(refreshSelection: true, SelectedDrives);
+            DriveList newList = new(true, SelectedDrives);
             this.DrivesGrid.Children.Add(newList);
 
             // Displays this UserControl below the list added before
@@ -124,7 +123,7 @@ namespace QUALERIO
             // the per-item system drive checks are skipped.
             if (SettingClass.TotalErase == true && !FunctionNano.Helper.AmIPE())
             {
-                var totalErase = new TotalEraseDialog(admin: true);
+                var totalErase = new TotalEraseDialog(isTotalErase: true);
                 var result = totalErase.ShowDialog();
                 if (result == false)
                 {
@@ -180,7 +179,7 @@ namespace QUALERIO
             // matched against its partitions.
             ObservableCollection<XmlFileSystemObject>? item = DriveList.drives?.partitions ?? throw new NullReferenceException(nameof(DriveList.drives.partitions));
 
-            if (o.ObjectType == XmlFileSystemObjectType.Drive)
+            if (o.ObjectType == XmlFileSystemObjectType.Disk)
             {
                 foreach (XmlFileSystemObject col in item)
                 {

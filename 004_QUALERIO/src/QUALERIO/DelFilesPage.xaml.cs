@@ -11,9 +11,8 @@ using FunctionNano;
 using Microsoft.Win32;
 using Microsoft.WindowsAPICodePack.Dialogs;
 
-using QUALERIO.UI.Support;
 
-using MelsaRa.Shared.Lib.UI.Support;
+using OOSoftware.Shared.Lib.UI.Support;
 
 using SafeEraseGUI.UI.Controls.Main;
 using SafeEraseGUI.UI.Controls.Support;

@@ -9,7 +9,7 @@ using SafeEraseResources;
 using SafeEraseGUI.UI;
 using SafeEraseGUI.UI.Controls.Main;
 
-using MelsaRa.Shared.Lib.UI.Support;
+using OOSoftware.Shared.Lib.UI.Support;
 
 namespace QUALERIO
 {

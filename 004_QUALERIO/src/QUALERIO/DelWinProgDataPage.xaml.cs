@@ -11,7 +11,7 @@ using SafeEraseGUI.UI;
 using FunctionNative;
 using SafeEraseGUI.UI.Controls.Main;
 
-using MelsaRa.Shared.Lib.UI.Support;
+using OOSoftware.Shared.Lib.UI.Support;
 
 namespace QUALERIO
 {

@@ -9,7 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using FunctionNano;
-using MelsaRa.Shared.Lib.UI.Support;
+using OOSoftware.Shared.Lib.UI.Support;
 using SafeEraseGUI.UI.Controls.Support;
 
 #endregion
@@ -169,7 +169,7 @@ public partial class DriveList
         {
             foreach (var fileSystemObject in predefinedAndUserTargetObjects)
             {
-                if (fileSystemObject.ObjectType == XmlFileSystemObjectType.Drive)
+                if (fileSystemObject.ObjectType == XmlFileSystemObjectType.Disk)
                 {
                     // A drive target marks only the first row with the same DiskId.
                     foreach (var x in model)
@@ -181,7 +181,7 @@ public partial class DriveList
                         }
                     }
                 }
-                else if (fileSystemObject.ObjectType == XmlFileSystemObjectType.Partition)
+                else if (fileSystemObject.ObjectType == XmlFileSystemObjectType.Region)
                 {
                     foreach (var x in model)
                     {
@@ -196,7 +196,7 @@ public partial class DriveList
             }
 
             UpdateDataGridMarkAllHeaders();
-            _ = Helper.EnableNextButton();
+            Helper.EnableNextButton();
         }
         catch (Exception e1)
         {
@@ -225,7 +225,7 @@ public partial class DriveList
                     }
                 }
 
-                _ = Helper.EnableNextButton();
+                Helper.EnableNextButton();
             }
         }
         catch (Exception e1)
@@ -272,7 +272,7 @@ public partial class DriveList
             foreach (var xmlFileSystemObject in
                      from p in model where !p.IsDrive && p.Selected == true select p.Item)
             {
-                if (xmlFileSystemObject?.ObjectType == XmlFileSystemObjectType.Partition)
+                if (xmlFileSystemObject?.ObjectType == XmlFileSystemObjectType.Region)
                 {
                     xmlFileSystemObjectList.Add(xmlFileSystemObject);
                 }
@@ -361,11 +361,11 @@ public partial class DriveList
 
         if (model.AnySelected)
         {
-            _ = Helper.EnableNextButton();
+            Helper.EnableNextButton();
         }
         else
         {
-            _ = Helper.DisableNextButton();
+            Helper.DisableNextButton();
         }
     }
 
@@ -373,7 +373,7 @@ public partial class DriveList
     {
         // Removing a drive also removes its system partitions and those that can only be destroyed
         // offline, by recursing into each one.
-        if (item.ObjectType == XmlFileSystemObjectType.Drive)
+        if (item.ObjectType == XmlFileSystemObjectType.Disk)
         {
             foreach (var drive in model.Where(p => p.IsDrive))
             {
@@ -407,7 +407,7 @@ public partial class DriveList
             }
         }
 
-        if (item.BusType != XmlBusType.USB || item.DiskType != XmlDiskType.Floppy || item.DiskType != XmlDiskType.Unknown)
+        if (item.BusType != XmlBusType.ebtBusTypeUsb || item.DiskType != XmlDiskType.FLOPPY || item.DiskType != XmlDiskType.Unknown)
         {
             CheckAll.Visibility = Visibility.Visible;
             UncheckAll.Visibility = Visibility.Collapsed;
@@ -418,7 +418,7 @@ public partial class DriveList
         // scheduled tasks.
         if (!model.AnySelected)
         {
-            _ = Helper.DisableNextButton();
+            Helper.DisableNextButton();
             if (MainWindow.main != null)
             {
                 MainWindow.main.IsDirty = false;

@@ -1,5 +1,5 @@
 using FunctionNano;
-using MelsaRa.Shared.Lib.UI.Dialogs;
+using OOSoftware.Shared.Lib.UI.Dialogs;
 using SafeEraseResources.Config;
 using System.Windows;
 

@@ -12,7 +12,7 @@ namespace QUALERIO
   using System.Windows.Controls;
 
   using FunctionNative;
-  using MelsaRa.Shared.Lib.UI.Support;
+  using OOSoftware.Shared.Lib.UI.Support;
 
   using SafeEraseGUI.UI.Controls.Main;
 
@@ -214,7 +214,7 @@ namespace QUALERIO
       try
       {
         // check if this drive ist a harddisk. then we need all Drives to Check...
-        if (o.ObjectType == XmlFileSystemObjectType.HardDisk)
+        if (o.ObjectType == XmlFileSystemObjectType.Disk)
         {
           List<DataGrid> grids = Helper.GetVisualChildCollection<DataGrid>(DriveList.drives);
 
@@ -223,14 +223,14 @@ namespace QUALERIO
             {
               if (subV != null)
               {
-                XmlFileSystemObject oo = ((DriveCollectionViewModel.Partition)subV.Items[0]).Item;
+                XmlFileSystemObject oo = ((SafeEraseGUI.UI.Controls.Support.DiskPartition)subV.Items[0]).Item;
                 if (oo != null)
                 {
                   if (oo.DiskId == o.DiskId)
                   {
                       foreach (var item in subV.Items)
                     {
-                      if (((DriveCollectionViewModel.Partition)item).Item?.IsOnlyDestructableOffline == true)
+                      if (((SafeEraseGUI.UI.Controls.Support.DiskPartition)item).Item?.IsOnlyDestructableOffline == true)
                       {
                         return true;
                       }
@@ -335,28 +335,28 @@ namespace QUALERIO
         return 0;
       }
 
-      if (currentaction == ServiceInterface.ServiceAction.PrepareBoot)
+      if (currentaction == ServiceInterface.ServiceAction.PrepareRecoveryWim)
       {
         this.StatusUpdate(20, Strings.PrepareBoot, Strings.PrepareBoot, true);
       }
 
-      if (currentaction == ServiceInterface.ServiceAction.LoadBoot)
+      if (currentaction == ServiceInterface.ServiceAction.MountRecoveryWim)
       {
         this.StatusUpdate(40, Strings.LoadBoot, Strings.LoadBoot, true);
       }
 
-      if (currentaction == ServiceInterface.ServiceAction.AddVelmeLioIntoBoot)
+      if (currentaction == ServiceInterface.ServiceAction.CopySafeEraseToRecoveryWim)
       {
         string s = string.Format(Strings.AddQUALERIO, Globals.ProductName);
         this.StatusUpdate(60, s, s, true);
       }
 
-      if (currentaction == ServiceInterface.ServiceAction.UnloadBoot)
+      if (currentaction == ServiceInterface.ServiceAction.UnmountRecoveryWim)
       {
         this.StatusUpdate(80, Strings.UnloadBoot, Strings.UnloadBoot, true);
       }
 
-      if (currentaction == ServiceInterface.ServiceAction.FinishedBoot)
+      if (currentaction == ServiceInterface.ServiceAction.RecoveryReady)
       {
         this.StatusUpdate(100, Strings.FinishedBoot, Strings.FinishedBoot, true);
       }

@@ -3,8 +3,6 @@ using Microsoft.WindowsAPICodePack.Dialogs;
 
 using QUALERIO.Services;
 using QUALERIO.Support;
-using QUALERIO.TotalErases.USB;
-using QUALERIO.TotalErases.Windows;
 
 using OOSoftware.Shared.Lib.Controls.MetroWindow.Extensions;
 using OOSoftware.Shared.Lib.UI.Support;
@@ -30,7 +28,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Navigation;
 
-using WinCopies.Util;
 #endregion
 namespace QUALERIO
 {
@@ -108,7 +105,7 @@ namespace QUALERIO
                     foreach (FunctionNano.XmlFileSystemObject item in FunctionNano.PartitionModel.GetPartitionCollection(false, !FunctionNano.SettingClass.ShowUnpartitionedAreas))
                     {
 
-                        if (item.ObjectType == FunctionNano.XmlFileSystemObjectType.Partition && item.BusType == FunctionNano.XmlBusType.internal_drive)
+                        if (item.ObjectType == FunctionNano.XmlFileSystemObjectType.Region && item.BusType == FunctionNano.XmlBusType.ebtLegacy)
                         {
                             FunctionNano.SettingClass.ReportsFolder = item.ObjectMnemonicName;
                             FunctionNano.ServiceInterface.SetLogging(true, item.ObjectMnemonicName);
@@ -154,7 +151,7 @@ namespace QUALERIO
                             foreach (FunctionNano.XmlFileSystemObject item in FunctionNano.PartitionModel.GetPartitionCollection(false, !FunctionNano.SettingClass.ShowUnpartitionedAreas))
                                 {
 
-                                    if (item.ObjectType == FunctionNano.XmlFileSystemObjectType.Partition && item.BusType == FunctionNano.XmlBusType.internal_drive)
+                                    if (item.ObjectType == FunctionNano.XmlFileSystemObjectType.Region && item.BusType == FunctionNano.XmlBusType.ebtLegacy)
                                     {
                                         
                                         FunctionNano.SettingClass.ReportsFolder = item.ObjectMnemonicName;
@@ -288,12 +285,12 @@ namespace QUALERIO
                     // contains these words also matches.
                     if (_mainFrame.Content.ToString().Contains("ScanPage"))
                     {
-                        FunctionNano.AnalyserScan.Stop();
+                        FunctionNano.Analyser.CancelAnalyzeProcess();
                         if (FunctionNano.Analyser.cachedReport != null && !ScanPage.keepReport && !FunctionNano.SettingClass.AutomaticSaveReports)
                         {
                             // The cached report file is deleted only when it was neither kept nor
                             // auto-saved and the scan was not aborted.
-                            if (FunctionNano.Analyser._currentAnalyserResult.State != FunctionNano.AnalyserStatus.Aborted)
+                            if (FunctionNano.Analyser._currentAnalyserResult.State != FunctionNano.Analyser.AnalyserState.AnalysisWasAborted)
                             {
                                 File.Delete((FunctionNano.SettingClass.ReportsFolder + "\\" + FunctionNano.Analyser.cachedReport.FileNameOfReport).ToString());
                             }
@@ -364,10 +361,10 @@ namespace QUALERIO
 
                     if (result.Value)
                     {
-                        FunctionNano.AnalyserScan.Stop();
+                        FunctionNano.Analyser.CancelAnalyzeProcess();
                         if (FunctionNano.Analyser.cachedReport != null && !ScanPage.keepReport && !FunctionNano.SettingClass.AutomaticSaveReports)
                         {
-                            if (FunctionNano.Analyser._currentAnalyserResult.State != FunctionNano.AnalyserStatus.Aborted)
+                            if (FunctionNano.Analyser._currentAnalyserResult.State != FunctionNano.Analyser.AnalyserState.AnalysisWasAborted)
                             {
                                 File.Delete((FunctionNano.SettingClass.ReportsFolder + "\\" + FunctionNano.Analyser.cachedReport.FileNameOfReport).ToString());
                             }

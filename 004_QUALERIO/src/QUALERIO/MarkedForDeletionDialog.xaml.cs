@@ -2,17 +2,10 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
-using MelsaRa.Shared.Lib.UI.Support;
-using SafeEraseResources.Harddisks;
-using SafeErase.Win10.Harddisks;
+using OOSoftware.Shared.Lib.UI.Support;
 using System.Windows.Controls;
-using MelsaRa.Shared.Lib.Win32;
-using QUALERIO.Configuration;
 using Microsoft.Win32;
 using System.Windows.Threading;
-using MelsaRa.Shared.Lib.DiskApi;
-using SafeEraseResources.DocumentGeneration;
-using WinCopies.Linq;
 
 namespace QUALERIO
 {

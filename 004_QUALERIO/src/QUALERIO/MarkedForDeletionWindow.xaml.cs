@@ -64,7 +64,7 @@ namespace QUALERIO
 		{
 			try
 			{
-				Helper.LoadWindowButtonsAndTitle(this);
+				Helper.LoadWindowButtonsAndTitle(this, false);
 				Mouse.OverrideCursor = Cursors.Arrow;
 			}
 			catch

@@ -379,7 +379,7 @@ namespace QUALERIO
                 foreach (var p in items)
                 {
                     var warning = false;
-                    if (p.ObjectType == FunctionNano.XmlFileSystemObjectType.Part && p.DiskId == item.DiskId)
+                    if (p.ObjectType == FunctionNano.XmlFileSystemObjectType.Region && p.DiskId == item.DiskId)
                     {
                         // A partition is flagged only when it has a comment that differs from
                         // SolidEraseSupported; a null comment leaves it unflagged.
@@ -701,16 +701,16 @@ namespace QUALERIO
                 {
                     if (ObjectType == FunctionNano.XmlFileSystemObjectType.File)
                     {
-                        _IconPath = MelsaRa.Shared.Lib.UI.Support.Icons.IconHelper.FindIconForFilename(FullName, MelsaRa.Shared.Lib.UI.Support.Icons.IconReader.IconSize.Small);
+                        _IconPath = OOSoftware.Shared.Lib.UI.Support.Icons.IconHelper.FindIconForFilename(FullName, OOSoftware.Shared.Lib.UI.Support.Icons.IconReader.IconSize.Small);
                         if (_IconPath == null)
-                            _IconPath = MelsaRa.Shared.Lib.UI.Support.Icons.IconHelper.GetDefaultFileIcon();
+                            _IconPath = OOSoftware.Shared.Lib.UI.Support.Icons.IconHelper.GetDefaultFileIcon();
                     }
                     else if (ObjectType == FunctionNano.XmlFileSystemObjectType.Folder)
                     {
-                        _IconPath = MelsaRa.Shared.Lib.UI.Support.Icons.IconHelper.FindIconForFolder(FullName, MelsaRa.Shared.Lib.UI.Support.Icons.IconReader.IconSize.Small, false);
+                        _IconPath = OOSoftware.Shared.Lib.UI.Support.Icons.IconHelper.FindIconForFolder(FullName, OOSoftware.Shared.Lib.UI.Support.Icons.IconReader.IconSize.Small, false);
 
                         if (_IconPath == null)
-                            _IconPath = MelsaRa.Shared.Lib.UI.Support.Icons.IconHelper.GetDefaultFolderIcon();
+                            _IconPath = OOSoftware.Shared.Lib.UI.Support.Icons.IconHelper.GetDefaultFolderIcon();
                     }
 
                     _IconPathWasChecked = true;

@@ -43,7 +43,7 @@ namespace QUALERIO
 
         void Window_Loaded(object? sender, RoutedEventArgs e)
         {
-            Helper.LoadWindowButtonsAndTitle(this);
+            Helper.LoadWindowButtonsAndTitle(this, false);
             var p = Helper.GetPos(this);
             try
             {
@@ -83,7 +83,7 @@ namespace QUALERIO
             // a mismatch a new code is issued and Finish stays off until more is typed.
             if (CaptchaCode.Text != CaptchaInput.Text.ToUpper())
             {
-                new CustomMessageWindow(SafeEraseResources.ControlStrings.invalidCaptcha, false, false).Show();
+                new CustomMessageWindow(SafeEraseResources.Strings.invalidCaptcha, false, false).Show();
                 var random = new Random();
                 var _c = random.Next(1000, 9999).ToString();
                 string captchaLetters = RandomString(2);
@@ -100,7 +100,7 @@ namespace QUALERIO
                 // drive exists at all.
                 if ((chkDelExternal.IsChecked ?? false) || !USBExists)
                 {
-                    new ErrorForm(ControlStrings.NoReportWarning).ShowDialog();
+                    new ErrorForm(Strings.NoReportWarning).ShowDialog();
                 }                
                 // A report is saved only when the checkbox is explicitly unchecked; a null state
                 // also counts as not saving.
@@ -157,9 +157,9 @@ namespace QUALERIO
                         {
                             // Each grid is classified by its first row; a grid without rows
                             // throws, which the surrounding catch absorbs.
-                            var p = (DriveCollectionViewModel.Partition)g.Items[0];
+                            var p = (SafeEraseGUI.UI.Controls.Support.DiskPartition)g.Items[0];
 
-                            if (p.Item != null && p.Item.BusType == XmlBusType.USB)
+                            if (p.Item != null && p.Item.BusType == XmlBusType.ebtBusTypeUsb)
                             {
                                 g.SelectAll();
                             }
@@ -187,9 +187,9 @@ namespace QUALERIO
             {
                 if (g != null)
                 {
-                    var p = (DriveCollectionViewModel.Partition)g.Items[0];
+                    var p = (SafeEraseGUI.UI.Controls.Support.DiskPartition)g.Items[0];
 
-                    if (p.Item != null && p.Item.BusType == XmlBusType.USB)
+                    if (p.Item != null && p.Item.BusType == XmlBusType.ebtBusTypeUsb)
                     {
                         g.UnselectAll();
                     }

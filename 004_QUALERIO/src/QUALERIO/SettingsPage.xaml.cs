@@ -1,19 +1,9 @@
-using ClosedXML.Report;
 using FunctionNano;
 using FunctionNano.Config;
-using FunctionNano.Constants;
-using MelsaRa.Shared.Lib.Configuration;
-using MelsaRa.Shared.Lib.ErrorHandling;
-using MelsaRa.Shared.Lib.IO;
-using MelsaRa.Shared.Lib.Nano.Tasks;
-using MelsaRa.Shared.Lib.Nano.Tasks.Event;
-using MelsaRa.Shared.Lib.Processes;
-using MelsaRa.Shared.Lib.Storage;
-using MelsaRa.Shared.Lib.UI.Support;
+using static FunctionNano.Constants;
+using FunctionNative;
+using OOSoftware.Shared.Lib.UI.Support;
 using SafeEraseGUI.UI.Controls.Main;
-using SafeEraseGUI.UI.Controls.Start;
-using SafeEraseGUI.UI.Modules;
-using SafeEraseGUI.UI.Pages;
 using SafeEraseResources;
 using System;
 using System.Collections.Generic;
@@ -49,22 +39,22 @@ public partial class SettingsPage : Page
     /// </summary>
     void InitMethodList()
     {
-        TMethod m = new TMethod(NativeMethods.ESafeEraseMethode.Gutmann);
+        TMethod m = new TMethod(NativeMethods.ESafeEraseMethode.GutmannMethod);
         this.SetStandardMethod.Items.Add(m);
 
-        m = new TMethod(NativeMethods.ESafeEraseMethode.RCMP);
+        m = new TMethod(NativeMethods.ESafeEraseMethode.GostMethod);
         this.SetStandardMethod.Items.Add(m);
 
-        m = new TMethod(NativeMethods.ESafeEraseMethode.Zero);
+        m = new TMethod(NativeMethods.ESafeEraseMethode.Zeroes);
         this.SetStandardMethod.Items.Add(m);
 
-        m = new TMethod(NativeMethods.ESafeEraseMethode.BSI);
+        m = new TMethod(NativeMethods.ESafeEraseMethode.SecureMethod);
         this.SetStandardMethod.Items.Add(m);
 
-        m = new TMethod(NativeMethods.ESafeEraseMethode.Neumann);
+        m = new TMethod(NativeMethods.ESafeEraseMethode.FastMethodNoVerify);
         this.SetStandardMethod.Items.Add(m);
 
-        m = new TMethod(NativeMethods.ESafeEraseMethode.Random);
+        m = new TMethod(NativeMethods.ESafeEraseMethode.FastMethod);
         this.SetStandardMethod.Items.Add(m);
         return;
     }
@@ -84,7 +74,7 @@ public partial class SettingsPage : Page
             // further change.
             this.ScanFreeSpace.IsChecked = false;
             this.ScanFreeSpace.IsEnabled = false;
-            this.FreeSpaceHint.Text = SettingsStrings.NoFreeSpaceScanWarningAllDisabled;
+            this.FreeSpaceHint.Text = Strings.NoFreeSpaceScanWarningAllDisabled;
             this.FreeSpaceWarning.Visibility = System.Windows.Visibility.Visible;
         }
         else if (this.DelMFT.IsChecked == false || this.DelClusterTips.IsChecked == false || this.DelFreeSpace.IsChecked == false)
@@ -93,14 +83,14 @@ public partial class SettingsPage : Page
             // choice.
             this.ScanFreeSpace.IsChecked = SettingClass.ScanFreeSpace;
             this.ScanFreeSpace.IsEnabled = true;
-            this.FreeSpaceHint.Text = SettingsStrings.ScanFreeSpaceHint;
+            this.FreeSpaceHint.Text = Strings.ScanFreeSpaceHint;
             this.FreeSpaceWarning.Visibility = System.Windows.Visibility.Visible;
         }
         else
         {
             this.ScanFreeSpace.IsChecked = SettingClass.ScanFreeSpace;
             this.ScanFreeSpace.IsEnabled = true;
-            this.FreeSpaceHint.Text = SettingsStrings.ScanFreeSpaceHint;
+            this.FreeSpaceHint.Text = Strings.ScanFreeSpaceHint;
             this.FreeSpaceWarning.Visibility = System.Windows.Visibility.Collapsed;
         }
     }
@@ -110,11 +100,11 @@ public partial class SettingsPage : Page
     {
         using (new WaitCursor())
         {
-            ToolbarControl.SetTitle(PageStrings.Settings);
-            ToolbarControl.SetExplanation(PageStrings.DescSettings);
+            ToolbarControl.SetTitle(Strings.Settings);
+            ToolbarControl.SetExplanation(Strings.DescSettings);
             ToolbarControl.ShowControls(false);
 
-            if (!Helper.AmIBlueCon())
+            if (!FunctionNano.Helper.AmIBlueCon())
             {
                 this.AutoUpdate.IsChecked = SettingClass.StartLiveUpdateOnStart;
                 this.TrayMinimize.IsChecked = SettingClass.MinimizedToTray;
@@ -138,13 +128,13 @@ public partial class SettingsPage : Page
 
                 this.PrepareBrowserToDelete();
 
-                if (!Helper.UserIsAdministrator)
+                if (!FunctionNano.Helper.UserIsAdministrator)
                 {
                     // For non-administrators only the box is disabled here; OptionsChangeLogic
                     // further down sets IsEnabled to true again and replaces the hint text
                     // whenever at least one wipe option is on.
                     this.ScanFreeSpace.IsEnabled = false;
-                    this.FreeSpaceHint.Text = SettingsStrings.NoFreeSpaceScanWarningAdmin;
+                    this.FreeSpaceHint.Text = Strings.NoFreeSpaceScanWarningAdmin;
                 }
 
                 this.InitMethodList();
@@ -163,17 +153,17 @@ public partial class SettingsPage : Page
                 {
                     new System.Windows.Controls.ComboBoxItem()
                     {
-                        Content=SettingsStrings.Ask,
+                        Content=Strings.Ask,
                         Name="AlwaysAsk"
                     },
                     new System.Windows.Controls.ComboBoxItem()
                     {
-                        Content= SettingsStrings.Ignore,
+                        Content= Strings.Ignore,
                         Name= "AlwaysIgnore"
                     },
                     new System.Windows.Controls.ComboBoxItem()
                     {
-                        Content= SettingsStrings.Unlock,
+                        Content= Strings.Unlock,
                         Name= "AlwaysUnlock"
                     }
                 };
@@ -255,19 +245,19 @@ public partial class SettingsPage : Page
         {
             // The label is wrapped with the not-installed format each time this runs; a second
             // call on the same page would wrap it again.
-            this.DelChrome.Content = string.Format(PageStrings.NotInstalled, this.DelChrome.Content);
+            this.DelChrome.Content = string.Format(Strings.NotInstalled, this.DelChrome.Content);
             this.DelChrome.IsEnabled = false;
         }
 
         if (!firefox)
         {
-            this.DelFirefox.Content = string.Format(PageStrings.NotInstalled, this.DelFirefox.Content);
+            this.DelFirefox.Content = string.Format(Strings.NotInstalled, this.DelFirefox.Content);
             this.DelFirefox.IsEnabled = false;
         }
 
         if (!edge)
         {
-            this.DelEdge.Content = string.Format(PageStrings.NotInstalled, this.DelEdge.Content);
+            this.DelEdge.Content = string.Format(Strings.NotInstalled, this.DelEdge.Content);
             this.DelEdge.IsEnabled = false;
         }
         return;
@@ -503,7 +493,7 @@ public partial class SettingsPage : Page
         if (appDirectory == null)
             return;
 
-        string execString = Path.Combine(appDirectory, SafeEraseResources.Resources.OOSEAExecutableName);
+        string execString = Path.Combine(appDirectory, SafeEraseResources.Config.Globals.OOSEAExecutableName);
 
         string argString = "/RESTART " + MainWindow.ProductName;
         // The helper executable is expected next to this assembly; a missing file makes Start
@@ -545,7 +535,7 @@ public partial class SettingsPage : Page
         SettingClass.EraseFreeSpace = true;
         // The stored setting stays true for all users, but the task parameter only turns on under
         // an administrator account.
-        FreeSpaceWipingTask.Parameter.EraseFreeSpace = Helper.UserIsAdministrator;
+        FreeSpaceWipingTask.Parameter.EraseFreeSpace = FunctionNano.Helper.UserIsAdministrator;
         OptionsChangeLogic();
     }
 
@@ -599,9 +589,9 @@ public partial class SettingsPage : Page
     private void TabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
         if (this.TabControl.SelectedItem == this.Tab_Standard)
-            ToolbarControl.SetExplanation(PageStrings.DescSettings);
+            ToolbarControl.SetExplanation(Strings.DescSettings);
         else
-            ToolbarControl.SetExplanation(PageStrings.DescProSettings);
+            ToolbarControl.SetExplanation(Strings.DescProSettings);
     }
     #endregion
 }

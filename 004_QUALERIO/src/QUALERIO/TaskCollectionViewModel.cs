@@ -73,9 +73,9 @@ namespace QUALERIO {
 					Task target = new(task.Name, []);
 					foreach (var obj in task.PredefinedAndUserTargetObjects) {
 						// Deliver list of objects to target
-						if (obj.ObjectType == XmlFileSystemObjectType.Drive) {
+						if (obj.ObjectType == XmlFileSystemObjectType.Disk) {
 							target.AddData(new Item() { Path = obj.DiskName });
-						} else if (obj.ObjectType == XmlFileSystemObjectType.PartitionFolder) {
+						} else if (obj.ObjectType == XmlFileSystemObjectType.Region) {
 							target.AddData(new Item() { Path = obj.DiskName + ": " + obj.ObjectName });
 						}
 					}
@@ -90,9 +90,9 @@ namespace QUALERIO {
 					Task target = new(task.Name, []);
 					foreach (var obj in task.PredefinedAndUserTargetObjects) {
 						// Deliver list of objects to target
-						if (obj.ObjectType == XmlFileSystemObjectType.Drive) {
+						if (obj.ObjectType == XmlFileSystemObjectType.Disk) {
 							target.AddData(new Item() { Path = obj.DiskName});
-						} else if (obj.ObjectType == XmlFileSystemObjectType.PartitionFolder) {
+						} else if (obj.ObjectType == XmlFileSystemObjectType.Region) {
 							target.AddData(new Item() { Path = obj.DiskName + ": " + obj.ObjectName });
 						}
 					}

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using FunctionNano;
 using QUALERIO.Services;
-using MelsaRa.Shared.Lib.UI.Support;
+using OOSoftware.Shared.Lib.UI.Support;
 using SafeEraseResources.Config;
 using Button = System.Windows.Controls.Button;
 using Window = System.Windows.Window;

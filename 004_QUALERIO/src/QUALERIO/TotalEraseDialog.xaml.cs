@@ -3,10 +3,9 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using QUALERIO.Services;
-using MelsaRa.Shared.Lib.UI.Dialogs;
+using OOSoftware.Shared.Lib.UI.Dialogs;
 using SafeEraseResources;
-using MelsaRa.Shared.Lib.UI.PopUp;
-using MelsaRa.Shared.Lib.UI.Support;
+using OOSoftware.Shared.Lib.UI.Support;
 using SafeEraseResources.Config;
 using Window = System.Windows.Window;
 

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.ComponentModel;
 using FunctionNano;
 using System.Diagnostics;
-using Nano = FunctionNano.NativeTypes;
 using System.Reflection;
 using SafeEraseResources;
 
@@ -47,7 +46,7 @@ namespace QUALERIO
             try
             {
                 Helper.ShowTopPanel();
-                Helper.SetTitleTB(SafeEraseResources.PageStrings.Update_Info);
+                Helper.SetTitleTB(SafeEraseResources.Strings.Update_Info);
             }
             catch (ArgumentOutOfRangeException)
             {
@@ -58,14 +57,14 @@ namespace QUALERIO
             if (FunctionNano.Constants.RegistrationData.pbIsTrial) 
             {
                 RegisterNowButton.Visibility = Visibility.Visible;
-                RegisteredTB.Text = SafeEraseResources.PageStrings.TrialVersion + FunctionNano.Constants.RegistrationData.lbTrialDaysLeft + " " + SafeEraseResources.PageStrings.DaysLeft;
+                RegisteredTB.Text = SafeEraseResources.Strings.TrialVersion + FunctionNano.Constants.RegistrationData.lbTrialDaysLeft + " " + SafeEraseResources.Strings.DaysLeft;
             }
             else
             {
                 if (FunctionNano.Constants.RegistrationData.pbCanContinue)
                 {
                     ShowInfoButton.Visibility = Visibility.Visible;
-                    RegisteredTB.Text = String.Format(SafeEraseResources.PageStrings.Registered, MainWindow.ProductName);
+                    RegisteredTB.Text = String.Format(SafeEraseResources.Strings.Registered, MainWindow.ProductName);
                 }
                 else
                 {
@@ -75,26 +74,26 @@ namespace QUALERIO
                     ThreeButtonMessageBox msgbox = new ThreeButtonMessageBox(new MessageChannel.QuestionParameter
                     {
                         Caption = SafeEraseResources.Strings.ExecutionAbortQuestionCaption,
-                        MessageText = SafeEraseResources.PageStrings.NoLicenseWarning,
-                        ButtonRightText = SafeEraseResources.PageStrings.NoRestart,
-                        ButtonRightResult = SafeEraseResources.PageStrings.NoRestart,
-                        ButtonMiddleText = SafeEraseResources.PageStrings.RestartNow,
-                        ButtonMiddleResult = SafeEraseResources.PageStrings.RestartNow,
+                        MessageText = SafeEraseResources.Strings.NoLicenseWarning,
+                        ButtonRightText = SafeEraseResources.Strings.NoRestart,
+                        ButtonRightResult = SafeEraseResources.Strings.NoRestart,
+                        ButtonMiddleText = SafeEraseResources.Strings.RestartNow,
+                        ButtonMiddleResult = SafeEraseResources.Strings.RestartNow,
                         ButtonLeftText = "",
                         ButtonLeftResult = "",
-                        MessageIcon = MessageChannel.EIcon.QuestionMark,
-                        DefaultDialogResult = SafeEraseResources.PageStrings.NoRestart
+                        MessageIcon = MessageChannel.EIcon.Question,
+                        DefaultDialogResult = SafeEraseResources.Strings.NoRestart
                     });
                     msgbox.ShowDialog();
                     switch (MessageChannel.PressedButtonResult)
                     {
-                        case string text when text == SafeEraseResources.PageStrings.RestartNow:
+                        case string text when text == SafeEraseResources.Strings.RestartNow:
                             // The new instance is started before Shutdown so the application
                             // relaunches itself from its own executable path.
                             Process.Start(Application.ResourceAssembly.Location);
                             Application.Current.Shutdown();
                             break;
-                        case string text when text == SafeEraseResources.PageStrings.NoRestart:
+                        case string text when text == SafeEraseResources.Strings.NoRestart:
                             MainWindow.main?.Close();
                             break;
                         // Any result other than RestartNow, including a closed dialog, is treated
@@ -164,7 +163,7 @@ namespace QUALERIO
             }
             if (success && updateAvailable)
             {
-                UpdatesAvailableTB.Text = PageStrings.UpdateAvailable;
+                UpdatesAvailableTB.Text = Strings.UpdateAvailable;
                 CheckForUpdatesButton.Visibility = Visibility.Visible;
                 CheckForUpdatesButton.Refresh();
                 UpdatesAvailableTB.Refresh();
@@ -172,7 +171,7 @@ namespace QUALERIO
             }
             if (success && !updateAvailable && !upgradeAvailable && !bothAvailable)
             {
-                UpdatesAvailableTB.SetCurrentValue(TextBlock.TextProperty, PageStrings.NoUpdateAvailable);
+                UpdatesAvailableTB.SetCurrentValue(TextBlock.TextProperty, Strings.NoUpdateAvailable);
                 CheckForUpdatesButton.Visibility = Visibility.Hidden;
                 CheckForUpdatesButton.Refresh();
                 UpdatesAvailableTB.Refresh();
@@ -180,8 +179,8 @@ namespace QUALERIO
             }
             if (success && !updateAvailable && upgradeAvailable)
             {
-                UpdatesAvailableTB.Text = PageStrings.NoUpdateAvailableButUpgrade;
-                CheckForUpdatesButton.Content = PageStrings.DoUpgrade;
+                UpdatesAvailableTB.Text = Strings.NoUpdateAvailableButUpgrade;
+                CheckForUpdatesButton.Content = Strings.DoUpgrade;
                 CheckForUpdatesButton.Visibility = Visibility.Visible;
                 CheckForUpdatesButton.Refresh();
                 UpdatesAvailableTB.Refresh();
@@ -189,8 +188,8 @@ namespace QUALERIO
             }
             if (success && bothAvailable)
             {
-                UpdatesAvailableTB.Text = PageStrings.UpdateAndUpgradeAvailable;
-                CheckForUpdatesButton.Content = PageStrings.ChooseUpdateOrUpgrade;
+                UpdatesAvailableTB.Text = Strings.UpdateAndUpgradeAvailable;
+                CheckForUpdatesButton.Content = Strings.ChooseUpdateOrUpgrade;
                 CheckForUpdatesButton.Visibility = Visibility.Visible;
                 CheckForUpdatesButton.Refresh();
                 UpdatesAvailableTB.Refresh();
@@ -206,7 +205,7 @@ namespace QUALERIO
             if (FunctionNano.Constants.RegistrationData.pbIsTrial)
             {
                 RegisterNowButton.Visibility = Visibility.Visible;
-                RegisteredTB.Text = SafeEraseResources.PageStrings.TrialVersion + FunctionNano.Constants.RegistrationData.lbTrialDaysLeft + " " + SafeEraseResources.PageStrings.DaysLeft;
+                RegisteredTB.Text = SafeEraseResources.Strings.TrialVersion + FunctionNano.Constants.RegistrationData.lbTrialDaysLeft + " " + SafeEraseResources.Strings.DaysLeft;
             }
             else
             {
@@ -218,31 +217,31 @@ namespace QUALERIO
                         ShowInfoButton.Visibility = Visibility.Visible;
                     }
                     RegisterNowButton.Visibility = Visibility.Hidden;
-                    RegisteredTB.Text = String.Format(SafeEraseResources.PageStrings.Registered, MainWindow.ProductName);
+                    RegisteredTB.Text = String.Format(SafeEraseResources.Strings.Registered, MainWindow.ProductName);
                 }
                 else
                 {
                     ThreeButtonMessageBox msgbox = new ThreeButtonMessageBox(new MessageChannel.QuestionParameter
                     {
                         Caption = SafeEraseResources.Strings.ExecutionAbortQuestionCaption,
-                        MessageText = SafeEraseResources.PageStrings.NoLicenseWarning,
-                        ButtonRightText = SafeEraseResources.PageStrings.NoRestart,
-                        ButtonRightResult = SafeEraseResources.PageStrings.NoRestart,
-                        ButtonMiddleText = SafeEraseResources.PageStrings.RestartNow,
-                        ButtonMiddleResult = SafeEraseResources.PageStrings.RestartNow,
+                        MessageText = SafeEraseResources.Strings.NoLicenseWarning,
+                        ButtonRightText = SafeEraseResources.Strings.NoRestart,
+                        ButtonRightResult = SafeEraseResources.Strings.NoRestart,
+                        ButtonMiddleText = SafeEraseResources.Strings.RestartNow,
+                        ButtonMiddleResult = SafeEraseResources.Strings.RestartNow,
                         ButtonLeftText = "",
                         ButtonLeftResult = "",
-                        MessageIcon = MessageChannel.EIcon.QuestionMark,
-                        DefaultDialogResult = SafeEraseResources.PageStrings.NoRestart
+                        MessageIcon = MessageChannel.EIcon.Question,
+                        DefaultDialogResult = SafeEraseResources.Strings.NoRestart
                     });
                     msgbox.ShowDialog();
                     switch (MessageChannel.PressedButtonResult)
                     {
-                        case string text when text == SafeEraseResources.PageStrings.RestartNow:
+                        case string text when text == SafeEraseResources.Strings.RestartNow:
                             Process.Start(Application.ResourceAssembly.Location);
                             Application.Current.Shutdown();
                             break;
-                        case string text when text == SafeEraseResources.PageStrings.NoRestart:
+                        case string text when text == SafeEraseResources.Strings.NoRestart:
                             MainWindow.main?.Close();
                             break;
                         default:
@@ -269,7 +268,7 @@ namespace QUALERIO
                 {
                     throw new System.IO.FileNotFoundException(codeBase);
                 }
-                var path = System.IO.Path.Combine(codeBase, SafeEraseResources.Resources.OOSEAExecutableName);
+                var path = System.IO.Path.Combine(codeBase, SafeEraseResources.Config.Globals.OOSEAExecutableName);
                 var args = "/ABOUT " + MainWindow.ProductName;
                 var oosea = new Process
                 {

@@ -56,16 +56,14 @@ public partial class PEStartPage : Page
         try
         {
             // Enum.Parse throws on a null or unknown setting name, and the catch falls back to the
-            // automatic method.
+            // standard method.
             eraseMethod = (NativeMethods.ESafeEraseMethode) Enum.Parse(
                 typeof(NativeMethods.ESafeEraseMethode), SettingClass.MethodForPE);
         }
         catch
         {
             eraseMethod =
-                NativeMethods
-                    .ESafeEraseMethode
-                    .AUTOMATIC_AUTO; // For invalid settings, "Automatic (auto)" is our preset setting.
+                SettingClass.StdMethod; // For invalid settings, the standard method is our preset setting.
         }
 
         MethodName.Text = new Constants.TMethod(eraseMethod).Name;
@@ -91,21 +89,22 @@ public partial class PEStartPage : Page
         //calculate estimated remaining time
         List<string> harddiskRootPaths = new();
         // Only fixed drives with a known bus and a nonempty mnemonic name are kept as timing
-        // targets; CD-ROM and removable disks are excluded.
+        // targets; disks of unknown type (such as CD-ROM drives) and removable (floppy) disks
+        // are excluded.
         foreach (var drive in PartitionModel.GetPartitionCollection(searchForFreeSpace: false,
                      filterUnpartitionedArea: !SettingClass.ShowUnpartitionedAreas))
         {
-            if ((drive.ObjectType == XmlFileSystemObjectType.Drive) &&
-                (drive.BusType != XmlBusType.Unknown) &&
-                (drive.DiskType is not XmlDiskType.CDRom and not XmlDiskType.RemovableDisk) &&
+            if ((drive.ObjectType == XmlFileSystemObjectType.Disk) &&
+                (drive.BusType != XmlBusType.ebtUnknown) &&
+                (drive.DiskType is not XmlDiskType.Unknown and not XmlDiskType.FLOPPY) &&
                 (drive.ObjectMnemonicName != string.Empty))
                 harddiskRootPaths.Add(drive.ObjectMnemonicName);
         }
 
         //Measure data amount
         foreach (var dataObject in TasksToExecute.MarkedForExecution[0].PredefinedAndUserTargetObjects)
-            if ((dataObject.BusType != XmlBusType.Unknown) &&
-                (dataObject.DiskType is not XmlDiskType.CDRom and not XmlDiskType.RemovableDisk))
+            if ((dataObject.BusType != XmlBusType.ebtUnknown) &&
+                (dataObject.DiskType is not XmlDiskType.Unknown and not XmlDiskType.FLOPPY))
                 dataVolume += (decimal)dataObject.Size;
 
         // The total adds to the field rather than replacing it, so each run of the worker adds to
@@ -115,14 +114,14 @@ public partial class PEStartPage : Page
             Dispatcher.BeginInvoke(DispatcherPriority.Render, new Action(delegate
             {
                 ToDeleteTB.Text = Strings.TotalEraseTaskName + " (" +
-                                  Math.Ceiling(Helper.ConvertSize((double)dataVolume, "GB"))
+                                  Math.Ceiling(FunctionNano.Helper.ConvertSize((double)dataVolume, "GB"))
                                   + " GB)";
             }));
         else
             Dispatcher.BeginInvoke(DispatcherPriority.Render, new Action(delegate
             {
                 ToDeleteTB.Text = TasksToExecute.MarkedForExecution[0].Name + " (" +
-                                  Math.Ceiling(Helper.ConvertSize((double)dataVolume, "GB"))
+                                  Math.Ceiling(FunctionNano.Helper.ConvertSize((double)dataVolume, "GB"))
                                   + " GB)";
             }));
 
@@ -158,7 +157,7 @@ public partial class PEStartPage : Page
 
             // The time is gigabytes times passes times milliseconds per gigabyte; for example, 50
             // GB with 3 passes at 8,000 ms gives 1,200,000 ms, which is 20 minutes.
-            var estimatedTimeObject = TimeSpan.FromMilliseconds(Helper.ConvertSize(ToDeleteAmountInByte, "GB") *
+            var estimatedTimeObject = TimeSpan.FromMilliseconds(FunctionNano.Helper.ConvertSize(ToDeleteAmountInByte, "GB") *
                                                                 Cycles * millisecondsForGigabyteDeletion);
 
             string readableTime;

@@ -10,6 +10,7 @@ using GlobalButtons;
 using OOSoftware.Shared.Lib.UI.Support;
 using SafeEraseResources.Config;
 using static FunctionNano.MessageChannel;
+using Globals = SafeEraseResources.Config.Globals;
 using Strings = SafeEraseResources.Strings;
 
 namespace QUALERIO.Services;
@@ -31,7 +32,7 @@ internal static class ProgramInitAndShutdown
         var os = FileVersionInfo.GetVersionInfo(Path.Combine(Environment.SystemDirectory, "ntdll.dll"));
         ServiceInterface.WriteToLog("start CheckRegistration");
 
-        if (!Helper.IsStartedAsAdministrator)
+        if (!FunctionNano.Helper.IsStartedAsAdministrator)
         {
             ServiceInterface.WriteToLog("User is not Administrator");
             Constants.RegistrationData = ManagedMethods.CheckForRegistration(true, false, Globals.ProductName);
@@ -79,12 +80,12 @@ internal static class ProgramInitAndShutdown
                     catch (Exception ex)
                     {
                         ServiceInterface.WriteToLog("User try to start with UAC and no Administration rights.");
-                        Helper.LogException(ex);
+                        FunctionNano.Helper.LogException(ex);
                     }
                 }
                 catch (Exception ex)
                 {
-                    Helper.LogException(ex);
+                    FunctionNano.Helper.LogException(ex);
                     return false;
                 }
 
@@ -126,7 +127,7 @@ internal static class ProgramInitAndShutdown
     internal static bool InitActionsFromCommandLine(bool wipeRecycler, bool readCommandFromSharedMemory,
         string startedFromThisFile, bool fileShredder)
     {
-        QuestionEvent += MessageChannel_QuestionEvent;
+        MessageChannel.QuestionEvent += MessageChannel_QuestionEvent;
         var tasks = new List<BaseTask>();
         if (!string.IsNullOrEmpty(startedFromThisFile))
         {
@@ -140,9 +141,9 @@ internal static class ProgramInitAndShutdown
             // Non-admins and trial users may not run disk erase or free-space wiping passed
             // through shared memory. In that case nothing is queued and the handler stays
             // attached.
-            if (!Helper.UserIsAdministrator || Constants.RegistrationData.pbIsTrial)
+            if (!FunctionNano.Helper.UserIsAdministrator || Constants.RegistrationData.pbIsTrial)
             {
-                ServiceInterface.WriteToLog("UserIsAdministrator is " + Helper.UserIsAdministrator + " and pbIsTrial is " +
+                ServiceInterface.WriteToLog("UserIsAdministrator is " + FunctionNano.Helper.UserIsAdministrator + " and pbIsTrial is " +
                                             Constants.RegistrationData.pbIsTrial);
                 if (baseTask is DiskEraseTask || baseTask is FreeSpaceWipingTask)
                 {
@@ -161,7 +162,7 @@ internal static class ProgramInitAndShutdown
             GetShredderFiles();
 
         var result = TasksToExecute.Add(tasks.ToArray());
-        QuestionEvent -= MessageChannel_QuestionEvent;
+        MessageChannel.QuestionEvent -= MessageChannel_QuestionEvent;
         return result;
     }
 
@@ -185,7 +186,7 @@ internal static class ProgramInitAndShutdown
 
                 if (File.Exists(item))
                 {
-                    newEntry.ObjectType = XmlFileSystemObjectType.xmlFile;
+                    newEntry.ObjectType = XmlFileSystemObjectType.File;
                     newEntry.Size = fInfo.Length;
                     newEntry.ObjectPath = item;
                     DeleteFilesFolders.Instance.AddUserSelectedFileSystemObject(newEntry);
@@ -193,8 +194,8 @@ internal static class ProgramInitAndShutdown
 
                 if (Directory.Exists(item))
                 {
-                    newEntry.Size = Helper.GetDirectorySize(item, false);
-                    newEntry.ObjectType = XmlFileSystemObjectType.xmlFolder;
+                    newEntry.Size = FunctionNano.Helper.GetDirectorySize(item, false);
+                    newEntry.ObjectType = XmlFileSystemObjectType.Folder;
                     newEntry.ObjectPath = item;
                     DeleteFilesFolders.Instance.AddUserSelectedFileSystemObject(newEntry);
                 }

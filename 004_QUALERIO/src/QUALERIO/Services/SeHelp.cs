@@ -21,12 +21,12 @@ public static class SeHelp
                                           + '_' + helpIdStr
                                           + (Constants.RegistrationData.pbIsTrial ? "_TRIAL" : "");
         // blueCon
-        if (Helper.AmIBlueCon())
+        if (FunctionNano.Helper.AmIBlueCon())
         {
             // On this environment the link goes to a browser at a fixed path, not to the shell.
             Process.Start("x:\\Program Files\\Mozilla Firefox\\firefox.exe", myLink);
         }
-        else if (Helper.AmIPE())
+        else if (FunctionNano.Helper.AmIPE())
         {
             // In PE mode no browser is started; an info dialog is shown in its place.
             var errorForm = new ErrorForm(Strings.HelpInfo);

@@ -47,10 +47,10 @@ namespace SafeEraseGUI.UI.Dialogs
 
         private void Init_About()
         {
-            Version.Text = Config.Product.VersionString;
-            Copyright.Text = Copyright.Text.Replace("#COPYRIGHT#", Config.Product.Copyright);
+            Version.Text = Config.ProductInfo.VersionString;
+            Copyright.Text = Copyright.Text.Replace("#COPYRIGHT#", Config.ProductInfo.Copyright);
 
-            if (Helper.AmIBlueCon())
+            if (FunctionNano.Helper.AmIBlueCon())
             {
                 VisitUs.Visibility = Visibility.Hidden;
             }
@@ -126,7 +126,7 @@ namespace SafeEraseGUI.UI.Dialogs
                 else if (Constants.RegistrationData.pbCanContinue)
                 {
                     ShowInfoButton.Visibility = Visibility.Visible;
-                    About_LicenseType.Text = string.Format(Strings.Registered, Config.Globals.ProductName);
+                    About_LicenseType.Text = string.Format(Strings.Registered, SafeEraseResources.Config.Globals.ProductName);
                 }
                 else
                 {
@@ -139,7 +139,7 @@ namespace SafeEraseGUI.UI.Dialogs
 
             // BlueCon and PE runs never check for updates; both update controls are hidden
             // instead.
-            if (!Helper.AmIBlueCon() && !Helper.AmIPE())
+            if (!FunctionNano.Helper.AmIBlueCon() && !FunctionNano.Helper.AmIPE())
             {
                 var worker = new BackgroundWorker() { WorkerReportsProgress = true };
                 worker.DoWork += StartOOLUThread;
@@ -231,13 +231,13 @@ namespace SafeEraseGUI.UI.Dialogs
             {
                 // In the BlueCon case the info button stays hidden, while the register button is
                 // still hidden for any registered licence.
-                if (!Helper.AmIBlueCon())
+                if (!FunctionNano.Helper.AmIBlueCon())
                 {
                     ShowInfoButton.Visibility = Visibility.Visible;
                 }
                     
                 RegisterNowButton.Visibility = Visibility.Hidden;
-                About_LicenseType.Text = string.Format(Strings.Registered, Config.Globals.ProductName);
+                About_LicenseType.Text = string.Format(Strings.Registered, SafeEraseResources.Config.Globals.ProductName);
             }
             else
             {
@@ -257,8 +257,8 @@ namespace SafeEraseGUI.UI.Dialogs
             ServiceInterface.WriteToLog("showabout");
             try
             {
-                var path = Path.Combine(AppContext.BaseDirectory, Config.Globals.OOSEAExecutableName);
-                var argument = "/ABOUT " + Config.Globals.ProductName;
+                var path = Path.Combine(AppContext.BaseDirectory, SafeEraseResources.Config.Globals.OOSEAExecutableName);
+                var argument = "/ABOUT " + SafeEraseResources.Config.Globals.ProductName;
 
                 var securedFileProccess = new System.Diagnostics.Process
                 {
@@ -290,7 +290,7 @@ namespace SafeEraseGUI.UI.Dialogs
             catch (Exception ex)
             {
                 ServiceInterface.WriteToLog("User try to start with UAC and no Administration rights.");
-                Helper.LogException(ex);
+                FunctionNano.Helper.LogException(ex);
             }
         }
 

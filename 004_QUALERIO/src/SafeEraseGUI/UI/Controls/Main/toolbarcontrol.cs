@@ -1,10 +1,7 @@
 using FunctionNano;
-using FunctionNano.Dialogs;
 
-using MelsaRa.Shared.Lib.UI.Support;
+using OOSoftware.Shared.Lib.UI.Support;
 
-using SafeEraseGUI.UI.Dialog.Base;
-using SafeEraseGUI.UI.Windows;
 
 using SafeEraseResources;
 

@@ -2,7 +2,7 @@ using FunctionNano;
 
 using System;
 
-using static MelsaRa.Shared.Lib.ArrayHelper;
+using static OOSoftware.Shared.Lib.ArrayHelper;
 
 namespace SafeEraseGUI.UI.Controls.Support;
 public static class StringHelper
