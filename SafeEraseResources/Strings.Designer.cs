@@ -84,6 +84,12 @@ namespace SafeEraseResources {
             }
         }
         
+        public static string AnalyseOnly {
+            get {
+                return ResourceManager.GetString("AnalyseOnly", resourceCulture);
+            }
+        }
+        
         public static string AnalyseOnlyWarning {
             get {
                 return ResourceManager.GetString("AnalyseOnlyWarning", resourceCulture);
@@ -183,6 +189,18 @@ namespace SafeEraseResources {
         public static string CanSecurelyDeleted {
             get {
                 return ResourceManager.GetString("CanSecurelyDeleted", resourceCulture);
+            }
+        }
+        
+        public static string ChooseMethod_Explanation {
+            get {
+                return ResourceManager.GetString("ChooseMethod_Explanation", resourceCulture);
+            }
+        }
+        
+        public static string ChooseMethod_Title {
+            get {
+                return ResourceManager.GetString("ChooseMethod_Title", resourceCulture);
             }
         }
         
@@ -417,6 +435,12 @@ namespace SafeEraseResources {
         public static string DeleteRecyclerTaskNameForAnalyser {
             get {
                 return ResourceManager.GetString("DeleteRecyclerTaskNameForAnalyser", resourceCulture);
+            }
+        }
+        
+        public static string DeleteReportsQuestion {
+            get {
+                return ResourceManager.GetString("DeleteReportsQuestion", resourceCulture);
             }
         }
         
@@ -663,6 +687,12 @@ namespace SafeEraseResources {
         public static string EnumeratingMFTRecords {
             get {
                 return ResourceManager.GetString("EnumeratingMFTRecords", resourceCulture);
+            }
+        }
+        
+        public static string EraseSelected {
+            get {
+                return ResourceManager.GetString("EraseSelected", resourceCulture);
             }
         }
         
@@ -1098,6 +1128,12 @@ namespace SafeEraseResources {
             }
         }
         
+        public static string Open {
+            get {
+                return ResourceManager.GetString("Open", resourceCulture);
+            }
+        }
+        
         public static string OverwriteWithZeros {
             get {
                 return ResourceManager.GetString("OverwriteWithZeros", resourceCulture);
@@ -1176,6 +1212,18 @@ namespace SafeEraseResources {
             }
         }
         
+        public static string Reports_Explanation {
+            get {
+                return ResourceManager.GetString("Reports_Explanation", resourceCulture);
+            }
+        }
+        
+        public static string Reports_Title {
+            get {
+                return ResourceManager.GetString("Reports_Title", resourceCulture);
+            }
+        }
+        
         public static string ReportWasAutomaticallySaved {
             get {
                 return ResourceManager.GetString("ReportWasAutomaticallySaved", resourceCulture);
@@ -1227,6 +1275,12 @@ namespace SafeEraseResources {
         public static string RunningTasks {
             get {
                 return ResourceManager.GetString("RunningTasks", resourceCulture);
+            }
+        }
+        
+        public static string Scan_Explanation {
+            get {
+                return ResourceManager.GetString("Scan_Explanation", resourceCulture);
             }
         }
         
@@ -1335,6 +1389,12 @@ namespace SafeEraseResources {
         public static string SkipFreeSpaceWiping {
             get {
                 return ResourceManager.GetString("SkipFreeSpaceWiping", resourceCulture);
+            }
+        }
+        
+        public static string SolidEraseHint {
+            get {
+                return ResourceManager.GetString("SolidEraseHint", resourceCulture);
             }
         }
         

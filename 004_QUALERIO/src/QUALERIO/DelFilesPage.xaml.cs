@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -240,6 +241,34 @@ namespace QUALERIO
             if (backgroundWorker != null)
             {
                 backgroundWorker.CancelAsync();
+            }
+        }
+
+        /// <summary>
+        /// Adds the dropped paths, or the ones chosen in the file or folder dialog, to the list.
+        /// </summary>
+        private void backgroundWorker_DoWork(object sender, DoWorkEventArgs e)
+        {
+            IEnumerable<string> paths = e.Argument switch
+            {
+                string[] dropped => dropped,
+                OpenFileDialog fileDialog => fileDialog.FileNames,
+                CommonOpenFileDialog folderDialog => folderDialog.FileNames,
+                _ => []
+            };
+
+            foreach (var path in paths)
+            {
+                if (backgroundWorker.CancellationPending)
+                {
+                    e.Cancel = true;
+                    return;
+                }
+
+                if (Directory.Exists(path))
+                    model!.AddFolderToList(path);
+                else
+                    model!.AddFileToList(path);
             }
         }
 

@@ -38,6 +38,7 @@ namespace QUALERIO
 
 
         public static MainWindow? main;
+        public static string ProductName => Globals.ProductName;
         private ResDictSwitch? ResDictSwitch;
 
         #region +++Datafields+++

@@ -29,6 +29,8 @@ namespace QUALERIO
             ready?.Invoke();
         }
 
+        public static void SetTitleTB(string text) => SafeEraseGUI.UI.Controls.Main.ToolbarControl.SetTitle(text);
+
         public static void LoadWindowButtonsAndTitle(Window window, bool isMinimizedVisible)
         {
             try
