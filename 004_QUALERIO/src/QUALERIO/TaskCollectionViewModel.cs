@@ -47,8 +47,9 @@ namespace QUALERIO {
 
 		public void CreateCollections() {
 			// Starts from an empty collection on every call, so entries from an earlier call are
-			// not carried over.
+			// not carried over; the bound list is told about the new collection.
 			Tasks = new ObservableCollection<Task>();
+			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Tasks)));
 			var l = TasksToExecute.MarkedForExecution;
 
 			foreach (var task in l) {
