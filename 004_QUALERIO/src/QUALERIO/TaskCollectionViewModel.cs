@@ -47,8 +47,9 @@ namespace QUALERIO {
 
 		public void CreateCollections() {
 			// Starts from an empty collection on every call, so entries from an earlier call are
-			// not carried over.
+			// not carried over; the bound list is told about the new collection.
 			Tasks = new ObservableCollection<Task>();
+			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Tasks)));
 			var l = TasksToExecute.MarkedForExecution;
 
 			foreach (var task in l) {
@@ -73,9 +74,9 @@ namespace QUALERIO {
 					Task target = new(task.Name, []);
 					foreach (var obj in task.PredefinedAndUserTargetObjects) {
 						// Deliver list of objects to target
-						if (obj.ObjectType == XmlFileSystemObjectType.Drive) {
+						if (obj.ObjectType == XmlFileSystemObjectType.Disk) {
 							target.AddData(new Item() { Path = obj.DiskName });
-						} else if (obj.ObjectType == XmlFileSystemObjectType.PartitionFolder) {
+						} else if (obj.ObjectType == XmlFileSystemObjectType.Region) {
 							target.AddData(new Item() { Path = obj.DiskName + ": " + obj.ObjectName });
 						}
 					}
@@ -90,9 +91,9 @@ namespace QUALERIO {
 					Task target = new(task.Name, []);
 					foreach (var obj in task.PredefinedAndUserTargetObjects) {
 						// Deliver list of objects to target
-						if (obj.ObjectType == XmlFileSystemObjectType.Drive) {
+						if (obj.ObjectType == XmlFileSystemObjectType.Disk) {
 							target.AddData(new Item() { Path = obj.DiskName});
-						} else if (obj.ObjectType == XmlFileSystemObjectType.PartitionFolder) {
+						} else if (obj.ObjectType == XmlFileSystemObjectType.Region) {
 							target.AddData(new Item() { Path = obj.DiskName + ": " + obj.ObjectName });
 						}
 					}
