@@ -14,29 +14,9 @@ namespace SafeErase.Tests
     /// </summary>
     public class FileEraseTests
     {
-        private static readonly XmlFileSystemObjectType[] EngineTypes = { XmlFileSystemObjectType.Folder, XmlFileSystemObjectType.File, XmlFileSystemObjectType.RegistryKey };
-
-        /// <summary>
-        /// Runs the task as Controller.ProcessTask does for files and folders.
-        /// </summary>
-        internal static XmlReport RunFileTask(BaseTask task, bool analyzeOnly, List<ExecutionEventArgs> progress)
+        private static XmlReport RunFileTask(BaseTask task, bool analyzeOnly, List<ExecutionEventArgs> progress)
         {
-            XmlReport report = TestEnvironment.NewReport(task);
-            string list = XmlFileSystemObject.CreateListForSafeEraseEngine(task.ResolveTargetObjects(), EngineTypes);
-            EventHandler<InsertItemsIntoReportEventArgs> insert = (sender, e) => report.InsertNewReportTaskObject(e.ObjectName, e.Size, e.DateTime, e.Result, e.IsSubTask, e.DiskId);
-            EventHandler<ExecutionEventArgs> changed = (sender, e) => progress.Add(e);
-            FileFoldersWiping.InsertItemsIntoReport += insert;
-            FileFoldersWiping.FileFoldersWipingChangedState += changed;
-            try
-            {
-                FileFoldersWiping.StartProcessing(NativeMethods.ESafeEraseMethode.FastMethod, analyzeOnly, list, task);
-            }
-            finally
-            {
-                FileFoldersWiping.InsertItemsIntoReport -= insert;
-                FileFoldersWiping.FileFoldersWipingChangedState -= changed;
-            }
-            return report;
+            return Traces.Run(new[] { task }, analyzeOnly, (sender, e) => progress.Add(e));
         }
 
         private static string[] SelectTwoFilesAndAFolder(string root, out string folder)
@@ -126,7 +106,7 @@ namespace SafeErase.Tests
             string[] files = SelectTwoFilesAndAFolder(root, out _);
             File.Delete(files[0]);
 
-            string list = XmlFileSystemObject.CreateListForSafeEraseEngine(DeleteFilesFoldersTask.Instance.ResolveTargetObjects(), EngineTypes);
+            string list = XmlFileSystemObject.CreateListForSafeEraseEngine(DeleteFilesFoldersTask.Instance.ResolveTargetObjects(), Traces.EngineTypes);
 
             Assert.DoesNotContain(files[0], list);
             Assert.Contains(files[1], list);
@@ -148,15 +128,15 @@ namespace SafeErase.Tests
             XmlReport report = TestEnvironment.NewReport(task);
             EventHandler<InsertItemsIntoReportEventArgs> insert = (sender, e) => report.InsertNewReportTaskObject(e.ObjectName, e.Size, e.DateTime, e.Result, e.IsSubTask, e.DiskId);
             SecureMove.InsertItemsIntoReport += insert;
-            SecureMove.SecureMoveChangedState += IgnoreProgress;
+            SecureMove.SecureMoveChangedState += Traces.IgnoreProgress;
             try
             {
-                SecureMove.StartProcessing(NativeMethods.ESafeEraseMethode.Zeroes, XmlFileSystemObject.CreateListForSafeEraseEngine(task.ResolveTargetObjects(), EngineTypes), task.TargetForFileMove);
+                SecureMove.StartProcessing(NativeMethods.ESafeEraseMethode.Zeroes, XmlFileSystemObject.CreateListForSafeEraseEngine(task.ResolveTargetObjects(), Traces.EngineTypes), task.TargetForFileMove);
             }
             finally
             {
                 SecureMove.InsertItemsIntoReport -= insert;
-                SecureMove.SecureMoveChangedState -= IgnoreProgress;
+                SecureMove.SecureMoveChangedState -= Traces.IgnoreProgress;
             }
 
             Assert.False(File.Exists(a));
@@ -164,10 +144,6 @@ namespace SafeErase.Tests
             Assert.True(File.Exists(Path.Combine(target, "a.txt")));
             Assert.Equal(content, File.ReadAllBytes(Path.Combine(target, "b.txt")));
             Assert.Contains(ReportedObjects(report), o => o.AdditionalMessage == Strings.SecureMoved);
-        }
-
-        private static void IgnoreProgress(object sender, ExecutionEventArgs e)
-        {
         }
     }
 }

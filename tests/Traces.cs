@@ -16,7 +16,7 @@ namespace SafeErase.Tests
     {
         public const string SecretUrl = "https://secret.example/page";
 
-        private static readonly XmlFileSystemObjectType[] EngineTypes = { XmlFileSystemObjectType.Folder, XmlFileSystemObjectType.File, XmlFileSystemObjectType.RegistryKey };
+        internal static readonly XmlFileSystemObjectType[] EngineTypes = { XmlFileSystemObjectType.Folder, XmlFileSystemObjectType.File, XmlFileSystemObjectType.RegistryKey };
 
         public static string LocalAppData => Path.Combine(TestEnvironment.Home, ".local", "share");
 
@@ -93,8 +93,9 @@ namespace SafeErase.Tests
         /// Runs the tasks as Controller.ProcessTask does: the databases, then the engine list,
         /// then the recycle bin; each engine's events are joined for its own call.
         /// </summary>
-        public static XmlReport Run(IEnumerable<BaseTask> tasks)
+        public static XmlReport Run(IEnumerable<BaseTask> tasks, bool analyzeOnly = false, EventHandler<ExecutionEventArgs> progress = null)
         {
+            progress ??= IgnoreProgress;
             var report = new XmlReport { XmlReportTask = new XmlReportTask[0], Status = XmlReportStatus.Success };
             EventHandler<InsertItemsIntoReportEventArgs> insert = (sender, e) => report.InsertNewReportTaskObject(e.ObjectName, e.Size, e.DateTime, e.Result, e.IsSubTask, e.DiskId);
             const NativeMethods.ESafeEraseMethode method = NativeMethods.ESafeEraseMethode.FastMethod;
@@ -104,26 +105,26 @@ namespace SafeErase.Tests
                 string list = XmlFileSystemObject.CreateListForSafeEraseEngine(task.ResolveTargetObjects(), EngineTypes);
                 if (task.SqLiteModifikationObjects.Count > 0)
                 {
-                    SqLiteDBDelete.ChangedState += IgnoreProgress;
+                    SqLiteDBDelete.ChangedState += progress;
                     SqLiteDBDelete.InsertItemsIntoReport += insert;
-                    SqLiteDBDelete.DoProcessing(false, task);
-                    SqLiteDBDelete.ChangedState -= IgnoreProgress;
+                    SqLiteDBDelete.DoProcessing(analyzeOnly, task);
+                    SqLiteDBDelete.ChangedState -= progress;
                     SqLiteDBDelete.InsertItemsIntoReport -= insert;
                 }
                 if (!string.IsNullOrEmpty(list))
                 {
-                    FileFoldersWiping.FileFoldersWipingChangedState += IgnoreProgress;
+                    FileFoldersWiping.FileFoldersWipingChangedState += progress;
                     FileFoldersWiping.InsertItemsIntoReport += insert;
-                    FileFoldersWiping.StartProcessing(method, false, list, task);
-                    FileFoldersWiping.FileFoldersWipingChangedState -= IgnoreProgress;
+                    FileFoldersWiping.StartProcessing(method, analyzeOnly, list, task);
+                    FileFoldersWiping.FileFoldersWipingChangedState -= progress;
                     FileFoldersWiping.InsertItemsIntoReport -= insert;
                 }
                 if (task is DeleteRecyclerTask)
                 {
-                    DeleteTrash.DeleteTrashChangedState += IgnoreProgress;
+                    DeleteTrash.DeleteTrashChangedState += progress;
                     DeleteTrash.InsertItemsIntoReport += insert;
-                    DeleteTrash.StartProcessing(method, false);
-                    DeleteTrash.DeleteTrashChangedState -= IgnoreProgress;
+                    DeleteTrash.StartProcessing(method, analyzeOnly);
+                    DeleteTrash.DeleteTrashChangedState -= progress;
                     DeleteTrash.InsertItemsIntoReport -= insert;
                 }
             }
@@ -135,7 +136,7 @@ namespace SafeErase.Tests
             return report.XmlReportTask.SelectMany(task => task.XmlReportDeletedObject ?? new XmlReportDeletedObject[0]).Any(o => o.ObjectName == path && o.AdditionalMessage == result);
         }
 
-        private static void IgnoreProgress(object sender, ExecutionEventArgs e)
+        internal static void IgnoreProgress(object sender, ExecutionEventArgs e)
         {
         }
     }
