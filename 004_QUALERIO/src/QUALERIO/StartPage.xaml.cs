@@ -16,7 +16,7 @@ namespace QUALERIO
         private static bool _clearHistory;
 
         /// <summary>
-        /// The command line asks for an analysis only on the first start page.
+        /// The command line's analysis or queued tasks are taken up only on the first start page.
         /// </summary>
         private static bool _commandLineHandled;
 
@@ -54,6 +54,11 @@ namespace QUALERIO
                 if (CommandLineArgs.DoAnalyseOnStart)
                 {
                     NavigationService.Navigate(new ScanPage());
+                }
+                else if (FunctionNano.TasksToExecute.Count > 0)
+                {
+                    // As the silent start does with what the command line queued.
+                    NavigationService.Navigate(new MethodChooserPage());
                 }
             }
         }

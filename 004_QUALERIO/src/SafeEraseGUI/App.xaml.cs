@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using System.Windows;
 
 using FunctionNano;
@@ -52,6 +53,12 @@ public partial class App : Application
             splash.Close();
             Shutdown();
             return;
+        }
+
+        // The command line and the main window take the task instances that the workers create.
+        while (AppLogic.creatingInstances)
+        {
+            Thread.Sleep(100);
         }
 
         // The main window reads the queued tasks when it is built, so they are queued first.
