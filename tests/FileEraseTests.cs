@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using FunctionNano;
@@ -10,13 +10,13 @@ using Xunit;
 namespace SafeErase.Tests
 {
     /// <summary>
-    /// Erasing files and folders, entered where the Controller hands a task to its engine.
+    /// Erasing and moving files and folders, run through the Controller.
     /// </summary>
     public class FileEraseTests
     {
-        private static XmlReport RunFileTask(BaseTask task, bool analyzeOnly, List<ExecutionEventArgs> progress)
+        private static XmlReport RunFileTask(BaseTask task, bool analyzeOnly, ConcurrentQueue<Controller.EngineProgressEventArgs.EngineProgress> progress = null)
         {
-            return Traces.Run(new[] { task }, analyzeOnly, (sender, e) => progress.Add(e));
+            return Traces.RunThroughController(new[] { task }, analyzeOnly, progress);
         }
 
         private static string[] SelectTwoFilesAndAFolder(string root, out string folder)
@@ -42,7 +42,7 @@ namespace SafeErase.Tests
         {
             string root = TestEnvironment.NewFolder();
             string[] files = SelectTwoFilesAndAFolder(root, out string folder);
-            var progress = new List<ExecutionEventArgs>();
+            var progress = new ConcurrentQueue<Controller.EngineProgressEventArgs.EngineProgress>();
 
             XmlReport report = RunFileTask(DeleteFilesFoldersTask.Instance, false, progress);
 
@@ -51,8 +51,7 @@ namespace SafeErase.Tests
             XmlReportDeletedObject[] reported = ReportedObjects(report);
             foreach (string file in files)
                 Assert.Contains(reported, o => o.ObjectName == file && o.AdditionalMessage == Strings.SecurelyDeleted);
-            Assert.Contains(progress, e => e.Status == Strings.DeletingObjects);
-            Assert.Contains(progress, e => e.ProgressInPercent == 100 && e.Result);
+            Assert.Contains(progress, e => e.CurrentStatus == Strings.DeletingObjects && e.ProgressInPercent == 100 && e.Result);
         }
 
         [Fact]
@@ -62,7 +61,7 @@ namespace SafeErase.Tests
             string[] files = SelectTwoFilesAndAFolder(root, out _);
             byte[] before = File.ReadAllBytes(files[1]);
 
-            XmlReport report = RunFileTask(DeleteFilesFoldersTask.Instance, true, new List<ExecutionEventArgs>());
+            XmlReport report = RunFileTask(DeleteFilesFoldersTask.Instance, true);
 
             Assert.Equal(before, File.ReadAllBytes(files[1]));
             Assert.All(files, file => Assert.Contains(ReportedObjects(report), o => o.ObjectName == file && o.AdditionalMessage == Strings.CanSecurelyDeleted));
@@ -73,13 +72,22 @@ namespace SafeErase.Tests
         {
             string root = TestEnvironment.NewFolder();
             string[] files = SelectTwoFilesAndAFolder(root, out _);
-            MessageChannel.StopProcessingRequested = true;
-            MessageChannel.ImmediateStopRequested = true;
-
-            RunFileTask(DeleteFilesFoldersTask.Instance, false, new List<ExecutionEventArgs>());
+            // The user's Abort, at the engine's first report, before it touches a file.
+            EventHandler<ExecutionEventArgs> abort = (sender, e) => Controller.CancelOperation(true);
+            FileFoldersWiping.FileFoldersWipingChangedState += abort;
+            XmlReport report;
+            try
+            {
+                report = RunFileTask(DeleteFilesFoldersTask.Instance, false);
+            }
+            finally
+            {
+                FileFoldersWiping.FileFoldersWipingChangedState -= abort;
+            }
 
             TestEnvironment.ResetRun();
             Assert.All(files, file => Assert.True(File.Exists(file)));
+            Assert.Equal(XmlReportStatus.Aborted, report.Status);
         }
 
         [Fact]
@@ -87,7 +95,7 @@ namespace SafeErase.Tests
         {
             string root = TestEnvironment.NewFolder();
             string[] files = SelectTwoFilesAndAFolder(root, out _);
-            var progress = new List<ExecutionEventArgs>();
+            var progress = new ConcurrentQueue<Controller.EngineProgressEventArgs.EngineProgress>();
             XmlReport report;
 
             using (new FileStream(files[0], FileMode.Open, FileAccess.ReadWrite, FileShare.None))
@@ -96,7 +104,7 @@ namespace SafeErase.Tests
             Assert.True(File.Exists(files[0]));
             Assert.False(File.Exists(files[1]));
             Assert.Contains(ReportedObjects(report), o => o.ObjectName == files[0] && o.AdditionalMessage == ManagedMethods.GetWin32ErrMsg(32));
-            Assert.Contains(progress, e => !e.Result && e.ErrMsg == ManagedMethods.GetWin32ErrMsg(32));
+            Assert.Contains(progress, e => !e.Result && e.DataGridLogMessage == files[0] + " " + ManagedMethods.GetWin32ErrMsg(32));
         }
 
         [Fact]
@@ -125,19 +133,8 @@ namespace SafeErase.Tests
             task.UserSelectedFileSystemObjects.Clear();
             task.AddObjectNamesToSelectedObjects(new[] { a, b });
             task.TargetForFileMove = target;
-            XmlReport report = TestEnvironment.NewReport(task);
-            EventHandler<InsertItemsIntoReportEventArgs> insert = (sender, e) => report.InsertNewReportTaskObject(e.ObjectName, e.Size, e.DateTime, e.Result, e.IsSubTask, e.DiskId);
-            SecureMove.InsertItemsIntoReport += insert;
-            SecureMove.SecureMoveChangedState += Traces.IgnoreProgress;
-            try
-            {
-                SecureMove.StartProcessing(NativeMethods.ESafeEraseMethode.Zeroes, XmlFileSystemObject.CreateListForSafeEraseEngine(task.ResolveTargetObjects(), Traces.EngineTypes), task.TargetForFileMove);
-            }
-            finally
-            {
-                SecureMove.InsertItemsIntoReport -= insert;
-                SecureMove.SecureMoveChangedState -= Traces.IgnoreProgress;
-            }
+
+            XmlReport report = RunFileTask(task, false);
 
             Assert.False(File.Exists(a));
             Assert.False(File.Exists(b));

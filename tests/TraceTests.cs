@@ -9,7 +9,7 @@ using Xunit;
 namespace SafeErase.Tests
 {
     /// <summary>
-    /// Browser data, Windows traces and the recycle bin, erased below the Controller, and the
+    /// Browser data, Windows traces and the recycle bin, erased through the Controller, and the
     /// analysis that finds them.
     /// </summary>
     public class TraceTests
@@ -22,7 +22,7 @@ namespace SafeErase.Tests
             string history = Traces.ChromeHistory;
 
             var tasks = XmlPrograms.ToTaskList();
-            XmlReport report = Traces.Run(tasks);
+            XmlReport report = Traces.RunThroughController(tasks);
 
             Assert.Equal(new[] { "Google Chrome", "Mozilla Firefox" }, tasks.Select(task => task.ProgramName).Distinct());
             foreach (string table in new[] { "urls", "visits", "keyword_search_terms", "downloads", "downloads_url_chains" })
@@ -42,7 +42,7 @@ namespace SafeErase.Tests
             string[] files = Traces.LayOutTempFiles();
             BaseTask temp = DeleteWindowsAndAppFilesTask.Instance.ChildTasks.OfType<DeleteTempWindowsFilesTask>().Single();
 
-            XmlReport report = Traces.Run(new[] { temp });
+            XmlReport report = Traces.RunThroughController(new[] { temp });
 
             Assert.All(files, file => Assert.False(File.Exists(file)));
             Assert.All(files, file => Assert.True(Traces.Lists(report, file, Strings.SecurelyDeleted)));
@@ -65,7 +65,7 @@ namespace SafeErase.Tests
             {
                 ManagedMethods.GetDrivesAndRegions(false, false, true, false);
 
-                XmlReport report = Traces.Run(DeleteWindowsAndAppFilesTask.Instance.ChildTasks.OfType<DeleteRecyclerTask>());
+                XmlReport report = Traces.RunThroughController(DeleteWindowsAndAppFilesTask.Instance.ChildTasks.OfType<DeleteRecyclerTask>());
 
                 Assert.Empty(Directory.GetFileSystemEntries(bin));
                 Assert.All(items.Append(inFolder), item => Assert.True(Traces.Lists(report, item, Strings.SecurelyDeleted)));

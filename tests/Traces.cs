@@ -1,15 +1,20 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Xml.Serialization;
 using FunctionNano;
 using FunctionNative;
+using Xunit;
 
 namespace SafeErase.Tests
 {
     /// <summary>
-    /// Browser profiles and temp files laid out in the test home, and a run of tasks below the
+    /// Browser profiles and temp files laid out in the test home, and a run of tasks through the
     /// Controller.
     /// </summary>
     internal static class Traces
@@ -90,54 +95,35 @@ namespace SafeErase.Tests
         }
 
         /// <summary>
-        /// Runs the tasks as Controller.ProcessTask does: the databases, then the engine list,
-        /// then the recycle bin; each engine's events are joined for its own call.
+        /// Runs the tasks as LastPage starts them (Controller.Start, no automatic save), waits for
+        /// the Controller's end and reads back the report that Controller.SaveReport writes.
         /// </summary>
-        public static XmlReport Run(IEnumerable<BaseTask> tasks, bool analyzeOnly = false, EventHandler<ExecutionEventArgs> progress = null)
+        public static XmlReport RunThroughController(IEnumerable<BaseTask> tasks, bool analyzeOnly = false, ConcurrentQueue<Controller.EngineProgressEventArgs.EngineProgress> progress = null)
         {
-            progress ??= IgnoreProgress;
-            var report = new XmlReport { XmlReportTask = new XmlReportTask[0], Status = XmlReportStatus.Success };
-            EventHandler<InsertItemsIntoReportEventArgs> insert = (sender, e) => report.InsertNewReportTaskObject(e.ObjectName, e.Size, e.DateTime, e.Result, e.IsSubTask, e.DiskId);
-            const NativeMethods.ESafeEraseMethode method = NativeMethods.ESafeEraseMethode.FastMethod;
-            foreach (BaseTask task in tasks)
+            progress ??= new ConcurrentQueue<Controller.EngineProgressEventArgs.EngineProgress>();
+            using var finished = new ManualResetEventSlim();
+            EngineFinished done = (sender, e) => finished.Set();
+            EngineProgressMessage message = (sender, e) => progress.Enqueue(e.Progress);
+            Controller.EngineFinished += done;
+            Controller.EngineProgressMessage += message;
+            try
             {
-                report.InsertNewReportTask(task);
-                string list = XmlFileSystemObject.CreateListForSafeEraseEngine(task.ResolveTargetObjects(), EngineTypes);
-                if (task.SqLiteModifikationObjects.Count > 0)
-                {
-                    SqLiteDBDelete.ChangedState += progress;
-                    SqLiteDBDelete.InsertItemsIntoReport += insert;
-                    SqLiteDBDelete.DoProcessing(analyzeOnly, task);
-                    SqLiteDBDelete.ChangedState -= progress;
-                    SqLiteDBDelete.InsertItemsIntoReport -= insert;
-                }
-                if (!string.IsNullOrEmpty(list))
-                {
-                    FileFoldersWiping.FileFoldersWipingChangedState += progress;
-                    FileFoldersWiping.InsertItemsIntoReport += insert;
-                    FileFoldersWiping.StartProcessing(method, analyzeOnly, list, task);
-                    FileFoldersWiping.FileFoldersWipingChangedState -= progress;
-                    FileFoldersWiping.InsertItemsIntoReport -= insert;
-                }
-                if (task is DeleteRecyclerTask)
-                {
-                    DeleteTrash.DeleteTrashChangedState += progress;
-                    DeleteTrash.InsertItemsIntoReport += insert;
-                    DeleteTrash.StartProcessing(method, analyzeOnly);
-                    DeleteTrash.DeleteTrashChangedState -= progress;
-                    DeleteTrash.InsertItemsIntoReport -= insert;
-                }
+                Controller.Start(new Collection<BaseTask>(tasks.ToList()), NativeMethods.ESafeEraseMethode.FastMethod, analyzeOnly, false, string.Empty, false, false);
+                Assert.True(finished.Wait(TimeSpan.FromMinutes(1)));
             }
-            return report;
+            finally
+            {
+                Controller.EngineFinished -= done;
+                Controller.EngineProgressMessage -= message;
+            }
+            string saved = Controller.SaveReport(Path.Combine(TestEnvironment.NewFolder(), "report.xml"));
+            using var reader = File.OpenText(saved);
+            return (XmlReport)new XmlSerializer(typeof(XmlReport)).Deserialize(reader);
         }
 
         public static bool Lists(XmlReport report, string path, string result)
         {
             return report.XmlReportTask.SelectMany(task => task.XmlReportDeletedObject ?? new XmlReportDeletedObject[0]).Any(o => o.ObjectName == path && o.AdditionalMessage == result);
-        }
-
-        internal static void IgnoreProgress(object sender, ExecutionEventArgs e)
-        {
         }
     }
 }

@@ -154,7 +154,7 @@ namespace FunctionNano
             // throws before the worker starts.
             _report = new XmlReport
             {
-                Username = WindowsIdentity.GetCurrent().Name,
+                Username = OperatingSystem.IsWindows() ? WindowsIdentity.GetCurrent().Name : Environment.UserName,
                 DeleteMethod =
                     _isSolidErase
                         ? Strings.Method_SolidErase
