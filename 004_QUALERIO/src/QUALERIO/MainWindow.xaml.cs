@@ -675,7 +675,7 @@ namespace QUALERIO
                 {
                     // A language change restarts the app, so the theme check is skipped in that
                     // case.
-                    UICulture.SetCurrentCulture(FunctionNano.SettingClass.LanguageString);
+                    FunctionNano.AppLogic.InitCulture();
                     ((App)Application.Current).RestartApp();
                 }
                 else if (dlg.AppViewModeChanged)
