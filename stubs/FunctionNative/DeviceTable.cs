@@ -202,11 +202,11 @@ namespace FunctionNative
         }
 
         /// <summary>Free bytes of the region: its length less the bytes of the files in its folder.</summary>
-        internal static long FreeBytes(RegionEntry region, string skipFolder)
+        internal static long FreeBytes(RegionEntry region)
         {
             if (region.Unpartitioned) return region.Length;
             if (string.IsNullOrEmpty(region.Folder) || !Directory.Exists(region.Folder)) return 0;
-            return Math.Max(0, region.Length - FileWalker.BytesBelow(region.Folder, skipFolder));
+            return Math.Max(0, region.Length - FileWalker.BytesBelow(region.Folder));
         }
 
         /// <summary>
@@ -296,7 +296,7 @@ namespace FunctionNative
                 property.dwRegionNumber = (uint)region.Number;
                 property.llOffset = region.Offset;
                 property.llSize = region.Length;
-                property.llFreeBytes = FreeBytes(region, null);
+                property.llFreeBytes = FreeBytes(region);
                 property.llStartCluster = region.Offset / ClusterSize;
                 property.szMnemonic = Fit(region.Mnemonic, MnemonicText);
                 property.szVolumeName = Fit(region.VolumeName, ShortText);

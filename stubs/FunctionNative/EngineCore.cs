@@ -263,8 +263,13 @@ namespace FunctionNative
                 buffer.AsSpan(0, count).Fill(pattern[0]);
                 return;
             }
-            for (int i = 0; i < count; i++)
-                buffer[i] = pattern[(int)((position + i) % pattern.Length)];
+            // One period from the pattern, then copies of whole periods in doubling chunks.
+            int phase = (int)(position % pattern.Length);
+            int filled = Math.Min(count, pattern.Length);
+            for (int i = 0; i < filled; i++)
+                buffer[i] = pattern[(phase + i) % pattern.Length];
+            for (; filled < count; filled *= 2)
+                buffer.AsSpan(0, Math.Min(filled, count - filled)).CopyTo(buffer.AsSpan(filled));
         }
     }
 
@@ -533,7 +538,7 @@ namespace FunctionNative
         }
 
         /// <summary>Sum of the lengths of the regular files below folder (0 when it is missing).</summary>
-        internal static long BytesBelow(string folder, string skipFolder)
+        internal static long BytesBelow(string folder)
         {
             if (string.IsNullOrEmpty(folder) || !Directory.Exists(folder)) return 0;
             var files = new List<WalkEntry>();
@@ -542,7 +547,6 @@ namespace FunctionNative
             foreach (WalkEntry entry in files)
             {
                 if (entry.Error != 0 || entry.IsLink) continue;
-                if (skipFolder != null && entry.Path.StartsWith(skipFolder, StringComparison.Ordinal)) continue;
                 total += SizeOf(entry.Path);
             }
             return total;
