@@ -32,8 +32,9 @@ namespace QUALERIO
     }
 
     /// <summary>
-    /// Expects at least three arguments, and args[1] and args[2] are joined with a space. Returns
-    /// -1 for non-administrators or unknown commands, 0 on success and 1 on failure.
+    /// Expects a command, then args[1] and args[2] are joined with a space (the product name that
+    /// /ABOUT and /REGWIZ need). Returns -1 for non-administrators or unknown commands, 0 on
+    /// success and 1 on failure.
     /// </summary>
     static int Main(string[] args)
     {
@@ -43,15 +44,19 @@ namespace QUALERIO
       }
 
       string Command = args[0];
-      string Parameters = args[1] + " " + args[2];
+      string Parameters = string.Join(" ", args.Skip(1).Take(2));
 
-      if (Command.Equals("/PING", StringComparison.CurrentCultureIgnoreCase))
+      if (Command.Equals("/PING", StringComparison.OrdinalIgnoreCase))
       {
         AgentControl(true);
-        return 0;
+        if (ServiceInterface.Ping())
+        {
+          return 0;
+        }
+        return 1;
       }
 
-      if (Command.Equals("/ABOUT", StringComparison.CurrentCultureIgnoreCase))
+      if (Command.Equals("/ABOUT", StringComparison.OrdinalIgnoreCase))
       {
         if (ManagedMethods.ShowAbout(Parameters))
         {
@@ -60,12 +65,12 @@ namespace QUALERIO
         return 1;
       }
 
-      if (Command.Equals("/REGWIZ", StringComparison.CurrentCultureIgnoreCase))
+      if (Command.Equals("/REGWIZ", StringComparison.OrdinalIgnoreCase))
       {
         return CheckRegistration(Parameters);
       }
 
-      if (Command.Equals("/RESTART", StringComparison.CurrentCultureIgnoreCase))
+      if (Command.Equals("/RESTART", StringComparison.OrdinalIgnoreCase))
       {
         AgentControl(false);
         AgentControl(true);
@@ -76,12 +81,14 @@ namespace QUALERIO
         return 1;
       }
 
-      if (Command.Equals("/INSTALL", StringComparison.CurrentCultureIgnoreCase))
+      if (Command.Equals("/INSTALL", StringComparison.OrdinalIgnoreCase))
       {
         string InstallText = "START /MIN" + Environment.NewLine +
           @"x:\Windows\Microsoft.Net\Framework\v4.0.30319\InstallUtil.exe ""x:\Program Files\Shared\SafeEraseAgent\safeeraseagent.exe""" + Environment.NewLine +
           "pause";
-        string TempFile = Path.Combine(@"C:\temp\", "start.cmd");
+        // The user's own temp folder, which other users cannot write to, and which exists in the
+        // preinstallation environment too.
+        string TempFile = Path.Combine(Path.GetTempPath(), "start.cmd");
         File.WriteAllText(TempFile, InstallText);
         Process process = new Process();
         process.StartInfo.FileName = TempFile;
@@ -109,7 +116,8 @@ namespace QUALERIO
       do
       {
         // The service is looked up again on every pass. If it cannot be found, this returns at
-        // once without waiting.
+        // once without waiting. The loop ends once the service runs (start) or no longer runs
+        // (stop), or after 30 passes.
         Agent = GetAgent();
         if (Agent is null)
         {
@@ -131,7 +139,7 @@ namespace QUALERIO
         }
         Count++;
         Thread.Sleep(1000);
-      } while (!(ServiceInterface.Ping() || Count == 30));
+      } while (!(ServiceInterface.Ping() == start || Count == 30));
     }
 
     static ServiceController GetAgent()
