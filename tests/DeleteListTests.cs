@@ -1,5 +1,8 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using FunctionNano;
 using Xunit;
 
@@ -36,6 +39,27 @@ namespace SafeErase.Tests
             Assert.Equal("/media/usb", move.TargetForFileMove);
             Assert.Equal(new[] { file, root }, task.UserSelectedFileSystemObjects.Select(o => o.ObjectPath));
             Assert.Equal("GostMethod", SettingClass.MethodForPE);
+        }
+
+        [Serializable]
+        private sealed class OtherObject
+        {
+            internal static bool Made;
+
+            [OnDeserialized]
+            private void Deserialized(StreamingContext context) => Made = true;
+        }
+
+        [Fact]
+        public void AFileHoldingAnotherTypeIsRefusedBeforeItsObjectIsMade()
+        {
+            TestEnvironment.ResetRun();
+            string list = Path.Combine(TestEnvironment.NewFolder(), "PEDeleteList" + Constants.DeleteListExtention());
+            using (Stream stream = File.Create(list))
+                new BinaryFormatter().Serialize(stream, new OtherObject());
+
+            Assert.False(ActionSerializable.LoadDeleteListFromFile(list));
+            Assert.False(OtherObject.Made);
         }
     }
 }

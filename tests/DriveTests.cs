@@ -107,6 +107,9 @@ namespace SafeErase.Tests
             DiskEraseTask.Instance.UserSelectedFileSystemObjects.Clear();
             DiskEraseTask.Instance.AddObjectNamesToSelectedObjects(new[] { "e:", "Q:" });
             Assert.Equal(new[] { region }, DiskEraseTask.Instance.UserSelectedFileSystemObjects);
+            // A disk without serial number, a region without drive letter.
+            Assert.False(new XmlFileSystemObject(string.Empty, XmlFileSystemObjectType.Disk) { DiskId = disk.DiskId }.Equals(disk));
+            Assert.False(new XmlFileSystemObject(string.Empty, XmlFileSystemObjectType.Region).Contains(new XmlFileSystemObject("E:\\a.txt", XmlFileSystemObjectType.File)));
         }
 
         [Fact]

@@ -50,11 +50,11 @@ namespace SafeErase.Tests
         }
 
         /// <summary>
-        /// A report as the Controller starts one for a task.
+        /// A new report with an entry for the task.
         /// </summary>
         public static XmlReport NewReport(BaseTask task)
         {
-            var report = new XmlReport { XmlReportTask = new XmlReportTask[0], Status = XmlReportStatus.Success };
+            var report = new XmlReport { Status = XmlReportStatus.Success };
             report.InsertNewReportTask(task);
             return report;
         }

@@ -95,10 +95,11 @@ namespace SafeErase.Tests
         }
 
         /// <summary>
-        /// Runs the tasks as LastPage starts them (Controller.Start, no automatic save), waits for
-        /// the Controller's end and reads back the report that Controller.SaveReport writes.
+        /// Runs the tasks as LastPage starts them (Controller.Start, no automatic save unless
+        /// asked), waits for the Controller's end and reads back the report that
+        /// Controller.SaveReport writes.
         /// </summary>
-        public static XmlReport RunThroughController(IEnumerable<BaseTask> tasks, bool analyzeOnly = false, ConcurrentQueue<Controller.EngineProgressEventArgs.EngineProgress> progress = null)
+        public static XmlReport RunThroughController(IEnumerable<BaseTask> tasks, bool analyzeOnly = false, ConcurrentQueue<Controller.EngineProgressEventArgs.EngineProgress> progress = null, bool autoSaveReport = false)
         {
             progress ??= new ConcurrentQueue<Controller.EngineProgressEventArgs.EngineProgress>();
             using var finished = new ManualResetEventSlim();
@@ -108,7 +109,7 @@ namespace SafeErase.Tests
             Controller.EngineProgressMessage += message;
             try
             {
-                Controller.Start(new Collection<BaseTask>(tasks.ToList()), NativeMethods.ESafeEraseMethode.FastMethod, analyzeOnly, false, string.Empty, false, false);
+                Controller.Start(new Collection<BaseTask>(tasks.ToList()), NativeMethods.ESafeEraseMethode.FastMethod, analyzeOnly, autoSaveReport, string.Empty, false, false);
                 Assert.True(finished.Wait(TimeSpan.FromMinutes(1)));
             }
             finally

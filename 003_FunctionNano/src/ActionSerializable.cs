@@ -16,7 +16,9 @@ namespace FunctionNano
         private readonly Guid _id;
         private readonly IEnumerable<XmlFileSystemObject> _objectsToDelete;
         private readonly string _method;
-        private static bool _pathToReport;
+        private readonly bool _pathToReport;
+        // True when an action of the delete list loaded last asks for its report to be saved.
+        private static bool _saveReport;
         private bool _totalErase;
         private readonly string _target;
 
@@ -42,6 +44,7 @@ namespace FunctionNano
             _objectsToDelete = (Collection<XmlFileSystemObject>)info.GetValue("OBJECTSTODELETE", typeof(Collection<XmlFileSystemObject>));
             _method = (string)info.GetValue("METHOD", typeof(string));
             _pathToReport = (bool)info.GetValue("REPORT", typeof(bool));
+            _saveReport |= _pathToReport;
             _totalErase = (bool)info.GetValue("TOTALERASE", typeof(bool));
             _target = (string)info.GetValue("TARGET", typeof(string));
         }
@@ -49,7 +52,7 @@ namespace FunctionNano
         public Guid Id { get { return _id; } }
         public IEnumerable<XmlFileSystemObject> ObjectsToDelete { get { return _objectsToDelete; } }
         public string SelectedMethod { get { return _method; } }
-        public static bool SaveReport { get { return _pathToReport; } }
+        public static bool SaveReport { get { return _saveReport; } }
         public bool TotalErase { get { return _totalErase; } }
         public string TargetForFileMove { get { return _target; } }
 
@@ -91,11 +94,12 @@ namespace FunctionNano
         private static IEnumerable<ActionSerializable> FromFile(string path)
         {
             var deleteActions = new List<ActionSerializable>();
+            _saveReport = false;
             try
             {
                 using (Stream stream = File.Open(path, FileMode.Open))
                 {
-                    var bformatter = new BinaryFormatter();
+                    var bformatter = new BinaryFormatter { Binder = new DeleteListBinder() };
 
                     deleteActions = (List<ActionSerializable>)bformatter.Deserialize(stream);
                     stream.Close();
@@ -189,6 +193,29 @@ namespace FunctionNano
             info.AddValue("REPORT", _pathToReport);
             info.AddValue("TOTALERASE", _totalErase);
             info.AddValue("TARGET", _target);
+        }
+
+        /// <summary>
+        /// Binds only the types that SaveDeleteList writes, so a delete list that names any other
+        /// type is refused before an object of it is made.
+        /// </summary>
+        private sealed class DeleteListBinder : SerializationBinder
+        {
+            private static readonly Type[] ListTypes =
+            {
+                typeof(List<ActionSerializable>), typeof(ActionSerializable), typeof(Guid),
+                typeof(Collection<XmlFileSystemObject>), typeof(List<XmlFileSystemObject>), typeof(XmlFileSystemObject),
+                typeof(XmlFileSystemObjectType), typeof(XmlDiskType), typeof(XmlBusType)
+            };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                foreach (Type type in ListTypes)
+                {
+                    if (type.FullName == typeName) return type;
+                }
+                throw new SerializationException("Type not allowed in a delete list: " + typeName);
+            }
         }
     }
 }

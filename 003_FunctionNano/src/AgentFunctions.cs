@@ -230,14 +230,16 @@ namespace FunctionNano {
     public static Guid PrepareWinRE() {
       // A fresh GUID on every call means repeated runs add new BCD entries rather than reuse one.
       Guid osguid = Guid.NewGuid();
+      // The system drive, where PrepareRecoveryWim made the folder (C: in the examples below).
+      char drive = Environment.GetFolderPath(Environment.SpecialFolder.System)[0];
       // Copy file C:\windows\boot\dvd\EFI\boot.sdi C:\qualerio\boot.sdi
-      File.Copy(@"C:\Windows\Boot\DVD\EFI\boot.sdi", @"c:\qualerio\boot.sdi",true);
+      File.Copy(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), @"Boot\DVD\EFI\boot.sdi"), drive + @":\qualerio\boot.sdi",true);
 
       // bcdedit /create {GUID} /d <description> -application osloader
       BcdEdit(string.Format("/create {{{0}}} /d \"ALRITRA SafeErase\" -application osloader", osguid));
 
       // bcdedit /set {GUID} device ramdisk=[C:]\qualerio\qualerio.wim,{ramdiskoptions}
-      BcdEdit(string.Format("/set {{{0}}} device ramdisk=[C:]\\qualerio\\qualerio.wim,{{ramdiskoptions}}", osguid));
+      BcdEdit(string.Format("/set {{{0}}} device ramdisk=[{1}:]\\qualerio\\qualerio.wim,{{ramdiskoptions}}", osguid, drive));
      
       // bcdedit /set {GUID} path \windows\system32\winload.efi (UEFI) or \windows\system32\winload.exe
       if (IsWindowsUEFI()) 
@@ -246,7 +248,7 @@ namespace FunctionNano {
         BcdEdit(string.Format("/set {{{0}}} path \\windows\\system32\\winload.exe", osguid));
 
       // bcdedit /set {GUID} osdevice ramdisk=[C:]\qualerio\qualerio.wim,{ramdiskoptions}
-      BcdEdit(string.Format("/set {{{0}}} osdevice ramdisk=[C:]\\qualerio\\qualerio.wim,{{ramdiskoptions}}", osguid));
+      BcdEdit(string.Format("/set {{{0}}} osdevice ramdisk=[{1}:]\\qualerio\\qualerio.wim,{{ramdiskoptions}}", osguid, drive));
 
       // bcdedit /set {OSGUID} systemroot \windows
       BcdEdit(string.Format("/set {{{0}}} systemroot \\windows", osguid));
@@ -264,7 +266,7 @@ namespace FunctionNano {
       BcdEdit("/create {ramdiskoptions}");
 
       // bcdedit /set {ramdiskoptions} ramdisksdidevice partition=C:
-      BcdEdit("/set {ramdiskoptions} ramdisksdidevice partition=C:");
+      BcdEdit("/set {ramdiskoptions} ramdisksdidevice partition=" + drive + ":");
 
       // bcdedit /set {ramdiskoptions} ramdisksdipath \qualerio\boot.sdi
       BcdEdit("/set {ramdiskoptions} ramdisksdipath \\qualerio\\boot.sdi");
@@ -440,7 +442,8 @@ namespace FunctionNano {
           return new NativeMethods.DRIVE_PROPERTY();
         return (NativeMethods.DRIVE_PROPERTY)Marshal.PtrToStructure(ptr, typeof(NativeMethods.DRIVE_PROPERTY));
       } finally {
-        Marshal.DestroyStructure(ptr, typeof(NativeMethods.DRIVE_PROPERTY));
+        if (ptr != IntPtr.Zero)
+          Marshal.DestroyStructure(ptr, typeof(NativeMethods.DRIVE_PROPERTY));
       }
 
        
@@ -458,7 +461,8 @@ namespace FunctionNano {
           return null;
         return (NativeMethods.REGION_PROPERTY)Marshal.PtrToStructure(ptr, typeof(NativeMethods.REGION_PROPERTY));
       } finally {
-        Marshal.DestroyStructure(ptr, typeof(NativeMethods.REGION_PROPERTY));
+        if (ptr != IntPtr.Zero)
+          Marshal.DestroyStructure(ptr, typeof(NativeMethods.REGION_PROPERTY));
       }
     }
 

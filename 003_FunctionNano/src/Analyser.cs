@@ -269,10 +269,7 @@ namespace FunctionNano
                         ulong countOfFindings = 0;
                         countOfFindings += Convert.ToUInt64(FoundInternetFiles.Count);
                         countOfFindings += Convert.ToUInt64(FoundWindowsFiles.Count);
-                        // This count is read from the static _currentAnalyserResult, not from this
-                        // instance. On a copy, such as the Result of a finished event, the total
-                        // therefore reflects the analyser's current state.
-                        countOfFindings += _currentAnalyserResult.FoundNotProperlyDeletedFilesCount;
+                        countOfFindings += FoundNotProperlyDeletedFilesCount;
 
                         return
                             String.Format(
@@ -584,10 +581,9 @@ namespace FunctionNano
                             task.Id);
                         _bgWorker.ReportProgress(_currentProgressInPercent, progress);
 
-                        // The search mutates the static _currentAnalyserResult directly and
-                        // returns that same struct value. Assigning it back here changes nothing;
-                        // the Windows loop below discards the return without losing any findings.
-                        _currentAnalyserResult = SearchObjectsOfTaskNotDeleted(task,
+                        // The search mutates the static _currentAnalyserResult directly; its
+                        // returned copy is not assigned back, so a cancel set meanwhile stays.
+                        SearchObjectsOfTaskNotDeleted(task,
                             AnalyserSearchType.InternetFiles,
                             Strings.SearchForInternetFiles);
                     }

@@ -212,7 +212,7 @@ namespace FunctionNano
             }
         }
 
-        public static bool checkFolder(string path)
+        public static bool checkFolder(ref string path)
         {
             // When Helper.AmIPE is true the folder is reported as present without a check.
             if (Directory.Exists(path) || Helper.AmIPE()) return true;
@@ -227,7 +227,7 @@ namespace FunctionNano
                 if (path != SettingClass.DefaultReportFolderPath)
                 {
                     // Only the default report folder is tried as a fallback. true then refers to
-                    // that folder, and the caller's path is not changed.
+                    // that folder, and the caller's path is set to it.
                     path = SettingClass.DefaultReportFolderPath;
                     try
                     {

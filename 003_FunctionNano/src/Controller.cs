@@ -779,13 +779,18 @@ namespace FunctionNano
             try
             {
                 // The public overload swallows its own exceptions and returns an empty string, so
-                // this catch sees only failures outside it.
+                // this catch sees only failures outside it; an empty path means nothing was saved.
                 retVal.SavedReportPath = SaveReport(_saveReportFolder);
+                if (retVal.SavedReportPath == string.Empty)
+                {
+                    retVal.Result = false;
+                    retVal.DataGridLogMessage = string.Format(Strings.ReportCannotWriteToGivenPath, SettingClass.ReportsFolder);
+                }
             }
             catch (Exception ex)
             {
                 retVal.Result = false;
-                retVal.DataGridLogMessage = Strings.ReportCannotWriteToGivenPath;
+                retVal.DataGridLogMessage = string.Format(Strings.ReportCannotWriteToGivenPath, SettingClass.ReportsFolder);
                 retVal.TaskExecutionFinished = true;
                 Helper.LogException(ex);
             }
@@ -830,8 +835,9 @@ namespace FunctionNano
 
                 return saveReportPath;
             }
-            catch (Exception) //es kann z.B. wegen Berechtigungsproblemen das verzeichnis nicht angelegt werden
+            catch (Exception ex) //es kann z.B. wegen Berechtigungsproblemen das verzeichnis nicht angelegt werden
             {
+                Helper.LogException(ex);
                 return string.Empty;
             }
         }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using SafeEraseResources;
 
 namespace FunctionNano
@@ -31,10 +32,9 @@ namespace FunctionNano
 				long chkFilesSize = 0;
 				try
 				{
-					// The path holds wildcards, so it names no single file and the length lookup
-					// will not match every fragment.
-					var d = new FileInfo(Environment.GetEnvironmentVariable("SystemDrive") + "\\*\\*.chk");
-					chkFilesSize = d.Length;
+					// The path holds wildcards, so the fragments are added up folder by folder.
+					foreach (string folder in Directory.GetDirectories(Environment.GetEnvironmentVariable("SystemDrive") + "\\"))
+						chkFilesSize += new DirectoryInfo(folder).EnumerateFiles("*.chk", new EnumerationOptions()).Sum(chk => chk.Length);
 				}
 				catch
 				{

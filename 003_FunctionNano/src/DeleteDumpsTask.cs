@@ -44,8 +44,8 @@ namespace FunctionNano
 				catch
 				{
 				}
-				// fileSize still holds the folder size here; it is replaced only when the dump
-				// file exists, otherwise the file entry carries the folder's size.
+				// Without a dump file its entry carries no size.
+				fileSize = 0;
 				try
 				{
 					if (File.Exists(minidumpFile))

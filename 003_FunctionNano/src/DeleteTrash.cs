@@ -39,6 +39,9 @@ namespace FunctionNano
             // every item through it.
             ServiceInterface._listCallback = DelFileCallback;
             ServiceInterface.ProcessTrash(theCurrentUserSid, engineMethod, analyzeOnly, !SettingClass.UseSolid);
+            // An analysis or a stopped run leaves the bin as it is: emptying it would delete items
+            // that were not wiped.
+            if (analyzeOnly || MessageChannel.StopProcessingRequested) return;
             ServiceInterface.WriteToLog("Successfully processed trash. Use now EmptyRecycleBin function of windows to reset desktop icon.");
             // Flags 0x5 empty the bin without confirmation or sound; this only refreshes the shell
             // state and desktop icon after the service has already processed the items.
@@ -132,7 +135,7 @@ namespace FunctionNano
                 else
                     e.ErrMsg = ManagedMethods.GetWin32ErrMsg(ptArgs.win32Error);
 
-                e.DatagridViewLogRowMessage = e.ObjectName + " " + ManagedMethods.GetWin32ErrMsg(ptArgs.win32Error);
+                e.DatagridViewLogRowMessage = e.ObjectName + " " + e.ErrMsg;
 
                 var iie = new InsertItemsIntoReportEventArgs(e.ObjectName, ptArgs.itemDoneSize, e.ErrMsg);
                 // These events are raised without a null check, so a subscriber must exist before

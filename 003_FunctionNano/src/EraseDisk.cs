@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Globalization;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using FunctionNative;
 using SafeEraseResources;
@@ -220,8 +221,10 @@ namespace FunctionNano
         static bool rememberDecision = false;
         /// <summary>
         /// The remember flag is cleared first, then set again during SendQuestionEvent through
-        /// SetCbLockVolume. It must be read only after the question returns.
+        /// SetCbLockVolume. It must be read only after the question returns; disks erased in
+        /// parallel therefore ask one after the other.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private static NativeMethods.ESafeErasePromptAnswer DiskErasePromptCallback(NativeMethods.PROMPT_CALLBACK args)
         {
             rememberDecision = false;
@@ -320,10 +323,13 @@ namespace FunctionNano
                 // Without an immediate stop, each disk is sent 0 only on its first callback after
                 // the request. Later callbacks for that disk fall through and keep reporting, so
                 // the stop does not cut off its closing status.
-                if (!MessageChannel.ImmediateStopRequested && !_stopProcessingSentToDisk.Contains(args.iDiskId))
+                lock (_stopProcessingSentToDisk)
                 {
-                    _stopProcessingSentToDisk.Add(args.iDiskId);
-                    return 0;
+                    if (!MessageChannel.ImmediateStopRequested && !_stopProcessingSentToDisk.Contains(args.iDiskId))
+                    {
+                        _stopProcessingSentToDisk.Add(args.iDiskId);
+                        return 0;
+                    }
                 }
             }
 

@@ -187,10 +187,13 @@ namespace FunctionNano
                 if (MessageChannel.ImmediateStopRequested) return 0; //if processing will be stopped without any further request stop further processing
                 // A plain stop returns 0 only on the first callback for each disk; the disk id is
                 // then recorded and later callbacks for that disk go on as usual.
-                if (!MessageChannel.ImmediateStopRequested && !_stopProcessingSentToDisk.Contains(args.diskId)) //just stop further processing but if "" was send for the disk, do not stop processing (legacy behavior)
+                lock (_stopProcessingSentToDisk)
                 {
-                    _stopProcessingSentToDisk.Add(args.diskId);
-                    return 0;
+                    if (!MessageChannel.ImmediateStopRequested && !_stopProcessingSentToDisk.Contains(args.diskId)) //just stop further processing but if "" was send for the disk, do not stop processing (legacy behavior)
+                    {
+                        _stopProcessingSentToDisk.Add(args.diskId);
+                        return 0;
+                    }
                 }
             }
 
@@ -350,11 +353,11 @@ namespace FunctionNano
             if (args.eProcessStep.HasFlag(EProcessingStep.eEraseFreeClusterStop))
             {
                 eventArgument.DatagridViewLogRowMessage = eventArgument.Status + " " + xmlFileSystemObject.ObjectName;
-                if (args.freeFSRecordTotal > 0)
+                if (args.freeSpaceClusterTotal > 0)
                 {
                     eventArgument.Itemcount = string.Format(Strings.NOfM,
-                        args.freeFSRecordCurr.ToString("#,##0"),
-                        args.freeFSRecordTotal.ToString("#,##0"));
+                        args.freeSpaceClusterCurr.ToString("#,##0"),
+                        args.freeSpaceClusterTotal.ToString("#,##0"));
                 }
                 // ObjectName is only set when an earlier block in this same callback set it, such
                 // as the free-cluster zero step; otherwise no report row is written.

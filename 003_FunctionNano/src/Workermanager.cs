@@ -24,7 +24,7 @@ namespace FunctionNano
 			bw.RunWorkerCompleted += Worker_RunWorkerCompleted;
 
 			bw.WorkerSupportsCancellation = true;
-			Workers.Add(bw);
+			lock (Workers) Workers.Add(bw);
 			bw.RunWorkerAsync();
 		}
 
@@ -39,7 +39,7 @@ namespace FunctionNano
 			if (e.Error != null)
 				ServiceInterface.WriteToLog("An exception occurred.");
 
-			Workers.Remove((BackgroundWorker)sender);
+			lock (Workers) Workers.Remove((BackgroundWorker)sender);
 		}
 
 		/// <summary>

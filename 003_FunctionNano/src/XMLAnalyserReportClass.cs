@@ -339,7 +339,7 @@ namespace FunctionNano
 
 						if (MessageChannel.PressedButtonResult == Strings.Retry)
 						{
-							ToFileSystem(report);
+							return ToFileSystem(report, path);
 						}
 						else if (MessageChannel.PressedButtonResult == Strings.Yes)
 						{
@@ -360,6 +360,8 @@ namespace FunctionNano
 
 					throw;
 				}
+
+				return false;
 			}
 
 			return true;
@@ -388,6 +390,7 @@ namespace FunctionNano
 			catch (Exception ex)
 			{
 				Helper.LogException(ex);
+				throw;
 			}
 			finally
 			{

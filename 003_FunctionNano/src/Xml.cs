@@ -272,7 +272,7 @@ namespace FunctionNano
 				List<XmlFileSystemObject> list2 = ManagedMethods.GetRegionsOfDisk(DiskId);
 				foreach (XmlFileSystemObject region2 in list2)
 				{
-					if (region2.ObjectMnemonicName.Length > 0 && region2.ObjectMnemonicName.Equals(Path.GetPathRoot(obj.ObjectPath)))
+					if (!string.IsNullOrEmpty(region2.ObjectMnemonicName) && region2.ObjectMnemonicName.Equals(Path.GetPathRoot(obj.ObjectPath)))
 					{
 						return true;
 					}
@@ -286,7 +286,7 @@ namespace FunctionNano
 			{
 				return false;
 			}
-			if (ObjectMnemonicName.Length > 0 && ObjectMnemonicName.Equals(Path.GetPathRoot(obj.ObjectPath)))
+			if (!string.IsNullOrEmpty(ObjectMnemonicName) && ObjectMnemonicName.Equals(Path.GetPathRoot(obj.ObjectPath)))
 			{
 				return true;
 			}
@@ -301,7 +301,7 @@ namespace FunctionNano
 			}
 			if (other.ObjectType == XmlFileSystemObjectType.Disk && ObjectType == XmlFileSystemObjectType.Disk)
 			{
-				return SerialNumber.Equals(other.SerialNumber) && DiskId == other.DiskId;
+				return string.Equals(SerialNumber, other.SerialNumber) && DiskId == other.DiskId;
 			}
 			if (other.ObjectType == XmlFileSystemObjectType.Region && ObjectType == XmlFileSystemObjectType.Region)
 			{
@@ -632,6 +632,8 @@ namespace FunctionNano
 						path = (string.IsNullOrEmpty(otherPath) ? XmlReport.ToFileSystem(report) : XmlReport.ToFileSystem(report, otherPath));
 						return path;
 					}
+					// Not written: no path.
+					return string.Empty;
 				}
 				else
 				{
@@ -692,6 +694,7 @@ namespace FunctionNano
 			catch (Exception ex)
 			{
 				Helper.LogException(ex);
+				throw;
 			}
 			finally
 			{
@@ -718,6 +721,10 @@ namespace FunctionNano
 
 		public void InsertNewReportTask(BaseTask task)
 		{
+			if (this.XmlReportTask == null)
+			{
+				this.XmlReportTask = new XmlReportTask[0];
+			}
 			XmlReportTask[] tasksNew = new XmlReportTask[this.XmlReportTask.Length];
 			this.XmlReportTask.CopyTo(tasksNew, 0);
 			this.XmlReportTask = new XmlReportTask[tasksNew.Length + 1];
