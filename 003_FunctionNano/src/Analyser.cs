@@ -896,8 +896,7 @@ namespace FunctionNano
                 foreach (var objectPath in recylerItems)
                 {
                     XmlFileSystemObject objectFound;
-                    // A path that is not an existing file is sized as a directory but still typed
-                    // as File. It becomes Folder only if the size lookup throws.
+                    // A path that is not an existing file is sized and typed as a directory.
                     if (File.Exists(objectPath))
                     {
                         try
@@ -916,7 +915,7 @@ namespace FunctionNano
                         try
                         {
                             var filesizeByte = Helper.GetDirectorySize(objectPath, false);
-                            objectFound = new XmlFileSystemObject(objectPath, XmlFileSystemObjectType.File,
+                            objectFound = new XmlFileSystemObject(objectPath, XmlFileSystemObjectType.Folder,
                                 filesizeByte);
                         }
                         catch
