@@ -104,6 +104,7 @@ namespace FunctionNano
         /// </summary>
         private static XmlFileSystemObject GetXmlFileSystemObjectByDiskIdAndRegionId(int diskId, int regionId)
         {
+            XmlFileSystemObject diskEntry = null;
             foreach (XmlFileSystemObject xml in _objectDictionary)
             {
                 var isDiskMatching = xml.DiskId == diskId;
@@ -118,11 +119,15 @@ namespace FunctionNano
                 //some events deliver the regionId = -1 at initialize events, e.g. usb devices. Controller.takes
                 //this into account. This can cause unkown regionIds, but still the right disk and the first
                 //xmlFilesystem object should be returned.
-                if (xml.RegionId == -1)
+                if (xml.RegionId == -1 && diskEntry == null)
                 {
-                    Debug.Assert(false, "unkown regionId. If USB device all right.");
-                    return xml;
+                    diskEntry = xml;
                 }
+            }
+            if (diskEntry != null)
+            {
+                Debug.Assert(false, "unkown regionId. If USB device all right.");
+                return diskEntry;
             }
             Debug.Assert(false, "unkown diskId or regionId");
             return null;

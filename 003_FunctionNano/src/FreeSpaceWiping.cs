@@ -148,25 +148,29 @@ namespace FunctionNano
         }
 
         /// <summary>
-        /// Finds the first object on the disk with a matching region; an object with RegionId -1 on
-        /// that disk matches any region. Returns null if no object matches, and callers then
+        /// Finds the object on the disk with a matching region; failing that, the first object with
+        /// RegionId -1 on that disk. Returns null if no object matches, and callers then
         /// dereference the result.
         /// </summary>
         private static XmlFileSystemObject GetXmlFileSystemObjectByDiskIdAndRegionId(int diskId, int regionId)
         {
+            XmlFileSystemObject diskEntry = null;
             foreach (var obj in _objectDictionary)
             {
-                // Objects are checked in order, so an object with region -1 placed before the
-                // exact match wins.
+                // An exact match wins over an object with region -1, wherever each one stands.
                 if (obj.DiskId != diskId) continue;
                 if (obj.RegionId == regionId) return obj;
-                if (obj.RegionId == -1)
+                if (obj.RegionId == -1 && diskEntry == null)
                 {
-                    Debug.Assert(false, "unkown regionId. If USB device all right.");
-                    return obj;
+                    diskEntry = obj;
                 }
             }
 
+            if (diskEntry != null)
+            {
+                Debug.Assert(false, "unkown regionId. If USB device all right.");
+                return diskEntry;
+            }
             Debug.Assert(false, "unkown diskId or regionId");
             return null;
         }
