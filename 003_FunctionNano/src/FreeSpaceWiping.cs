@@ -381,7 +381,7 @@ namespace FunctionNano
                 eventArgument.RemainingTime = string.Empty;
 
                 InsertItemsIntoReportEventArgs value = new InsertItemsIntoReportEventArgs(
-                    eventArgument.ObjectName, args.freeClusterTotalBytesE, Strings.FreeSpaceErased,
+                    xmlFileSystemObject.ObjectName, args.freeClusterTotalBytesE, Strings.FreeSpaceErased,
                     args.diskId);
                 InsertItemsIntoReport(null, value);
             }
