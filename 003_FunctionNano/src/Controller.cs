@@ -307,9 +307,15 @@ namespace FunctionNano
                 {
                     SqLiteDBDelete.ChangedState += Task_ReportProgress;
                     SqLiteDBDelete.InsertItemsIntoReport += Task_InsertItemsIntoReport;
-                    SqLiteDBDelete.DoProcessing(_onlyAnalyze, task);
-                    SqLiteDBDelete.ChangedState -= Task_ReportProgress;
-                    SqLiteDBDelete.InsertItemsIntoReport -= Task_InsertItemsIntoReport;
+                    try
+                    {
+                        SqLiteDBDelete.DoProcessing(_onlyAnalyze, task);
+                    }
+                    finally
+                    {
+                        SqLiteDBDelete.ChangedState -= Task_ReportProgress;
+                        SqLiteDBDelete.InsertItemsIntoReport -= Task_InsertItemsIntoReport;
+                    }
                 }
             }
 
@@ -320,17 +326,29 @@ namespace FunctionNano
                 {
                     SecureMove.SecureMoveChangedState += Task_ReportProgress;
                     SecureMove.InsertItemsIntoReport += Task_InsertItemsIntoReport;
-                    SecureMove.StartProcessing(_engineMethod, safeEraseEngineObjects, task.TargetForFileMove);
-                    SecureMove.SecureMoveChangedState -= Task_ReportProgress;
-                    SecureMove.InsertItemsIntoReport -= Task_InsertItemsIntoReport;
+                    try
+                    {
+                        SecureMove.StartProcessing(_engineMethod, safeEraseEngineObjects, task.TargetForFileMove);
+                    }
+                    finally
+                    {
+                        SecureMove.SecureMoveChangedState -= Task_ReportProgress;
+                        SecureMove.InsertItemsIntoReport -= Task_InsertItemsIntoReport;
+                    }
                 }
                 else
                 {
                     FileFoldersWiping.FileFoldersWipingChangedState += Task_ReportProgress;
                     FileFoldersWiping.InsertItemsIntoReport += Task_InsertItemsIntoReport;
-                    FileFoldersWiping.StartProcessing(_engineMethod, _onlyAnalyze, safeEraseEngineObjects, task);
-                    FileFoldersWiping.FileFoldersWipingChangedState -= Task_ReportProgress;
-                    FileFoldersWiping.InsertItemsIntoReport -= Task_InsertItemsIntoReport;
+                    try
+                    {
+                        FileFoldersWiping.StartProcessing(_engineMethod, _onlyAnalyze, safeEraseEngineObjects, task);
+                    }
+                    finally
+                    {
+                        FileFoldersWiping.FileFoldersWipingChangedState -= Task_ReportProgress;
+                        FileFoldersWiping.InsertItemsIntoReport -= Task_InsertItemsIntoReport;
+                    }
                 }
             }
             else if (task.Id == new Guid("{F2451503-CF67-401c-B6EB-1B933781939A}")
@@ -340,9 +358,15 @@ namespace FunctionNano
             {
                 FileFoldersWiping.FileFoldersWipingChangedState += Task_ReportProgress;
                 FileFoldersWiping.InsertItemsIntoReport += Task_InsertItemsIntoReport;
-                FileFoldersWiping.StartProcessing(_engineMethod, _onlyAnalyze, safeEraseEngineObjects, task);
-                FileFoldersWiping.FileFoldersWipingChangedState -= Task_ReportProgress;
-                FileFoldersWiping.InsertItemsIntoReport -= Task_InsertItemsIntoReport;
+                try
+                {
+                    FileFoldersWiping.StartProcessing(_engineMethod, _onlyAnalyze, safeEraseEngineObjects, task);
+                }
+                finally
+                {
+                    FileFoldersWiping.FileFoldersWipingChangedState -= Task_ReportProgress;
+                    FileFoldersWiping.InsertItemsIntoReport -= Task_InsertItemsIntoReport;
+                }
             }
 
 
@@ -352,9 +376,15 @@ namespace FunctionNano
             {
                 DeleteTrash.DeleteTrashChangedState += Task_ReportProgress;
                 DeleteTrash.InsertItemsIntoReport += Task_InsertItemsIntoReport;
-                DeleteTrash.StartProcessing(_engineMethod, _onlyAnalyze);
-                DeleteTrash.DeleteTrashChangedState -= Task_ReportProgress;
-                DeleteTrash.InsertItemsIntoReport -= Task_InsertItemsIntoReport;
+                try
+                {
+                    DeleteTrash.StartProcessing(_engineMethod, _onlyAnalyze);
+                }
+                finally
+                {
+                    DeleteTrash.DeleteTrashChangedState -= Task_ReportProgress;
+                    DeleteTrash.InsertItemsIntoReport -= Task_InsertItemsIntoReport;
+                }
             }
 
             if (task is FreeSpaceWipingTask)
@@ -362,18 +392,30 @@ namespace FunctionNano
                 ServiceInterface.WriteToLog("Task is FreeSpaceWiping");
                 FreeSpaceWiping.FreeSpaceWipingChangedState += Task_ReportProgress;
                 FreeSpaceWiping.InsertItemsIntoReport += Task_InsertItemsIntoReport;
-                FreeSpaceWiping.StartProcessing(task, _engineMethod, _onlyAnalyze);
-                FreeSpaceWiping.FreeSpaceWipingChangedState -= Task_ReportProgress;
-                FreeSpaceWiping.InsertItemsIntoReport -= Task_InsertItemsIntoReport;
+                try
+                {
+                    FreeSpaceWiping.StartProcessing(task, _engineMethod, _onlyAnalyze);
+                }
+                finally
+                {
+                    FreeSpaceWiping.FreeSpaceWipingChangedState -= Task_ReportProgress;
+                    FreeSpaceWiping.InsertItemsIntoReport -= Task_InsertItemsIntoReport;
+                }
             }
 
             if (task is DiskEraseTask)
             {
                 EraseDisk.DiskEraseChangedState += Task_ReportProgress;
                 EraseDisk.InsertItemsIntoReport += Task_InsertItemsIntoReport;
-                EraseDisk.StartProcessing(task, _engineMethod, _onlyAnalyze);
-                EraseDisk.DiskEraseChangedState -= Task_ReportProgress;
-                EraseDisk.InsertItemsIntoReport -= Task_InsertItemsIntoReport;
+                try
+                {
+                    EraseDisk.StartProcessing(task, _engineMethod, _onlyAnalyze);
+                }
+                finally
+                {
+                    EraseDisk.DiskEraseChangedState -= Task_ReportProgress;
+                    EraseDisk.InsertItemsIntoReport -= Task_InsertItemsIntoReport;
+                }
             }
 
             // wenn die bar zu schnell aktualisiert wird, bleibt dort der Eintrag stehen - deshalb hier eine kleine verzögerung
