@@ -59,8 +59,8 @@ namespace FunctionNano
         private static NativeMethods.ESafeEraseMethode _engineMethod;
 
         /// <summary>
-        /// Reset at the start of every task and raised in the progress handler for each message
-        /// whose Result is false, so it counts errors for the current task only.
+        /// Reset at every task's NewTask message and raised for each message whose Result is false,
+        /// both in the progress handler, so it counts errors for the current task only.
         /// </summary>
         private static int _errorCount;
 
@@ -286,8 +286,6 @@ namespace FunctionNano
         /// </summary>
         private void ProcessTask(BaseTask task)
         {
-            _errorCount = 0;
-
             _report.InsertNewReportTask(task);
             bgWorker.ReportProgress(0, new WorkProgress(task, WorkState.NewTask));
             bgWorker.ReportProgress(0, new WorkProgress(task, WorkState.CalculatingObjects));
@@ -421,9 +419,9 @@ namespace FunctionNano
             // wenn die bar zu schnell aktualisiert wird, bleibt dort der Eintrag stehen - deshalb hier eine kleine verzögerung
             Thread.Sleep(250);
 
-            // 100 percent is sent together with this task's error count, which the next task's
-            // reset will clear.
-            bgWorker.ReportProgress(100, new WorkProgress(task, WorkState.TaskFinished, _errorCount));
+            // 100 percent is sent; the progress handler reads this task's error count, which it
+            // clears at the next task's NewTask message.
+            bgWorker.ReportProgress(100, new WorkProgress(task, WorkState.TaskFinished));
         }
 
         private void Task_ReportProgress(object sender, ExecutionEventArgs e)
@@ -617,6 +615,8 @@ namespace FunctionNano
                         progress.Result = true;
                         break;
                     case WorkState.NewTask:
+                        _errorCount = 0;
+                        progress.ErrorCount = 0;
                         progress.ItemCount = string.Empty;
                         progress.CurrentStatus = workerArgs.Task.Name;
                         progress.DataGridLogMessage = Strings.StartingNewTask + ": " + progress.CurrentTaskName;
@@ -650,11 +650,11 @@ namespace FunctionNano
                         }
                         else
                         {
-                            if (workerArgs.ErrorCountWhenFinished > 0)
+                            if (_errorCount > 0)
                             {
                                 progress.Result = false;
                                 progress.CurrentStatus = string.Format(Strings.TaskFinishedWithErrors,
-                                    workerArgs.Task.Name, workerArgs.ErrorCountWhenFinished);
+                                    workerArgs.Task.Name, _errorCount);
                                 progress.CurrentStatusParallelProcessing = progress.CurrentStatus;
                             }
                             else
