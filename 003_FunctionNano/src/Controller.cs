@@ -524,7 +524,7 @@ namespace FunctionNano
                         ? Strings.CancellationPending
                         : progress.CurrentTaskName;
                     progress.CurrentObject = args.ObjectName;
-                    progress.ItemCount = args.Itemcount;
+                    progress.ItemCount += args.Itemcount;
                     progress.Pass = args.Pass;
                     progress.TimeLeft = args.RemainingTime;
                     progress.DataAmount = Helper.GetReadableFileSize(args.TotalBytesToDo);
@@ -595,7 +595,7 @@ namespace FunctionNano
                 {
                     case WorkState.CalculatingObjects:
                         progress.CurrentStatus = Strings.CalculatingObjectCount;
-                        if (!string.IsNullOrEmpty(progress.ItemCount))
+                        if (string.IsNullOrEmpty(progress.ItemCount))
                             progress.ItemCount = Strings.ItemCountIsBeingCalculating;
                         break;
                     case WorkState.CancellationPending:
