@@ -70,7 +70,7 @@ namespace FunctionNano
                 }
                 if (skip)
                 {
-                    Debug.Assert(!skip, "Objects not found for action " + BaseTask.AllTasks[action.Id].Name);
+                    Debug.Assert(!skip, "Objects not found for action " + action.Id);
                 }
                 else
                 {
@@ -165,7 +165,7 @@ namespace FunctionNano
 
                 // Write the delete list to a temporary file
                 var tempFile = Path.GetTempFileName();
-                Stream stream = File.Open(tempFile, FileMode.Create, FileAccess.ReadWrite);
+                using Stream stream = File.Open(tempFile, FileMode.Create, FileAccess.ReadWrite);
                 var bformatter = new BinaryFormatter();
 
                 bformatter.Serialize(stream, deleteActions);
