@@ -62,7 +62,10 @@ namespace FunctionNano
 				// stop leaves the queue as it is.
 				if (MessageChannel.StopProcessingRequested && !MessageChannel.ImmediateStopRequested)
 				{
-					WorkItems.Clear();
+					lock (WorkItems)
+					{
+						WorkItems.Clear();
+					}
 				}
 
 				if (WorkItems.Count > 0 && Workers.Count < maxWorkers)
