@@ -811,7 +811,17 @@ namespace FunctionNano {
         var rnd = new Random(DateTime.Now.GetHashCode());
         rnd.NextBytes(data);
         var fs = File.Create(tempfile, fileSize, FileOptions.WriteThrough);
-        fs.Write(data, 0, fileSize);
+        try
+        {
+          fs.Write(data, 0, fileSize);
+        }
+        catch
+        {
+          // A failed write leaves no open handle and no partial file behind.
+          fs.Close();
+          File.Delete(tempfile);
+          throw;
+        }
         fs.Close();
         stop.Stop();
         File.Delete(tempfile);
@@ -870,7 +880,7 @@ namespace FunctionNano {
 
       try {
         RegistryKey key = Registry.LocalMachine;
-        RegistryKey key1 = key.CreateSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorAssemblyVersion.ToString());
+        using RegistryKey key1 = key.CreateSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorAssemblyVersion.ToString());
         key1.SetValue("LogFile", Path.Combine(LogClass.LogDirectory,"DI_Engine.log"));
       } catch {
         return false;
@@ -885,17 +895,17 @@ namespace FunctionNano {
       var loggName = String.Format("Engine_{0:yyyy-MM-dd}.log", DateTime.Today);
       try {
         RegistryKey regLocalMachine = Registry.LocalMachine;
-        RegistryKey logFile = regLocalMachine.CreateSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion);
+        using RegistryKey logFile = regLocalMachine.CreateSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion);
         logFile.SetValue("__LogFile__", Path.Combine(LogClass.LogDirectory, loggName));
-        RegistryKey logLevel = regLocalMachine.CreateSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion);
+        using RegistryKey logLevel = regLocalMachine.CreateSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion);
         logLevel.SetValue("__LogLevel__", 0x0f, RegistryValueKind.DWord);
-        RegistryKey noEncrypt = regLocalMachine.CreateSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion);
+        using RegistryKey noEncrypt = regLocalMachine.CreateSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion);
         noEncrypt.SetValue("__LogNoEncrypt_@@__", 0x512);
-        RegistryKey logToFile = regLocalMachine.CreateSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion);
+        using RegistryKey logToFile = regLocalMachine.CreateSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion);
         logToFile.SetValue("__LogToFile__", 1);
-        RegistryKey noFlush = regLocalMachine.CreateSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion);
+        using RegistryKey noFlush = regLocalMachine.CreateSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion);
         noFlush.SetValue("__NoFlush__", 0);
-        RegistryKey openConsole = regLocalMachine.CreateSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion);
+        using RegistryKey openConsole = regLocalMachine.CreateSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion);
         openConsole.SetValue("__OpenConsole__", 0);
       } catch {
         return false;
@@ -908,7 +918,7 @@ namespace FunctionNano {
 
       try {
         RegistryKey key = Registry.LocalMachine;
-        RegistryKey key1 = key.CreateSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion);
+        using RegistryKey key1 = key.CreateSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion);
         key1.SetValue("LogFile", Path.Combine(path, "DI_Engine.log"));
       } catch {
         return false;
@@ -923,19 +933,19 @@ namespace FunctionNano {
       try
       {
         RegistryKey regLocalMachine = Registry.LocalMachine;
-        RegistryKey logFile = regLocalMachine.CreateSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion);
+        using RegistryKey logFile = regLocalMachine.CreateSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion);
         logFile.SetValue("__LogFile__", Path.Combine(path, loggName));
-        RegistryKey logLevel = regLocalMachine.CreateSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion);
+        using RegistryKey logLevel = regLocalMachine.CreateSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion);
         logLevel.SetValue("__LogLevel__", 0x0f, RegistryValueKind.DWord);
-        RegistryKey noEncrypt = regLocalMachine.CreateSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion);
+        using RegistryKey noEncrypt = regLocalMachine.CreateSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion);
         noEncrypt.SetValue("__LogNoEncrypt_@@__", 0x512);
-        RegistryKey logToFile = regLocalMachine.CreateSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion);
+        using RegistryKey logToFile = regLocalMachine.CreateSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion);
         logToFile.SetValue("__LogToFile__", 1);
-        RegistryKey noFlush = regLocalMachine.CreateSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion);
+        using RegistryKey noFlush = regLocalMachine.CreateSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion);
         // Differs from InitQUALERIOEngineLog only in the log folder and in setting __NoFlush__ to 1
         // instead of 0.
         noFlush.SetValue("__NoFlush__", 1);
-        RegistryKey openConsole = regLocalMachine.CreateSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion);
+        using RegistryKey openConsole = regLocalMachine.CreateSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion);
         openConsole.SetValue("__OpenConsole__", 0);
       }
       catch
@@ -950,7 +960,7 @@ namespace FunctionNano {
         RegistryKey key = Registry.LocalMachine;
         // If the key is missing, OpenSubKey returns null. The resulting exception is caught and
         // reported as false.
-        RegistryKey key2 = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion, true);
+        using RegistryKey key2 = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion, true);
         if (key2.GetValue("LogFile") != null)
           key2.DeleteValue("LogFile");
       } catch {
@@ -964,7 +974,7 @@ namespace FunctionNano {
         RegistryKey regLocalMachine = Registry.LocalMachine;
         // Each value is removed only if present, so a partially initialised log setup is still
         // cleaned up.
-        RegistryKey reader = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion, true);
+        using RegistryKey reader = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion, true);
         if (reader.GetValue("__LogFile__") != null) {
           reader.DeleteValue("__LogFile__");
         }
