@@ -59,8 +59,8 @@ namespace FunctionNano
         private static NativeMethods.ESafeEraseMethode _engineMethod;
 
         /// <summary>
-        /// Reset at every task's NewTask message and raised for each message whose Result is false,
-        /// both in the progress handler, so it counts errors for the current task only.
+        /// Reset at the start of every task and raised in the progress handler for each message
+        /// whose Result is false, so it counts errors for the current task only.
         /// </summary>
         private static int _errorCount;
 
@@ -286,6 +286,8 @@ namespace FunctionNano
         /// </summary>
         private void ProcessTask(BaseTask task)
         {
+            _errorCount = 0;
+
             _report.InsertNewReportTask(task);
             bgWorker.ReportProgress(0, new WorkProgress(task, WorkState.NewTask));
             bgWorker.ReportProgress(0, new WorkProgress(task, WorkState.CalculatingObjects));
@@ -305,15 +307,9 @@ namespace FunctionNano
                 {
                     SqLiteDBDelete.ChangedState += Task_ReportProgress;
                     SqLiteDBDelete.InsertItemsIntoReport += Task_InsertItemsIntoReport;
-                    try
-                    {
-                        SqLiteDBDelete.DoProcessing(_onlyAnalyze, task);
-                    }
-                    finally
-                    {
-                        SqLiteDBDelete.ChangedState -= Task_ReportProgress;
-                        SqLiteDBDelete.InsertItemsIntoReport -= Task_InsertItemsIntoReport;
-                    }
+                    SqLiteDBDelete.DoProcessing(_onlyAnalyze, task);
+                    SqLiteDBDelete.ChangedState -= Task_ReportProgress;
+                    SqLiteDBDelete.InsertItemsIntoReport -= Task_InsertItemsIntoReport;
                 }
             }
 
@@ -324,29 +320,17 @@ namespace FunctionNano
                 {
                     SecureMove.SecureMoveChangedState += Task_ReportProgress;
                     SecureMove.InsertItemsIntoReport += Task_InsertItemsIntoReport;
-                    try
-                    {
-                        SecureMove.StartProcessing(_engineMethod, safeEraseEngineObjects, task.TargetForFileMove);
-                    }
-                    finally
-                    {
-                        SecureMove.SecureMoveChangedState -= Task_ReportProgress;
-                        SecureMove.InsertItemsIntoReport -= Task_InsertItemsIntoReport;
-                    }
+                    SecureMove.StartProcessing(_engineMethod, safeEraseEngineObjects, task.TargetForFileMove);
+                    SecureMove.SecureMoveChangedState -= Task_ReportProgress;
+                    SecureMove.InsertItemsIntoReport -= Task_InsertItemsIntoReport;
                 }
                 else
                 {
                     FileFoldersWiping.FileFoldersWipingChangedState += Task_ReportProgress;
                     FileFoldersWiping.InsertItemsIntoReport += Task_InsertItemsIntoReport;
-                    try
-                    {
-                        FileFoldersWiping.StartProcessing(_engineMethod, _onlyAnalyze, safeEraseEngineObjects, task);
-                    }
-                    finally
-                    {
-                        FileFoldersWiping.FileFoldersWipingChangedState -= Task_ReportProgress;
-                        FileFoldersWiping.InsertItemsIntoReport -= Task_InsertItemsIntoReport;
-                    }
+                    FileFoldersWiping.StartProcessing(_engineMethod, _onlyAnalyze, safeEraseEngineObjects, task);
+                    FileFoldersWiping.FileFoldersWipingChangedState -= Task_ReportProgress;
+                    FileFoldersWiping.InsertItemsIntoReport -= Task_InsertItemsIntoReport;
                 }
             }
             else if (task.Id == new Guid("{F2451503-CF67-401c-B6EB-1B933781939A}")
@@ -356,15 +340,9 @@ namespace FunctionNano
             {
                 FileFoldersWiping.FileFoldersWipingChangedState += Task_ReportProgress;
                 FileFoldersWiping.InsertItemsIntoReport += Task_InsertItemsIntoReport;
-                try
-                {
-                    FileFoldersWiping.StartProcessing(_engineMethod, _onlyAnalyze, safeEraseEngineObjects, task);
-                }
-                finally
-                {
-                    FileFoldersWiping.FileFoldersWipingChangedState -= Task_ReportProgress;
-                    FileFoldersWiping.InsertItemsIntoReport -= Task_InsertItemsIntoReport;
-                }
+                FileFoldersWiping.StartProcessing(_engineMethod, _onlyAnalyze, safeEraseEngineObjects, task);
+                FileFoldersWiping.FileFoldersWipingChangedState -= Task_ReportProgress;
+                FileFoldersWiping.InsertItemsIntoReport -= Task_InsertItemsIntoReport;
             }
 
 
@@ -374,15 +352,9 @@ namespace FunctionNano
             {
                 DeleteTrash.DeleteTrashChangedState += Task_ReportProgress;
                 DeleteTrash.InsertItemsIntoReport += Task_InsertItemsIntoReport;
-                try
-                {
-                    DeleteTrash.StartProcessing(_engineMethod, _onlyAnalyze);
-                }
-                finally
-                {
-                    DeleteTrash.DeleteTrashChangedState -= Task_ReportProgress;
-                    DeleteTrash.InsertItemsIntoReport -= Task_InsertItemsIntoReport;
-                }
+                DeleteTrash.StartProcessing(_engineMethod, _onlyAnalyze);
+                DeleteTrash.DeleteTrashChangedState -= Task_ReportProgress;
+                DeleteTrash.InsertItemsIntoReport -= Task_InsertItemsIntoReport;
             }
 
             if (task is FreeSpaceWipingTask)
@@ -390,38 +362,26 @@ namespace FunctionNano
                 ServiceInterface.WriteToLog("Task is FreeSpaceWiping");
                 FreeSpaceWiping.FreeSpaceWipingChangedState += Task_ReportProgress;
                 FreeSpaceWiping.InsertItemsIntoReport += Task_InsertItemsIntoReport;
-                try
-                {
-                    FreeSpaceWiping.StartProcessing(task, _engineMethod, _onlyAnalyze);
-                }
-                finally
-                {
-                    FreeSpaceWiping.FreeSpaceWipingChangedState -= Task_ReportProgress;
-                    FreeSpaceWiping.InsertItemsIntoReport -= Task_InsertItemsIntoReport;
-                }
+                FreeSpaceWiping.StartProcessing(task, _engineMethod, _onlyAnalyze);
+                FreeSpaceWiping.FreeSpaceWipingChangedState -= Task_ReportProgress;
+                FreeSpaceWiping.InsertItemsIntoReport -= Task_InsertItemsIntoReport;
             }
 
             if (task is DiskEraseTask)
             {
                 EraseDisk.DiskEraseChangedState += Task_ReportProgress;
                 EraseDisk.InsertItemsIntoReport += Task_InsertItemsIntoReport;
-                try
-                {
-                    EraseDisk.StartProcessing(task, _engineMethod, _onlyAnalyze);
-                }
-                finally
-                {
-                    EraseDisk.DiskEraseChangedState -= Task_ReportProgress;
-                    EraseDisk.InsertItemsIntoReport -= Task_InsertItemsIntoReport;
-                }
+                EraseDisk.StartProcessing(task, _engineMethod, _onlyAnalyze);
+                EraseDisk.DiskEraseChangedState -= Task_ReportProgress;
+                EraseDisk.InsertItemsIntoReport -= Task_InsertItemsIntoReport;
             }
 
             // wenn die bar zu schnell aktualisiert wird, bleibt dort der Eintrag stehen - deshalb hier eine kleine verzögerung
             Thread.Sleep(250);
 
-            // 100 percent is sent; the progress handler reads this task's error count, which it
-            // clears at the next task's NewTask message.
-            bgWorker.ReportProgress(100, new WorkProgress(task, WorkState.TaskFinished));
+            // 100 percent is sent together with this task's error count, which the next task's
+            // reset will clear.
+            bgWorker.ReportProgress(100, new WorkProgress(task, WorkState.TaskFinished, _errorCount));
         }
 
         private void Task_ReportProgress(object sender, ExecutionEventArgs e)
@@ -615,8 +575,6 @@ namespace FunctionNano
                         progress.Result = true;
                         break;
                     case WorkState.NewTask:
-                        _errorCount = 0;
-                        progress.ErrorCount = 0;
                         progress.ItemCount = string.Empty;
                         progress.CurrentStatus = workerArgs.Task.Name;
                         progress.DataGridLogMessage = Strings.StartingNewTask + ": " + progress.CurrentTaskName;
@@ -650,11 +608,11 @@ namespace FunctionNano
                         }
                         else
                         {
-                            if (_errorCount > 0)
+                            if (workerArgs.ErrorCountWhenFinished > 0)
                             {
                                 progress.Result = false;
                                 progress.CurrentStatus = string.Format(Strings.TaskFinishedWithErrors,
-                                    workerArgs.Task.Name, _errorCount);
+                                    workerArgs.Task.Name, workerArgs.ErrorCountWhenFinished);
                                 progress.CurrentStatusParallelProcessing = progress.CurrentStatus;
                             }
                             else
