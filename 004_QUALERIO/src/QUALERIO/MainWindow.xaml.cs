@@ -81,6 +81,14 @@ namespace QUALERIO
             // The theme is applied before the first page is navigated to.
             ToggleResourceSheme();
 
+            // Start at -1, which is distinct from a real count of zero.
+            objects = -1;
+            amount = -1;
+            lastFileSearch = DateTime.Now;
+
+            // Register QuestionEvent
+            FunctionNano.MessageChannel.QuestionEvent += QuestionEvent_Occurred;
+
             if (!FunctionNano.Helper.AmIPE())
             {
                 // Started from the file shredder with nothing queued: go straight to the file
@@ -119,9 +127,8 @@ namespace QUALERIO
             }
             else
             {
-                // Every return in this branch leaves the constructor early. The counters, the
-                // QuestionEvent subscription and the TotalErase reset at the end then run only
-                // when no list file was found.
+                // Every return in this branch leaves the constructor early, so the TotalErase
+                // reset at the end runs only when no list file was found.
                 var PEDeleteList = string.Empty;
                 foreach (var d in DriveInfo.GetDrives())
                 {
@@ -171,14 +178,7 @@ namespace QUALERIO
                 _ = _mainFrame.Navigate(new StartPage());
             }
 
-            // Start at -1, which is distinct from a real count of zero.
-            objects = -1;
-            amount = -1;
-            lastFileSearch = DateTime.Now;
-
-            // Register QuestionEvent
-            FunctionNano.MessageChannel.QuestionEvent += QuestionEvent_Occurred;
-
+            // A delete list loaded in PE sets TotalErase itself, so its returns above skip this.
             FunctionNano.SettingClass.TotalErase = false;
         }
 
@@ -253,7 +253,7 @@ namespace QUALERIO
         {
             // With no back history at all, the wizard resets: StartPage, empty task list, default
             // command-line arguments.
-            if (_mainFrame.BackStack == null)
+            if (!_mainFrame.CanGoBack)
             {
                 _ = _mainFrame.Navigate(new StartPage());
                 FunctionNano.TasksToExecute.Clear();
@@ -261,7 +261,7 @@ namespace QUALERIO
                 return;
             }   
 
-            // First() needs at least one journal entry, and ElementAt(1) further down needs two.
+            // First() has the entry ensured above; a missing second entry reads as null below.
             IEnumerable<JournalEntry> backtrack = _mainFrame.BackStack.OfType<JournalEntry>();
 
             // Back is ignored while a TotalEraseDialog is open, or when the click came from
@@ -326,7 +326,7 @@ namespace QUALERIO
                 return;
             }
             // Go to StartPage
-            else if (backtrack.First().Name == "MethodChooserPage" && (backtrack.ElementAt(1).Name == "DelDrivesPage" || backtrack.ElementAt(1).Name == "DelFreeSpacePage"))
+            else if (backtrack.First().Name == "MethodChooserPage" && (backtrack.ElementAtOrDefault(1)?.Name == "DelDrivesPage" || backtrack.ElementAtOrDefault(1)?.Name == "DelFreeSpacePage"))
             {
                 var result = new CustomMessageWindow(SafeEraseResources.Strings.ApplyChangesWithoutDeletionListQuestion, false, true).ShowDialog();
 
@@ -353,7 +353,7 @@ namespace QUALERIO
                 StartPage.clearHistory();
                 return;
             }
-            else if (backtrack.First().Name == "MethodChooserPage" && backtrack.ElementAt(1).Name == "ScanPage")
+            else if (backtrack.First().Name == "MethodChooserPage" && backtrack.ElementAtOrDefault(1)?.Name == "ScanPage")
             {
                 var result = new CustomMessageWindow(SafeEraseResources.Strings.ApplyChangesWithoutDeletionListQuestion, false, true).ShowDialog();
 
