@@ -75,9 +75,9 @@ namespace QUALERIO
 
             try
             {
-                // A main window at exactly 0 on an axis gives 0 for that axis instead of a centred
+                // A main window not yet placed (NaN) gives 0 for that axis instead of a centred
                 // value.
-                if (MainWindow.main.Top != 0)
+                if (!double.IsNaN(MainWindow.main.Top))
                 {
                     pos.X = MainWindow.main.Top + 335 - win.Height / 2;
                 }
@@ -86,7 +86,7 @@ namespace QUALERIO
                     pos.X = 0;
                 }
 
-                if (MainWindow.main.Left != 0)
+                if (!double.IsNaN(MainWindow.main.Left))
                 {
                     pos.Y = MainWindow.main.Left + 505 - win.Width / 2;
                 }
@@ -110,11 +110,8 @@ namespace QUALERIO
             // finde button
             var all = GetVisualChildCollection<FrameworkElement>(MainWindow.main);
             if (all == null) return;
-            // findElement returns 404 when no element matches, so with fewer than 405 elements a
-            // missing "NextButton" makes this index throw ArgumentOutOfRangeException, and with
-            // more it picks an unrelated element; the "is Button" test below only guards against
-            // that element not being a button.
-            var element = all[findElement("NextButton", all)];
+            // findElement returns -1 when no element matches, which gives null here.
+            var element = all.ElementAtOrDefault(findElement("NextButton", all));
             if (element is System.Windows.Controls.Button btn)
             {
                 btn.IsEnabled = true;
@@ -126,7 +123,7 @@ namespace QUALERIO
             // finde button
             var all = GetVisualChildCollection<FrameworkElement>(MainWindow.main);
             if (all == null) return;
-            var element = all[findElement("NextButton", all)];
+            var element = all.ElementAtOrDefault(findElement("NextButton", all));
             if (element is System.Windows.Controls.Button btn)
             {
                 btn.IsEnabled = false;
@@ -137,7 +134,7 @@ namespace QUALERIO
         {
             var all = GetVisualChildCollection<FrameworkElement>(MainWindow.main);
             if (all == null) return;
-            var element = all[findElement("TopPanel", all)];
+            var element = all.ElementAtOrDefault(findElement("TopPanel", all));
             if (element is Grid grid)
             {
                 grid.Visibility = Visibility.Visible;
@@ -165,7 +162,7 @@ namespace QUALERIO
                 // With no main window, or one not yet shown, there is no presentation source, so a
                 // temporary HwndSource is created only to read the system transform and is
                 // disposed straight away.
-                if (PresentationSource.FromVisual(vTransform) is not { } source)
+                if ((vTransform is null ? null : PresentationSource.FromVisual(vTransform)) is not { } source)
                     using (var source1 = new HwndSource(new HwndSourceParameters()))
                     {
                         matrix = source1.CompositionTarget.TransformToDevice;
@@ -189,10 +186,8 @@ namespace QUALERIO
             try
             {
                 var all = GetVisualChildCollection<FrameworkElement>(parent);
-                // The 404 "not found" result is used as an index too; an out-of-range index
-                // throws, and the catch turns that into null, but a tree with more than 404
-                // elements returns whatever sits at position 404.
-                return all == null ? null : all[findElement(Name, all)];
+                // The -1 "not found" result gives null.
+                return all == null ? null : all.ElementAtOrDefault(findElement(Name, all));
             }
             catch (Exception ex)
             {
@@ -203,13 +198,12 @@ namespace QUALERIO
 
         /// <summary>
         /// Returns the position of the first element whose Name equals name in depth-first order,
-        /// or 404 when the list is null or nothing matches. Callers index straight into the list
-        /// with the result, so it only works as a sentinel when the list is shorter than 405.
+        /// or -1 when the list is null or nothing matches.
         /// </summary>
         public static int findElement(string? name, List<FrameworkElement> AllElements)
         {
             if (AllElements == null)
-                return 404;
+                return -1;
 
             var counter = -1;
             foreach (var element in AllElements)
@@ -221,7 +215,7 @@ namespace QUALERIO
                     return counter;
             }
 
-            return 404;
+            return -1;
         }
 
         /// <summary>
@@ -604,11 +598,10 @@ namespace QUALERIO
             {
                 foreach (var p in Files)
                 {
-                    // This compares the parent folder column with the whole folder path, so it
-                    // matches a row whose parent is this folder rather than this folder itself;
-                    // the name-and-parent check below is the one that catches a folder already in
-                    // the list.
-                    if (p.FileSystemObjectPath == filePath)
+                    // A row whose full path is this folder means the folder is already listed;
+                    // the name-and-parent check below also catches it when the path is spelled
+                    // with a trailing separator.
+                    if (p.FullName == filePath)
                     {
                         return;
                     }
