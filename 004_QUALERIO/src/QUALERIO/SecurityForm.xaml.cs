@@ -73,7 +73,7 @@ namespace QUALERIO
             {
                 chkDelExternal.Visibility = Visibility.Visible;
             }
-            Mouse.OverrideCursor = Cursors.Arrow;
+            Mouse.OverrideCursor = null;
         }
 
         public void ApplyChanges()
@@ -153,10 +153,9 @@ namespace QUALERIO
                 {
                     foreach (DataGrid g in grids)
                     {
-                        if (g != null)
+                        // Each grid is classified by its first row; a grid without rows is skipped.
+                        if (g != null && g.Items.Count > 0)
                         {
-                            // Each grid is classified by its first row; a grid without rows
-                            // throws, which the surrounding catch absorbs.
                             var p = (SafeEraseGUI.UI.Controls.Support.DiskPartition)g.Items[0];
 
                             if (p.Item != null && p.Item.BusType == XmlBusType.ebtBusTypeUsb)
@@ -178,14 +177,13 @@ namespace QUALERIO
 
         private void chkDelExternal_Unchecked(object sender, RoutedEventArgs e)
         {
-            // Unlike the checked handler there is no catch here, so an empty grid throws out of
-            // this handler.
+            // As in the checked handler, a grid without rows is skipped.
             var grids = Helper.GetVisualChildCollection<DataGrid>(DriveList.drives);
             if (grids == null) return;
 
             foreach (DataGrid g in grids)
             {
-                if (g != null)
+                if (g != null && g.Items.Count > 0)
                 {
                     var p = (SafeEraseGUI.UI.Controls.Support.DiskPartition)g.Items[0];
 
