@@ -71,8 +71,10 @@ public partial class SettingsPage : Page
         {
             // Unchecking here raises ScanFreeSpace_Unchecked, which stores false in ScanFreeSpace
             // and calls this method once more; the second pass takes the same branch and makes no
-            // further change.
+            // further change. The stored choice is put back, so re-enabling a wipe restores it.
+            bool scanFreeSpace = SettingClass.ScanFreeSpace;
             this.ScanFreeSpace.IsChecked = false;
+            SettingClass.ScanFreeSpace = scanFreeSpace;
             this.ScanFreeSpace.IsEnabled = false;
             this.FreeSpaceHint.Text = Strings.NoFreeSpaceScanWarningAllDisabled;
             this.FreeSpaceWarning.Visibility = System.Windows.Visibility.Visible;
@@ -80,17 +82,17 @@ public partial class SettingsPage : Page
         else if (this.DelMFT.IsChecked == false || this.DelClusterTips.IsChecked == false || this.DelFreeSpace.IsChecked == false)
         {
             // The box is set back from the stored value so a re-enabled scan shows the user's last
-            // choice.
+            // choice. Only administrators may change it.
             this.ScanFreeSpace.IsChecked = SettingClass.ScanFreeSpace;
-            this.ScanFreeSpace.IsEnabled = true;
-            this.FreeSpaceHint.Text = Strings.ScanFreeSpaceHint;
+            this.ScanFreeSpace.IsEnabled = FunctionNano.Helper.UserIsAdministrator;
+            this.FreeSpaceHint.Text = FunctionNano.Helper.UserIsAdministrator ? Strings.ScanFreeSpaceHint : Strings.NoFreeSpaceScanWarningAdmin;
             this.FreeSpaceWarning.Visibility = System.Windows.Visibility.Visible;
         }
         else
         {
             this.ScanFreeSpace.IsChecked = SettingClass.ScanFreeSpace;
-            this.ScanFreeSpace.IsEnabled = true;
-            this.FreeSpaceHint.Text = Strings.ScanFreeSpaceHint;
+            this.ScanFreeSpace.IsEnabled = FunctionNano.Helper.UserIsAdministrator;
+            this.FreeSpaceHint.Text = FunctionNano.Helper.UserIsAdministrator ? Strings.ScanFreeSpaceHint : Strings.NoFreeSpaceScanWarningAdmin;
             this.FreeSpaceWarning.Visibility = System.Windows.Visibility.Collapsed;
         }
     }
@@ -130,9 +132,8 @@ public partial class SettingsPage : Page
 
                 if (!FunctionNano.Helper.UserIsAdministrator)
                 {
-                    // For non-administrators only the box is disabled here; OptionsChangeLogic
-                    // further down sets IsEnabled to true again and replaces the hint text
-                    // whenever at least one wipe option is on.
+                    // For non-administrators the box is disabled here; OptionsChangeLogic further
+                    // down keeps it so.
                     this.ScanFreeSpace.IsEnabled = false;
                     this.FreeSpaceHint.Text = Strings.NoFreeSpaceScanWarningAdmin;
                 }
@@ -497,9 +498,8 @@ public partial class SettingsPage : Page
 
         string argString = "/RESTART " + MainWindow.ProductName;
         // The helper executable is expected next to this assembly; a missing file makes Start
-        // throw on the worker thread, and the error ends up in RunWorkerCompleted's e.Error, which
-        // is not read.
-        Process oosea = new Process() { StartInfo = { FileName = execString, UseShellExecute = true, Arguments = argString } };
+        // throw on the worker thread, and the error ends up in RunWorkerCompleted's e.Error.
+        using Process oosea = new Process() { StartInfo = { FileName = execString, UseShellExecute = true, Arguments = argString } };
         oosea.Start();
         // Blocking until the helper exits keeps the progress overlay up for the whole restart, not
         // just its launch.
@@ -509,11 +509,13 @@ public partial class SettingsPage : Page
     private void backgroundWorkerRestartService_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
         // Posted at Render priority, so the overlay is hidden and the grid re-enabled in the next
-        // UI pass, even when the worker ended with an exception.
+        // UI pass, even when the worker ended with an exception; that failure is then shown.
         Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Render, new Action(delegate ()
         {
             this.Progressparent.Visibility = Visibility.Collapsed;
             this.mainGrid.IsEnabled = true;
+            if (e.Error != null)
+                new ErrorForm(Strings.RestartServiceFailed).Show();
         }));
     }
 

@@ -84,15 +84,20 @@ public partial class SettingsDialog : Window
 
     private void SaveSettings()
     {
-        SettingClass.StartLiveUpdateOnStart = AutoUpdate.IsChecked ?? false;
-        SettingClass.MinimizedToTray = TrayMinimize.IsChecked ?? false;
-        SettingClass.AutomaticClose = AutoClose.IsChecked ?? false;
-        SettingClass.AutomaticSaveReports = AutoSave.IsChecked ?? false;
-        SettingClass.AnonymizeReports = Anonymize.IsChecked ?? false;
-        SettingClass.Max10000Files = MaxFiles.IsChecked ?? false;
-        SettingClass.AnalyseBrowserData = DelBrowserdata.IsChecked ?? false;
-        SettingClass.AnalyseTempWinData = DelTempWinData.IsChecked ?? false;
-        SettingClass.LogGui = Logging.IsChecked ?? false;
+        // In the Blue container branch these boxes and the browser boxes are never loaded, so
+        // their stored values stay as they were.
+        if (!Helper.AmIBlueCon())
+        {
+            SettingClass.StartLiveUpdateOnStart = AutoUpdate.IsChecked ?? false;
+            SettingClass.MinimizedToTray = TrayMinimize.IsChecked ?? false;
+            SettingClass.AutomaticClose = AutoClose.IsChecked ?? false;
+            SettingClass.AutomaticSaveReports = AutoSave.IsChecked ?? false;
+            SettingClass.AnonymizeReports = Anonymize.IsChecked ?? false;
+            SettingClass.Max10000Files = MaxFiles.IsChecked ?? false;
+            SettingClass.AnalyseBrowserData = DelBrowserdata.IsChecked ?? false;
+            SettingClass.AnalyseTempWinData = DelTempWinData.IsChecked ?? false;
+            SettingClass.LogGui = Logging.IsChecked ?? false;
+        }
 
         // In the Blue container branch the method list is never filled and no lock-volume item is
         // selected, so both stored values stay as they were.
@@ -114,11 +119,15 @@ public partial class SettingsDialog : Window
         SettingClass.EraseMFT = DelMFT.IsChecked ?? false;
         FreeSpaceWipingTask.Parameter.EraseMFTRecords = SettingClass.EraseMFT;
 
-        SettingClass.ScanFreeSpace = ScanFreeSpace.IsChecked ?? false;
+        // A disabled box was not the user's to change, so the stored choice is kept.
+        SettingClass.ScanFreeSpace = ScanFreeSpace.IsEnabled ? ScanFreeSpace.IsChecked ?? false : SettingClass.ScanFreeSpace;
 
-        SettingClass.DelEdge = DelEdge.IsChecked ?? false;
-        SettingClass.DelChrome = DelChrome.IsChecked ?? false;
-        SettingClass.DelFirefox = DelFirefox.IsChecked ?? false;
+        if (!Helper.AmIBlueCon())
+        {
+            SettingClass.DelEdge = DelEdge.IsChecked ?? false;
+            SettingClass.DelChrome = DelChrome.IsChecked ?? false;
+            SettingClass.DelFirefox = DelFirefox.IsChecked ?? false;
+        }
 
         SettingClass.EraseFreeSpace = DelFreeSpace.IsChecked ?? false;
         // The stored choice is kept as the user set it. The wiping task only gets it for
@@ -380,7 +389,8 @@ public partial class SettingsDialog : Window
     private void OptionsChangeLogic()
     {
         // If all three are unchecked, scanning is forced off. If any one is checked, it is
-        // allowed. Indeterminate (null) combinations fall through to the last block.
+        // allowed for administrators. Indeterminate (null) combinations fall through to the last
+        // block.
         if (DelMFT.IsChecked == false &&
             DelClusterTips.IsChecked == false &&
             DelFreeSpace.IsChecked == false)
@@ -393,16 +403,18 @@ public partial class SettingsDialog : Window
         }
         else if (DelMFT.IsChecked == true || DelClusterTips.IsChecked == true || DelFreeSpace.IsChecked == true)
         {
-            // This turns an indeterminate (null) state into unchecked.
-            ScanFreeSpace.IsChecked = ScanFreeSpace.IsChecked ?? false;
-            ScanFreeSpace.IsEnabled = true;
-            AnalysisFreeSpaceWarning.Visibility = Visibility.Collapsed;
+            // This turns an indeterminate (null) state into unchecked; a box that was disabled
+            // gets the stored choice back. Only administrators may change it, so for others the
+            // box stays disabled and the admin warning stays shown.
+            ScanFreeSpace.IsChecked = ScanFreeSpace.IsEnabled ? ScanFreeSpace.IsChecked ?? false : SettingClass.ScanFreeSpace;
+            ScanFreeSpace.IsEnabled = Helper.UserIsAdministrator;
+            AnalysisFreeSpaceWarning.Visibility = Helper.UserIsAdministrator ? Visibility.Collapsed : Visibility.Visible;
             return;
         }
 
-        ScanFreeSpace.IsChecked = ScanFreeSpace.IsChecked ?? false;
-        ScanFreeSpace.IsEnabled = true;
-        AnalysisFreeSpaceWarning.Visibility = Visibility.Collapsed;
+        ScanFreeSpace.IsChecked = ScanFreeSpace.IsEnabled ? ScanFreeSpace.IsChecked ?? false : SettingClass.ScanFreeSpace;
+        ScanFreeSpace.IsEnabled = Helper.UserIsAdministrator;
+        AnalysisFreeSpaceWarning.Visibility = Helper.UserIsAdministrator ? Visibility.Collapsed : Visibility.Visible;
     }
     private void SetStandardMethod_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
@@ -449,7 +461,8 @@ public partial class SettingsDialog : Window
             if (!BackgroundWorkerRestartService.IsBusy)
             {
                 ShowProgress(true);
-                BackgroundWorkerRestartService.RunWorkerAsync();
+                // The new choice is saved only after the restart, so the worker gets it here.
+                BackgroundWorkerRestartService.RunWorkerAsync(Logging.IsChecked ?? false);
                 return true;
             }
             return false;
@@ -464,8 +477,9 @@ public partial class SettingsDialog : Window
         {
             // The worker runs with the UI disabled by ShowProgress, so OK cannot start a second
             // restart while this one runs.
-            ServiceInterface.SetLogging(SettingClass.LogGui, SettingClass.LogDirectory);
-            if (SettingClass.LogGui)
+            bool logGui = (bool)e.Argument!;
+            ServiceInterface.SetLogging(logGui, SettingClass.LogDirectory);
+            if (logGui)
             {
                 ServiceInterface.InitDiskImageBaseLog();
                 ServiceInterface.InitQUALERIOEngineLog();
