@@ -96,6 +96,11 @@ public partial class DriveList
 
     void backgroundWorker_RunWorkerCompleted(object? sender, RunWorkerCompletedEventArgs e)
     {
+        if (e.Error != null)
+        {
+            _ = FunctionNano.Helper.LogException(e.Error);
+        }
+
         // IsDirty is set whenever the user changes the selection. In that case the user's current
         // choice is re-applied instead of a scheduled one.
         if (MainWindow.main?.IsDirty ?? false)
@@ -391,7 +396,7 @@ public partial class DriveList
                         }
                     }
 
-                    return;
+                    break;
                 }
             }
         }
@@ -402,12 +407,12 @@ public partial class DriveList
                 if (d.Item == item)
                 {
                     d.Selected = false;
-                    return;
+                    break;
                 }
             }
         }
 
-        if (item.BusType != XmlBusType.ebtBusTypeUsb || item.DiskType != XmlDiskType.FLOPPY || item.DiskType != XmlDiskType.Unknown)
+        if (item.BusType != XmlBusType.ebtBusTypeUsb && item.DiskType != XmlDiskType.FLOPPY && item.DiskType != XmlDiskType.Unknown)
         {
             CheckAll.Visibility = Visibility.Visible;
             UncheckAll.Visibility = Visibility.Collapsed;
