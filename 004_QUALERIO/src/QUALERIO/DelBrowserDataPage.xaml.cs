@@ -185,7 +185,7 @@ namespace QUALERIO
                 {
                     DelFirefox.Visibility = System.Windows.Visibility.Visible;
 
-                    if (TasksToExecute.Count == 0 || MainWindow.main?.IsDirty == true)
+                    if (TasksToExecute.Count == 0 || MainWindow.main?.IsDirty == false)
                     {
                         DelFirefox.IsChecked = SettingClass.DelFirefox;
                     }
@@ -211,7 +211,7 @@ namespace QUALERIO
                 {
                     DelEdge.Visibility = System.Windows.Visibility.Visible;
 
-                    if (TasksToExecute.Count == 0 || MainWindow.main?.IsDirty == true)
+                    if (TasksToExecute.Count == 0 || MainWindow.main?.IsDirty == false)
                     {
                         DelEdge.IsChecked = SettingClass.DelEdge;
                     }

@@ -47,8 +47,12 @@ namespace QUALERIO {
 
 		public void CreateCollections() {
 			// Starts from an empty collection on every call, so entries from an earlier call are
-			// not carried over; the bound list is told about the new collection.
-			Tasks = new ObservableCollection<Task>();
+			// not carried over; the bound list is told about the new collection. It is made and
+			// registered for cross-thread access on the UI thread, where the binding lives.
+			Application.Current.Dispatcher.Invoke(() => {
+				Tasks = new ObservableCollection<Task>();
+				BindingOperations.EnableCollectionSynchronization(Tasks, _syncLock);
+			});
 			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Tasks)));
 			var l = TasksToExecute.MarkedForExecution;
 
