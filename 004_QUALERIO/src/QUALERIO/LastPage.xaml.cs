@@ -64,6 +64,10 @@ namespace QUALERIO
     // backgroundworker
     private readonly BackgroundWorker backgroundWorker = new BackgroundWorker();
     private string TaskList;
+    /// <summary>
+    /// Set once the task-list text is built; Page_Loaded waits for it before reading TaskList.
+    /// </summary>
+    private readonly ManualResetEventSlim taskListBuilt = new ManualResetEventSlim();
 
     private readonly BackgroundWorker backgroundWorkerCalcCV = new BackgroundWorker();
 
@@ -115,17 +119,24 @@ namespace QUALERIO
     /// </summary>
     private void backgroundWorkerCalcCV_DoWork(object sender, DoWorkEventArgs e)
     {
-      foreach (BaseTask task in TasksToExecute.MarkedForExecution)
+      try
       {
-        if (this.TaskList != string.Empty)
+        foreach (BaseTask task in TasksToExecute.MarkedForExecution)
         {
-          this.TaskList += ", ";
+          if (this.TaskList != string.Empty)
+          {
+            this.TaskList += ", ";
+          }
+
+          this.TaskList += task.Name;
         }
 
-        this.TaskList += task.Name;
+        this.TaskList = Strings.RunningTasks + " " + this.TaskList;
       }
-
-      this.TaskList = Strings.RunningTasks + " " + this.TaskList;
+      finally
+      {
+        this.taskListBuilt.Set();
+      }
     }
 
     private void Page_Loaded(object sender, RoutedEventArgs e)
@@ -147,6 +158,7 @@ namespace QUALERIO
       }
 
       this.duration.Start();
+      this.taskListBuilt.Wait();
       this.model.UpdateLogDatagridRow(this.TaskList, true);
 
       // Inside PE or BlueCon no boot preparation is needed, so processing starts at once and the
@@ -322,6 +334,8 @@ namespace QUALERIO
       {
         this.result = false;
       }
+
+      ServiceInterface._interfaceCallback -= this.InterfaceCallback;
     }
 
     /// <summary>
@@ -557,6 +571,9 @@ namespace QUALERIO
       catch (ArgumentNullException e)
       {
         FunctionNano.Helper.LogException(e);
+        // No finish event follows, so the handlers added above are removed here.
+        Controller.EngineProgressMessage -= this.Controller_EngineProgressMessage;
+        Controller.EngineFinished -= this.Controller_EngineFinished;
         this.FinishButton.Visibility = Visibility.Visible;
         this.AbortButton.Visibility = Visibility.Collapsed;
         this.Progress.Visibility = Visibility.Hidden;
@@ -1450,11 +1467,17 @@ namespace QUALERIO
       {
         try
         {
-          // The report is written on a separate thread, and this call returns without waiting. The
-          // success row is added once the thread has started. Exceptions raised inside
-          // Controller.SaveReport do not reach this catch.
-          this.StartTheThread(string.Empty);
-          this.model.AddRow(Strings.ReportWasSaved);
+          // The report is written here, under the wait cursor; Controller.SaveReport gives an
+          // empty path when it could not be written, and that counts as an error like the catch.
+          if (Controller.SaveReport(string.Empty) == string.Empty)
+          {
+            this.model.AddRow(Strings.ReportCouldnotBeSaved);
+            this.errors++;
+          }
+          else
+          {
+            this.model.AddRow(Strings.ReportWasSaved);
+          }
         }
         catch (Exception e)
         {
