@@ -37,10 +37,11 @@ namespace QUALERIO
         #endregion Fields
 
         /// <summary>
-        /// One worker serves drop, file dialog and folder dialog; a second add while it is busy
-        /// leaves the controls disabled without starting any work.
+        /// One worker serves drop, file dialog and folder dialog; paths dropped while it is busy
+        /// wait in droppedWhileBusy and are added when the running job completes.
         /// </summary>
         private BackgroundWorker backgroundWorker = new();
+        private readonly List<string> droppedWhileBusy = [];
         FilesCollectionViewModel? model;
 
         #region Constructors
@@ -114,8 +115,7 @@ namespace QUALERIO
                 CustomProgress.customProgress.Visibility = Visibility.Visible;
             Progressparent.Visibility = Visibility.Visible;
             Helper.DisableNextButton();
-            // If the worker is busy, the controls disabled above stay disabled until the running
-            // job completes.
+            // If the worker is busy, the paths wait for the running job to complete.
             if (backgroundWorker.IsBusy != true)
             {
                 DragDropPanel.Visibility = Visibility.Collapsed;
@@ -124,6 +124,8 @@ namespace QUALERIO
                     backgroundWorker.RunWorkerAsync(ofnFileDialog);
                 if (MainWindow.main is not null) MainWindow.main.IsDirty = true;
             }
+            else if (ofnFileDialog != null)
+                droppedWhileBusy.AddRange(ofnFileDialog);
         }
         private void AddFileButton_Click(object sender, RoutedEventArgs e)
         {
@@ -278,6 +280,14 @@ namespace QUALERIO
             // re-enabled here.
             if (e.Cancelled)
                 return;
+            if (e.Error != null)
+                new ErrorForm(e.Error.Message).Show();
+            if (droppedWhileBusy.Count > 0)
+            {
+                backgroundWorker.RunWorkerAsync(droppedWhileBusy.ToArray());
+                droppedWhileBusy.Clear();
+                return;
+            }
             if (backgroundWorker != null)
             {
                 // Runs DataToUI on the UI thread, because controls must not be touched from the
