@@ -21,8 +21,8 @@ namespace QUALERIO
     public partial class DelWinProgDataPage : Page
     {
         /// <summary>
-        /// True only after CheckAll has checked every box; UncheckAll_Click then clears them all.
-        /// Any single uncheck resets it to false.
+        /// True after CheckAll has checked every box, and after a reload while Uncheck all is shown;
+        /// UncheckAll_Click then clears them all. Any single uncheck resets it to false.
         /// </summary>
         private bool UnCheckAll = false;
 
@@ -103,9 +103,9 @@ namespace QUALERIO
                     TasksToExecute.Clear();
                 }
 
-                // After a reload, the first UncheckAll click only sets the flag and clears
-                // nothing; a second click is needed.
-                UnCheckAll = false;
+                // After a reload the flag follows the shown button, so a visible Uncheck all
+                // clears the boxes on its first click.
+                UnCheckAll = UncheckAll.Visibility == System.Windows.Visibility.Visible;
             }
         }
 
@@ -206,11 +206,14 @@ namespace QUALERIO
         }
 
         /// <summary>
-        /// Unlike the other Unchecked handlers, this one leaves UnCheckAll and the button
-        /// visibility unchanged.
+        /// Like the other Unchecked handlers, this one leaves the check-all state.
         /// </summary>
         private void DelTemp_Unchecked(object sender, RoutedEventArgs e)
         {
+            UnCheckAll = false;
+            CheckAll.Visibility = System.Windows.Visibility.Visible;
+            UncheckAll.Visibility = System.Windows.Visibility.Hidden;
+
             selectedActions.Remove((Guid)DelTemp.Tag);
             if (selectedActions.Count == 0)
             {
