@@ -107,9 +107,8 @@ public partial class PEStartPage : Page
                 (dataObject.DiskType is not XmlDiskType.Unknown and not XmlDiskType.FLOPPY))
                 dataVolume += (decimal)dataObject.Size;
 
-        // The total adds to the field rather than replacing it, so each run of the worker adds to
-        // the bytes counted so far.
-        ToDeleteAmountInByte += (long)dataVolume;
+        // The total replaces the field, so a run of the worker on a reload counts the bytes anew.
+        ToDeleteAmountInByte = (long)dataVolume;
         if (SettingClass.TotalErase)
             Dispatcher.BeginInvoke(DispatcherPriority.Render, new Action(delegate
             {
@@ -130,7 +129,7 @@ public partial class PEStartPage : Page
         // measured.
         if (ToDeleteAmountInByte * Cycles > 1000000000)
         {
-            var testPath = Path.GetTempFileName();
+            var testPath = Path.GetRandomFileName();
             var millisecondsForGigabyteDeletion = (long)-1;
 
             // Each fixed, non-removable drive root is probed in turn; the first result other than
