@@ -65,7 +65,7 @@ namespace QUALERIO
 			try
 			{
 				Helper.LoadWindowButtonsAndTitle(this, false);
-				Mouse.OverrideCursor = Cursors.Arrow;
+				Mouse.OverrideCursor = null;
 			}
 			catch
 			{
@@ -135,17 +135,17 @@ namespace QUALERIO
 
 		private void Dg_MouseEnter(object sender, MouseEventArgs e)
 		{
-			Mouse.OverrideCursor = Cursors.Arrow;
+			Mouse.OverrideCursor = null;
 		}
 
 		private void DataGridRow_MouseEnter(object sender, MouseEventArgs e)
 		{
-			Mouse.OverrideCursor = Cursors.Arrow;
+			Mouse.OverrideCursor = null;
 		}
 
 		private void DataGridRow_MouseDown(object sender, MouseButtonEventArgs e)
 		{
-			Mouse.OverrideCursor = Cursors.Arrow;
+			Mouse.OverrideCursor = null;
 		}
 	}
 }

@@ -32,7 +32,7 @@ namespace QUALERIO
 
         public UpdateAboutPage()
         {
-            // The wait cursor stays set until Page_Loaded resets it to Arrow. If Page_Loaded
+            // The wait cursor stays set until Page_Loaded clears it. If Page_Loaded
             // throws before that point, the cursor stays as Wait.
             Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
             InitializeComponent();
@@ -109,7 +109,7 @@ namespace QUALERIO
             // Flushes clicks queued while the wait cursor was shown, so they do not fire buttons
             // once the page is interactive.
             FunctionNano.Helper.FlushMouseMessages();
-            Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
+            Mouse.OverrideCursor = null;
 
             // In BlueCon and PE modes no update check runs and the update controls stay hidden.
             if (!FunctionNano.Helper.AmIBlueCon() && !FunctionNano.Helper.AmIPE())
@@ -324,7 +324,7 @@ namespace QUALERIO
 
         private void Hyperlink_MouseLeave(object sender, MouseEventArgs e)
         {
-            Mouse.OverrideCursor = Cursors.Arrow;
+            Mouse.OverrideCursor = null;
         }
     }
 }

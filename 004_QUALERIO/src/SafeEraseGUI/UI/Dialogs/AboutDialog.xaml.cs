@@ -260,7 +260,7 @@ namespace SafeEraseGUI.UI.Dialogs
                 var path = Path.Combine(AppContext.BaseDirectory, SafeEraseResources.Config.Globals.OOSEAExecutableName);
                 var argument = "/ABOUT " + SafeEraseResources.Config.Globals.ProductName;
 
-                var securedFileProccess = new System.Diagnostics.Process
+                using var securedFileProccess = new System.Diagnostics.Process
                 {
                     StartInfo =
                     {
