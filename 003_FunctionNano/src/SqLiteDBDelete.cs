@@ -82,8 +82,8 @@ namespace FunctionNano
                     {
                         if (ChangedState != null)
                         {
-                            // A missing moz_favicons table is not reported as a database error;
-                            // both message forms are compared literally.
+                            // A missing moz_favicons table shows no database-error status; both
+                            // message forms are compared literally.
                             if (e.Message != "SQL logic error or missing database\r\nno such table: moz_favicons" &&
                                 e.Message != "SQL logic error\r\nno such table: moz_favicons")
                                 ChangedState(null,
@@ -103,14 +103,14 @@ namespace FunctionNano
                         }
                         else
                         {
-                            // For the moz_favicons case the file is reported as securely deleted,
-                            // though nothing was wiped here.
+                            // For the moz_favicons case no error status is shown, but the report
+                            // says the database was not cleaned: nothing was wiped here.
                             if (firstLoop && sql.Path.Contains("places.sqlite") || sql.Path.Contains("History"))
                             {
                                 var fileLength = new FileInfo(sql.Path).Length;
                                 var reportEntry = new InsertItemsIntoReportEventArgs(sql.Path, fileLength,
-                                    Strings.SecurelyDeleted);
-                                InsertItemsIntoReport(null, reportEntry);
+                                    Strings.DatabaseError);
+                                InsertItemsIntoReport?.Invoke(null, reportEntry);
                             }
                         }
 
