@@ -30,17 +30,14 @@ namespace FileShredder
             // Where is Safe Erase running from?
             _QUALERIO_Path = Path.Combine(AppContext.BaseDirectory, "safeerasegui.exe");
 
-            /// Prepare our arguments: /SILENT as well as a /FILE argument.
-            /// SILENT - Don't prompt the user to accept TOS first.
-            /// FILE - When given a /FILE path list, separated by |,
-            /// Safe Erase will load those filepath(s) when GUI starts.
-            string args_ = _Filepath.TrimEnd('|');
-
-            // Start Safe Erase
+            // Start Safe Erase with our arguments: /SILENT as well as a /FILE argument.
+            // SILENT - Don't prompt the user to accept TOS first.
+            // FILE - When given a /FILE path list, separated by |,
+            // Safe Erase will load those filepath(s) when GUI starts.
             Process.Start(new ProcessStartInfo
             {
                 FileName = _QUALERIO_Path,
-                ArgumentList = { "/SILENT", "/FILE", args_ }
+                ArgumentList = { "/SILENT", "/FILE", _Filepath.TrimEnd('|') }
             });
         }
     }
