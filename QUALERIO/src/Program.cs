@@ -27,7 +27,7 @@ namespace QUALERIO
           WindowsPrincipal principal = new WindowsPrincipal(identity);
           _isAdministrator = principal.IsInRole(WindowsBuiltInRole.Administrator);
         }
-        return Convert.ToBoolean(_isAdministrator);
+        return _isAdministrator.Value;
       }
     }
 
