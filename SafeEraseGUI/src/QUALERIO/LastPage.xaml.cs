@@ -321,14 +321,14 @@ namespace QUALERIO
       ServiceInterface._interfaceCallback += this.InterfaceCallback;
 
       // peparing Boot
-      string v = AppContext.BaseDirectory;
-      if (v != null)
+      string baseDirectory = AppContext.BaseDirectory;
+      if (baseDirectory != null)
       {
         // AppContext.BaseDirectory ends with a separator, so DirectoryName gives the folder
         // itself. Example: "C:\App\" becomes "C:\App". A missing path makes result false, and the
         // completion handler then shows the failure.
-        string o = new FileInfo(v)?.DirectoryName;
-        this.result = (o != null) && ServiceInterface.PrepareBootEnvironment(o);
+        string folder = new FileInfo(baseDirectory)?.DirectoryName;
+        this.result = (folder != null) && ServiceInterface.PrepareBootEnvironment(folder);
       }
       else
       {
