@@ -231,16 +231,16 @@ namespace QUALERIO
           List<DataGrid> grids = Helper.GetVisualChildCollection<DataGrid>(DriveList.drives);
 
           if (grids != null)
-            foreach (DataGrid subV in grids)
+            foreach (DataGrid dataGrid in grids)
             {
-              if (subV != null)
+              if (dataGrid != null)
               {
-                XmlFileSystemObject oo = ((SafeEraseGUI.UI.Controls.Support.DiskPartition)subV.Items[0]).Item;
-                if (oo != null)
+                XmlFileSystemObject firstItem = ((SafeEraseGUI.UI.Controls.Support.DiskPartition)dataGrid.Items[0]).Item;
+                if (firstItem != null)
                 {
-                  if (oo.DiskId == o.DiskId)
+                  if (firstItem.DiskId == o.DiskId)
                   {
-                      foreach (var item in subV.Items)
+                      foreach (var item in dataGrid.Items)
                     {
                       if (((SafeEraseGUI.UI.Controls.Support.DiskPartition)item).Item?.IsOnlyDestructableOffline == true)
                       {
