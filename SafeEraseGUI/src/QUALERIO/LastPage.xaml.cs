@@ -1502,19 +1502,19 @@ namespace QUALERIO
     /// An empty string selects saving the report; any other value cancels boot preparation. Threads
     /// created this way are foreground threads, so the process stays alive until they end.
     /// </summary>
-    public Thread StartTheThread(string param1)
+    public Thread StartTheThread(string command)
     {
-      if (param1 == string.Empty)
+      if (command == string.Empty)
       {
-        Thread t2 = new Thread(() => { Controller.SaveReport(param1); });
-        t2.Start();
-        return t2;
+        Thread thread = new Thread(() => { Controller.SaveReport(command); });
+        thread.Start();
+        return thread;
       }
       else
       {
-        Thread t2 = new Thread(() => { ServiceInterface.CancelBootEnvironmentPrepare(); });
-        t2.Start();
-        return t2;
+        Thread thread = new Thread(() => { ServiceInterface.CancelBootEnvironmentPrepare(); });
+        thread.Start();
+        return thread;
       }
     }
 
