@@ -752,41 +752,41 @@ namespace QUALERIO
           int taskcount = e.Progress.TaskCount;
           // TaskCount is 1-based, so the task being reported is at TaskCount - 1 in
           // MarkedForExecution.
-          BaseTask tt = TasksToExecute.MarkedForExecution[taskcount - 1];
-          BaseTask part = tt.Parent;
-          if (part is DeleteWindowsAndAppFilesTask)
+          BaseTask task = TasksToExecute.MarkedForExecution[taskcount - 1];
+          BaseTask parent = task.Parent;
+          if (parent is DeleteWindowsAndAppFilesTask)
           {
             countOfTaskInChildren = this.childTaskCountWinApp;
             this.currentChildTaskNumber = e.Progress.TaskCount - 1;
             currentChildTask = this.currentChildTaskNumber;
           }
-          else if (part is DeleteInternetFilesTask)
+          else if (parent is DeleteInternetFilesTask)
           {
             countOfTaskInChildren = this.childTaskCountInternet;
             this.currentChildTaskNumber = e.Progress.TaskCount - 1;
             currentChildTask = this.currentChildTaskNumber;
           }
-          else if (tt is DiskEraseTask)
+          else if (task is DiskEraseTask)
           {
             countOfTaskInChildren = this.childTaskCountOther;
-            foreach (XmlFileSystemObject o in tt.UserSelectedFileSystemObjects)
+            foreach (XmlFileSystemObject o in task.UserSelectedFileSystemObjects)
             {
               // Matching is by substring of the current object text, so the first listed object
               // whose name appears wins.
               if (e.Progress.CurrentObject.Contains(o.ObjectName))
               {
-                this.currentChildTaskNumber = tt.UserSelectedFileSystemObjects.IndexOf(o);
+                this.currentChildTaskNumber = task.UserSelectedFileSystemObjects.IndexOf(o);
                 currentChildTask = this.currentChildTaskNumber;
                 break;
               }
             }
           }
-          else if (tt is DeleteFilesFoldersTask)
+          else if (task is DeleteFilesFoldersTask)
           {
             if (e.Progress.CurrentObject != null)
             {
               countOfTaskInChildren = this.childTaskCountOther;
-              foreach (XmlFileSystemObject o in tt.UserSelectedFileSystemObjects)
+              foreach (XmlFileSystemObject o in task.UserSelectedFileSystemObjects)
               {
                 if (o.ObjectType == XmlFileSystemObjectType.File)
                 {
@@ -794,7 +794,7 @@ namespace QUALERIO
                   // entries on the path alone. The first match wins.
                   if (e.Progress.CurrentObject.Contains(o.ObjectPath + @"\"))
                   {
-                    this.currentChildTaskNumber = tt.UserSelectedFileSystemObjects.IndexOf(o);
+                    this.currentChildTaskNumber = task.UserSelectedFileSystemObjects.IndexOf(o);
                     currentChildTask = this.currentChildTaskNumber;
                     break;
                   }
@@ -803,7 +803,7 @@ namespace QUALERIO
                 {
                   if (e.Progress.CurrentObject.Contains(o.ObjectPath))
                   {
-                    this.currentChildTaskNumber = tt.UserSelectedFileSystemObjects.IndexOf(o);
+                    this.currentChildTaskNumber = task.UserSelectedFileSystemObjects.IndexOf(o);
                     currentChildTask = this.currentChildTaskNumber;
                     break;
                   }
@@ -812,17 +812,17 @@ namespace QUALERIO
                 // matches even without the trailing separator.
                 if (e.Progress.CurrentObject.Contains(o.ObjectPath))
                 {
-                  this.currentChildTaskNumber = tt.UserSelectedFileSystemObjects.IndexOf(o);
+                  this.currentChildTaskNumber = task.UserSelectedFileSystemObjects.IndexOf(o);
                   currentChildTask = this.currentChildTaskNumber;
                   break;
                 }
               }
             }
           }
-          else if (tt is FreeSpaceWipingTask)
+          else if (task is FreeSpaceWipingTask)
           {
             countOfTaskInChildren = this.childTaskCountOther;
-            foreach (XmlFileSystemObject o in tt.UserSelectedFileSystemObjects)
+            foreach (XmlFileSystemObject o in task.UserSelectedFileSystemObjects)
             {
               if (e.Progress.DiskId == o.DiskId)
               {
@@ -848,15 +848,15 @@ namespace QUALERIO
                       // children and a stride of 3, so the MFT step on the second disk is 1 + 1 *
                       // 3 = 4. The stride equals the steps per disk only when no disk-erase or
                       // file tasks also add to childTaskCountOther.
-                      this.currentChildTaskNumber = tt.UserSelectedFileSystemObjects.IndexOf(o)* (countOfTaskInChildren / tt.UserSelectedFileSystemObjects.Count);
+                      this.currentChildTaskNumber = task.UserSelectedFileSystemObjects.IndexOf(o)* (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count);
                     }
                     else if (e.Progress.CurrentStatus.Contains("MFT") || e.Progress.CurrentStatus.Contains("FAT"))
                     {
-                      this.currentChildTaskNumber =  1 + (tt.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / tt.UserSelectedFileSystemObjects.Count));
+                      this.currentChildTaskNumber =  1 + (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                     }
                     else
                     {
-                      this.currentChildTaskNumber = 2 + (tt.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / tt.UserSelectedFileSystemObjects.Count));
+                      this.currentChildTaskNumber = 2 + (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                     }
                   }
                   else if (FreeSpaceWipingTask.Parameter.EraseClusterTips &&
@@ -866,15 +866,15 @@ namespace QUALERIO
                     if (e.Progress.CurrentStatus.Contains("Cluster") ||
                         e.Progress.CurrentStatus.Contains("cluster"))
                     {
-                      this.currentChildTaskNumber = tt.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / tt.UserSelectedFileSystemObjects.Count);
+                      this.currentChildTaskNumber = task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count);
                     }
                     else if (e.Progress.CurrentStatus.Contains("MFT") || e.Progress.CurrentStatus.Contains("FAT"))
                     {
-                      this.currentChildTaskNumber = 1 + (tt.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / tt.UserSelectedFileSystemObjects.Count));
+                      this.currentChildTaskNumber = 1 + (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                     }
                     else
                     {
-                      this.currentChildTaskNumber = (tt.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / tt.UserSelectedFileSystemObjects.Count));
+                      this.currentChildTaskNumber = (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                     }
                   }
                   else if (FreeSpaceWipingTask.Parameter.EraseClusterTips ||
@@ -888,15 +888,15 @@ namespace QUALERIO
                       if (e.Progress.CurrentStatus.Contains("Cluster") ||
                           e.Progress.CurrentStatus.Contains("cluster"))
                       {
-                        this.currentChildTaskNumber = tt.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / tt.UserSelectedFileSystemObjects.Count);
+                        this.currentChildTaskNumber = task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count);
                       }
                       else if (e.Progress.CurrentStatus.Contains("MFT") || e.Progress.CurrentStatus.Contains("FAT"))
                       {
-                        this.currentChildTaskNumber = tt.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / tt.UserSelectedFileSystemObjects.Count);
+                        this.currentChildTaskNumber = task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count);
                       }
                       else
                       {
-                        this.currentChildTaskNumber = 1 + (tt.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / tt.UserSelectedFileSystemObjects.Count));
+                        this.currentChildTaskNumber = 1 + (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                       }
                     }
                   }
@@ -909,11 +909,11 @@ namespace QUALERIO
           else
           {
               countOfTaskInChildren = this.childTaskCountOther;
-            foreach (XmlFileSystemObject o in tt.UserSelectedFileSystemObjects)
+            foreach (XmlFileSystemObject o in task.UserSelectedFileSystemObjects)
             {
               if (e.Progress.CurrentObject.Contains(o.ObjectName))
               {
-                this.currentChildTaskNumber = tt.UserSelectedFileSystemObjects.IndexOf(o);
+                this.currentChildTaskNumber = task.UserSelectedFileSystemObjects.IndexOf(o);
                 currentChildTask = this.currentChildTaskNumber;
                 break;
               }
