@@ -944,27 +944,27 @@ namespace QUALERIO
 
         if (e.Progress.TimeLeft != null)
         {
-          string string_currentChildTask = e.Progress.TimeLeft;
+          string timeLeft = e.Progress.TimeLeft;
           // The "x of y" text is 1-based and counts the children of all groups together. Example:
           // index 2 of 6 gives "For 3 of 6".
-          int int_currentChildTask = currentChildTask + 1;
-          int int_countOfTaskInChildren = this.childTaskCountWinApp + this.childTaskCountInternet + this.childTaskCountOther;
-          string for_of_string = Strings.For + int_currentChildTask.ToString() + " " + Strings.of + " " + int_countOfTaskInChildren.ToString();
+          int childTaskNumber = currentChildTask + 1;
+          int childTaskTotal = this.childTaskCountWinApp + this.childTaskCountInternet + this.childTaskCountOther;
+          string positionText = Strings.For + childTaskNumber.ToString() + " " + Strings.of + " " + childTaskTotal.ToString();
 
           // TimeLeft containing a digit is treated as a real estimate and gets the "left" word.
           // Other non-empty text is shown as it is.
-          if (string_currentChildTask.Any(char.IsDigit))
+          if (timeLeft.Any(char.IsDigit))
           {
-            this.txtTimeLeft.Text = e.Progress.TimeLeft + " " + Strings.left + for_of_string;
+            this.txtTimeLeft.Text = e.Progress.TimeLeft + " " + Strings.left + positionText;
           }
-          else if (string_currentChildTask != string.Empty)
+          else if (timeLeft != string.Empty)
           {
-            this.txtTimeLeft.Text = e.Progress.TimeLeft + for_of_string;
+            this.txtTimeLeft.Text = e.Progress.TimeLeft + positionText;
           }
           else if ((e.Progress.CurrentStatus == Strings.DeletingObjects) ||
                    (e.Progress.CurrentStatus == Strings.DeletingObject))
           {
-            this.txtTimeLeft.Text = Strings.CalculatingRemainingTime + for_of_string;
+            this.txtTimeLeft.Text = Strings.CalculatingRemainingTime + positionText;
           }
           else if (e.Progress.CurrentStatus == Strings.Start)
           {
