@@ -1006,21 +1006,21 @@ namespace QUALERIO
       int currentChildTask = 0;
       int artType = 0;
       int taskcount = e.Progress.TaskCount;
-      BaseTask c;
+      BaseTask task;
 
       if (SettingClass.AnalyseBrowserData &&
           SettingClass.AnalyseTempWinData &&
           SettingClass.ScanFreeSpace)
       {
-        c = TasksToExecute.MarkedForExecution[taskcount - 1];
-        if (c.Parent is DeleteInternetFilesTask)
+        task = TasksToExecute.MarkedForExecution[taskcount - 1];
+        if (task.Parent is DeleteInternetFilesTask)
         {
           countOfTaskInChildren = this.childTaskCountInternet;
           startvalue = e.Progress.TaskCount - this.childTaskCountOther - 1;
           currentChildTask = e.Progress.TaskCount - 1;
           artType = 1;
         }
-        else if (c.Parent is DeleteWindowsAndAppFilesTask)
+        else if (task.Parent is DeleteWindowsAndAppFilesTask)
         {
           countOfTaskInChildren = this.childTaskCountWinApp;
           startvalue = e.Progress.TaskCount - this.childTaskCountOther - this.childTaskCountInternet - 1;
@@ -1031,7 +1031,7 @@ namespace QUALERIO
         {
           countOfTaskInChildren = this.childTaskCountOther;
           artType = 0;
-          foreach (XmlFileSystemObject o in c.UserSelectedFileSystemObjects)
+          foreach (XmlFileSystemObject o in task.UserSelectedFileSystemObjects)
           {
             if (e.Progress.DiskId == o.DiskId)
             {
@@ -1048,15 +1048,15 @@ namespace QUALERIO
                   if (e.Progress.CurrentStatus.Contains("Cluster") ||
                       e.Progress.CurrentStatus.Contains("cluster"))
                   {
-                    startvalue = c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count);
+                    startvalue = task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count);
                   }
                   else if (e.Progress.CurrentStatus.Contains("MFT") || e.Progress.CurrentStatus.Contains("FAT"))
                   {
-                    startvalue = 1 + (c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count));
+                    startvalue = 1 + (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                   }
                   else
                   {
-                    startvalue = 2 + (c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count));
+                    startvalue = 2 + (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                   }
                 }
                 else if (FreeSpaceWipingTask.Parameter.EraseClusterTips &&
@@ -1066,15 +1066,15 @@ namespace QUALERIO
                   if (e.Progress.CurrentStatus.Contains("Cluster") ||
                       e.Progress.CurrentStatus.Contains("cluster"))
                   {
-                    startvalue = c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count);
+                    startvalue = task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count);
                   }
                   else if (e.Progress.CurrentStatus.Contains("MFT") || e.Progress.CurrentStatus.Contains("FAT"))
                   {
-                    startvalue = 1 + (c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count));
+                    startvalue = 1 + (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                   }
                   else
                   {
-                    startvalue = (c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count));
+                    startvalue = (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                   }
                 }
                 else if (FreeSpaceWipingTask.Parameter.EraseClusterTips ||
@@ -1085,15 +1085,15 @@ namespace QUALERIO
                     if (e.Progress.CurrentStatus.Contains("Cluster") ||
                         e.Progress.CurrentStatus.Contains("cluster"))
                     {
-                      startvalue = c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count);
+                      startvalue = task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count);
                     }
                     else if (e.Progress.CurrentStatus.Contains("MFT") || e.Progress.CurrentStatus.Contains("FAT"))
                     {
-                      startvalue = c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count);
+                      startvalue = task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count);
                     }
                     else
                     {
-                      startvalue = 1 + (c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count));
+                      startvalue = 1 + (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                     }
                   }
                 }
@@ -1109,15 +1109,15 @@ namespace QUALERIO
       else if (SettingClass.AnalyseBrowserData && SettingClass.ScanFreeSpace ||
                SettingClass.AnalyseTempWinData && SettingClass.ScanFreeSpace)
       {
-        c = TasksToExecute.MarkedForExecution[e.Progress.TaskCount - 1];
-        if (c.Parent is DeleteInternetFilesTask)
+        task = TasksToExecute.MarkedForExecution[e.Progress.TaskCount - 1];
+        if (task.Parent is DeleteInternetFilesTask)
         {
           countOfTaskInChildren = this.childTaskCountInternet;
           startvalue = e.Progress.TaskCount - this.childTaskCountOther - 1;
           currentChildTask = e.Progress.TaskCount - 1;
           artType = 1;
         }
-        else if (c.Parent is DeleteWindowsAndAppFilesTask)
+        else if (task.Parent is DeleteWindowsAndAppFilesTask)
         {
           countOfTaskInChildren = this.childTaskCountWinApp;
           startvalue = e.Progress.TaskCount - this.childTaskCountOther - 1;
@@ -1128,7 +1128,7 @@ namespace QUALERIO
         {
           countOfTaskInChildren = this.childTaskCountOther;
           artType = 0;
-          foreach (XmlFileSystemObject o in c.UserSelectedFileSystemObjects)
+          foreach (XmlFileSystemObject o in task.UserSelectedFileSystemObjects)
           {
             if (e.Progress.DiskId == o.DiskId)
             {
@@ -1145,15 +1145,15 @@ namespace QUALERIO
                   if (e.Progress.CurrentStatus.Contains("Cluster") ||
                       e.Progress.CurrentStatus.Contains("cluster"))
                   {
-                    startvalue = c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count);
+                    startvalue = task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count);
                   }
                   else if (e.Progress.CurrentStatus.Contains("MFT") || e.Progress.CurrentStatus.Contains("FAT"))
                   {
-                    startvalue = 1 + (c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count));
+                    startvalue = 1 + (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                   }
                   else
                   {
-                    startvalue = 2 + (c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count));
+                    startvalue = 2 + (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                   }
                 }
                 else if (FreeSpaceWipingTask.Parameter.EraseClusterTips &&
@@ -1163,15 +1163,15 @@ namespace QUALERIO
                   if (e.Progress.CurrentStatus.Contains("Cluster") ||
                       e.Progress.CurrentStatus.Contains("cluster"))
                   {
-                    startvalue = c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count);
+                    startvalue = task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count);
                   }
                   else if (e.Progress.CurrentStatus.Contains("MFT") || e.Progress.CurrentStatus.Contains("FAT"))
                   {
-                    startvalue = 1 + (c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count));
+                    startvalue = 1 + (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                   }
                   else
                   {
-                    startvalue = (c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count));
+                    startvalue = (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                   }
                 }
                 else if (FreeSpaceWipingTask.Parameter.EraseClusterTips ||
@@ -1182,15 +1182,15 @@ namespace QUALERIO
                     if (e.Progress.CurrentStatus.Contains("Cluster") ||
                         e.Progress.CurrentStatus.Contains("cluster"))
                     {
-                      startvalue = c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count);
+                      startvalue = task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count);
                     }
                     else if (e.Progress.CurrentStatus.Contains("MFT") || e.Progress.CurrentStatus.Contains("FAT"))
                     {
-                      startvalue = c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count);
+                      startvalue = task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count);
                     }
                     else
                     {
-                      startvalue = 1 + (c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count));
+                      startvalue = 1 + (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                     }
                   }
                 }
@@ -1206,8 +1206,8 @@ namespace QUALERIO
         // Without free-space scanning only the two cleanup groups exist, with the internet group
         // first (artType 0) and the Windows/app group second (artType 1). A task under neither
         // parent leaves countOfTaskInChildren at 0, so the percentage is not recomputed.
-        c = TasksToExecute.MarkedForExecution[e.Progress.TaskCount - 1];
-        if (c.Parent is DeleteInternetFilesTask)
+        task = TasksToExecute.MarkedForExecution[e.Progress.TaskCount - 1];
+        if (task.Parent is DeleteInternetFilesTask)
         {
           countOfTaskInChildren = this.childTaskCountInternet;
           startvalue = e.Progress.TaskCount - 1;
@@ -1215,7 +1215,7 @@ namespace QUALERIO
           artType = 0;
         }
 
-        if (c.Parent is DeleteWindowsAndAppFilesTask)
+        if (task.Parent is DeleteWindowsAndAppFilesTask)
         {
           countOfTaskInChildren = this.childTaskCountWinApp;
           startvalue = e.Progress.TaskCount - this.childTaskCountInternet - 1;
@@ -1226,15 +1226,15 @@ namespace QUALERIO
       else
       {
         // Es angeklickt
-        c = TasksToExecute.MarkedForExecution[e.Progress.TaskCount - 1];
-        if (c.Parent is DeleteInternetFilesTask)
+        task = TasksToExecute.MarkedForExecution[e.Progress.TaskCount - 1];
+        if (task.Parent is DeleteInternetFilesTask)
         {
           countOfTaskInChildren = this.childTaskCountInternet;
           startvalue = e.Progress.TaskCount - 1;
           currentChildTask = e.Progress.TaskCount - 1;
           artType = 0;
         }
-        else if (c.Parent is DeleteWindowsAndAppFilesTask)
+        else if (task.Parent is DeleteWindowsAndAppFilesTask)
         {
           countOfTaskInChildren = this.childTaskCountWinApp;
           startvalue = e.Progress.TaskCount - 1;
@@ -1245,7 +1245,7 @@ namespace QUALERIO
         {
           countOfTaskInChildren = this.childTaskCountOther;
           artType = 0;
-          foreach (XmlFileSystemObject o in c.UserSelectedFileSystemObjects)
+          foreach (XmlFileSystemObject o in task.UserSelectedFileSystemObjects)
           {
             if (e.Progress.DiskId == o.DiskId)
             {
@@ -1262,15 +1262,15 @@ namespace QUALERIO
                   if (e.Progress.CurrentStatus.Contains("Cluster") ||
                       e.Progress.CurrentStatus.Contains("cluster"))
                   {
-                    startvalue = c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count);
+                    startvalue = task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count);
                   }
                   else if (e.Progress.CurrentStatus.Contains("MFT") || e.Progress.CurrentStatus.Contains("FAT"))
                   {
-                    startvalue = 1 + (c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count));
+                    startvalue = 1 + (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                   }
                   else
                   {
-                    startvalue = 2 + (c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count));
+                    startvalue = 2 + (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                   }
                 }
                 else if (FreeSpaceWipingTask.Parameter.EraseClusterTips &&
@@ -1280,15 +1280,15 @@ namespace QUALERIO
                   if (e.Progress.CurrentStatus.Contains("Cluster") ||
                       e.Progress.CurrentStatus.Contains("cluster"))
                   {
-                    startvalue = c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count);
+                    startvalue = task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count);
                   }
                   else if (e.Progress.CurrentStatus.Contains("MFT") || e.Progress.CurrentStatus.Contains("FAT"))
                   {
-                    startvalue = 1 + (c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count));
+                    startvalue = 1 + (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                   }
                   else
                   {
-                    startvalue = (c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count));
+                    startvalue = (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                   }
                 }
                 else if (FreeSpaceWipingTask.Parameter.EraseClusterTips ||
@@ -1299,15 +1299,15 @@ namespace QUALERIO
                     if (e.Progress.CurrentStatus.Contains("Cluster") ||
                         e.Progress.CurrentStatus.Contains("cluster"))
                     {
-                      startvalue = c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count);
+                      startvalue = task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count);
                     }
                     else if (e.Progress.CurrentStatus.Contains("MFT") || e.Progress.CurrentStatus.Contains("FAT"))
                     {
-                      startvalue = c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count);
+                      startvalue = task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count);
                     }
                     else
                     {
-                      startvalue = 1 + (c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count));
+                      startvalue = 1 + (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                     }
                   }
                 }
