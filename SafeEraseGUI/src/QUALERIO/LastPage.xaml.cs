@@ -740,10 +740,10 @@ namespace QUALERIO
         if (TasksToExecute.IsAutomaticCreatedCollection)
         {
           // Automatisch aus den SettingsConfig.cs generiert
-          int currentChildTask2 = this.getValuesForClean(e);
-          if (currentChildTask2 > currentChildTask)
+          int childTaskForClean = this.getValuesForClean(e);
+          if (childTaskForClean > currentChildTask)
           {
-            currentChildTask = currentChildTask2;
+            currentChildTask = childTaskForClean;
           }
         }
         else
