@@ -69,7 +69,7 @@ namespace QUALERIO
     /// </summary>
     private readonly ManualResetEventSlim taskListBuilt = new ManualResetEventSlim();
 
-    private readonly BackgroundWorker backgroundWorkerCalcCV = new BackgroundWorker();
+    private readonly BackgroundWorker backgroundWorkerTaskList = new BackgroundWorker();
 
     /// <summary>
     /// Static, so the choice carries over to later page instances and into Start.
@@ -103,11 +103,11 @@ namespace QUALERIO
       UserCancelOperation = false;
       this.TaskList = string.Empty;
 
-      this.backgroundWorkerCalcCV.WorkerSupportsCancellation = true;
-      this.backgroundWorkerCalcCV.DoWork += this.backgroundWorkerCalcCV_DoWork;
-      if (!this.backgroundWorkerCalcCV.IsBusy)
+      this.backgroundWorkerTaskList.WorkerSupportsCancellation = true;
+      this.backgroundWorkerTaskList.DoWork += this.backgroundWorkerTaskList_DoWork;
+      if (!this.backgroundWorkerTaskList.IsBusy)
       {
-        this.backgroundWorkerCalcCV.RunWorkerAsync();
+        this.backgroundWorkerTaskList.RunWorkerAsync();
       }
     }
 
@@ -117,7 +117,7 @@ namespace QUALERIO
     /// Builds "&lt;RunningTasks&gt; A, B" from the marked task names. With no marked tasks only the
     /// prefix and a space remain.
     /// </summary>
-    private void backgroundWorkerCalcCV_DoWork(object sender, DoWorkEventArgs e)
+    private void backgroundWorkerTaskList_DoWork(object sender, DoWorkEventArgs e)
     {
       try
       {
