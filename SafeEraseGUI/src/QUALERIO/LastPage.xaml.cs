@@ -749,10 +749,9 @@ namespace QUALERIO
         else
         {
           // angeklickten parents erstellt
-          int taskcount = e.Progress.TaskCount;
           // TaskCount is 1-based, so the task being reported is at TaskCount - 1 in
           // MarkedForExecution.
-          BaseTask task = TasksToExecute.MarkedForExecution[taskcount - 1];
+          BaseTask task = TasksToExecute.MarkedForExecution[e.Progress.TaskCount - 1];
           BaseTask parent = task.Parent;
           if (parent is DeleteWindowsAndAppFilesTask)
           {
