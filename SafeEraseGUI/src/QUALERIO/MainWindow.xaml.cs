@@ -293,7 +293,7 @@ namespace QUALERIO
                             // auto-saved and the scan was not aborted.
                             if (FunctionNano.Analyser._currentAnalyserResult.State != FunctionNano.Analyser.AnalyserState.AnalysisWasAborted)
                             {
-                                File.Delete((FunctionNano.SettingClass.ReportsFolder + "\\" + FunctionNano.Analyser.cachedReport.FileNameOfReport).ToString());
+                                File.Delete(FunctionNano.SettingClass.ReportsFolder + "\\" + FunctionNano.Analyser.cachedReport.FileNameOfReport);
                             }
                         }
                     }
@@ -367,7 +367,7 @@ namespace QUALERIO
                         {
                             if (FunctionNano.Analyser._currentAnalyserResult.State != FunctionNano.Analyser.AnalyserState.AnalysisWasAborted)
                             {
-                                File.Delete((FunctionNano.SettingClass.ReportsFolder + "\\" + FunctionNano.Analyser.cachedReport.FileNameOfReport).ToString());
+                                File.Delete(FunctionNano.SettingClass.ReportsFolder + "\\" + FunctionNano.Analyser.cachedReport.FileNameOfReport);
                             }
                         }
                         _ = _mainFrame.Navigate(new StartPage());
