@@ -414,10 +414,10 @@ namespace QUALERIO
             }
             else if (_mainFrame.Content.ToString().Contains("LastPage") && FunctionNano.Helper.AmIPE())
             {
-                var result = new CustomMessageWindow(SafeEraseResources.Strings.ShutDownNowQuestion, false, true);
-                _ = result.ShowDialog();
+                var dialog = new CustomMessageWindow(SafeEraseResources.Strings.ShutDownNowQuestion, false, true);
+                _ = dialog.ShowDialog();
 
-                if (result.DialogResult.GetValueOrDefault())
+                if (dialog.DialogResult.GetValueOrDefault())
                 {
                     Process.Start("wpeutil.exe", "shutdown")?.WaitForExit();
                     main?.Close();
@@ -493,10 +493,10 @@ namespace QUALERIO
             }
             else if (FunctionNano.Helper.AmIPE())
             {
-                var result = new CustomMessageWindow(SafeEraseResources.Strings.ShutDownNowQuestion, false, true);
-                _ = result.ShowDialog();
+                var dialog = new CustomMessageWindow(SafeEraseResources.Strings.ShutDownNowQuestion, false, true);
+                _ = dialog.ShowDialog();
 
-                if (result.DialogResult.GetValueOrDefault())
+                if (dialog.DialogResult.GetValueOrDefault())
                 {
                     Process.Start("wpeutil.exe", "shutdown")?.WaitForExit();
                     main?.Close();
