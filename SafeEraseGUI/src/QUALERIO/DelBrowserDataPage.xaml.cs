@@ -95,48 +95,47 @@ namespace QUALERIO
             // browser/version being contiguous in this list. If one browser appeared in two
             // separate runs, the second Add would get an equal key and Dictionary.Add would throw
             // ArgumentException.
-            List<BaseTask> ts = DeleteInternetFiles.Instance.EngineTask.ChildTasks;
+            List<BaseTask> childTasks = DeleteInternetFiles.Instance.EngineTask.ChildTasks;
 
 
-            // Browser is a struct, so each dictUnsup.Add stores a copy of b. Changing b afterwards
-            // starts the next group without altering keys already stored.
-            var b = new Browser()
+            // Browser is a struct, so each browserGroups.Add stores a copy of browser. Changing browser
+            // afterwards starts the next group without altering keys already stored.
+            var browser = new Browser()
             {
                 Name = string.Empty,
                 DisplayVersion = string.Empty,
                 InstalledProgramMajorVersionIsSupported = false
             };
 
-            var dictUnsup = new Dictionary<Browser, List<BaseTask>>();
+            var browserGroups = new Dictionary<Browser, List<BaseTask>>();
             var list = new List<BaseTask>();
-            foreach (var t in ts)
+            foreach (var child in childTasks)
             {
-                var child = t;
 
 
-                bool b1 = !child.ProgramName.Equals(b.Name);
-                bool b2 = !child.DisplayProgramVersion.Equals(b.DisplayVersion);
+                bool nameChanged = !child.ProgramName.Equals(browser.Name);
+                bool versionChanged = !child.DisplayProgramVersion.Equals(browser.DisplayVersion);
                 // A change of either name or version closes the current run. For example, tasks
                 // Chrome 1, Chrome 1, Firefox 2 give two keys: Chrome with two tasks and Firefox
                 // with one.
-                if (b1 || b2)
+                if (nameChanged || versionChanged)
                 {
                     // The first task always differs from the blank starting key. This skips
                     // storing that blank key as a group.
-                    if (b.Name != string.Empty)
-                        dictUnsup.Add(b, list);
+                    if (browser.Name != string.Empty)
+                        browserGroups.Add(browser, list);
 
                     list = new List<BaseTask>();
                 }
 
-                b.DisplayVersion = child.DisplayProgramVersion;
-                b.Name = child.ProgramName;
+                browser.DisplayVersion = child.DisplayProgramVersion;
+                browser.Name = child.ProgramName;
                 // The key ends up holding the support flag of the last task in its run.
-                b.InstalledProgramMajorVersionIsSupported = child.InstalledProgramMajorVersionIsSupported;
+                browser.InstalledProgramMajorVersionIsSupported = child.InstalledProgramMajorVersionIsSupported;
 
                 // Tasks of an unsupported version are left out of the list, so a group can exist
                 // with an empty task list.
-                if (b.InstalledProgramMajorVersionIsSupported)
+                if (browser.InstalledProgramMajorVersionIsSupported)
                 {
                     list.Add(child);
                 }
@@ -144,10 +143,10 @@ namespace QUALERIO
             }
 
             // The loop only stores a run when the next run begins, so the last run is added here.
-            dictUnsup.Add(b, list);
+            browserGroups.Add(browser, list);
 
 
-            foreach (KeyValuePair<Browser, List<BaseTask>> pair in dictUnsup)
+            foreach (KeyValuePair<Browser, List<BaseTask>> pair in browserGroups)
             {
                 // Matching is by substring of the program name, so any name containing the
                 // configured Chrome name selects this checkbox.
