@@ -203,9 +203,9 @@ public partial class DriveList
             UpdateDataGridMarkAllHeaders();
             Helper.EnableNextButton();
         }
-        catch (Exception e1)
+        catch (Exception ex)
         {
-            _ = FunctionNano.Helper.LogException(e1);
+            _ = FunctionNano.Helper.LogException(ex);
         }
     }
 
@@ -233,9 +233,9 @@ public partial class DriveList
                 Helper.EnableNextButton();
             }
         }
-        catch (Exception e1)
+        catch (Exception ex)
         {
-            _ = FunctionNano.Helper.LogException(e1);
+            _ = FunctionNano.Helper.LogException(ex);
         }
     }
 
