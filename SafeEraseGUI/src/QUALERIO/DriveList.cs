@@ -177,24 +177,24 @@ public partial class DriveList
                 if (fileSystemObject.ObjectType == XmlFileSystemObjectType.Disk)
                 {
                     // A drive target marks only the first row with the same DiskId.
-                    foreach (var x in model)
+                    foreach (var diskPartition in model)
                     {
-                        if (x?.Item?.DiskId == fileSystemObject.DiskId)
+                        if (diskPartition?.Item?.DiskId == fileSystemObject.DiskId)
                         {
-                            x.Selected = true;
+                            diskPartition.Selected = true;
                             break;
                         }
                     }
                 }
                 else if (fileSystemObject.ObjectType == XmlFileSystemObjectType.Region)
                 {
-                    foreach (var x in model)
+                    foreach (var diskPartition in model)
                     {
                         // A partition target marks rows that share its DiskId and whose item
                         // appears in the target list.
-                        if (x?.Item?.DiskId == fileSystemObject.DiskId && predefinedAndUserTargetObjects.Contains(x.Item))
+                        if (diskPartition?.Item?.DiskId == fileSystemObject.DiskId && predefinedAndUserTargetObjects.Contains(diskPartition.Item))
                         {
-                            x.Selected = true;
+                            diskPartition.Selected = true;
                         }
                     }
                 }
