@@ -133,8 +133,8 @@ namespace QUALERIO
                 // FailedTasks is never filled in this method, so the error form is not shown.
                 if (!string.IsNullOrEmpty(FailedTasks))
                 {
-                    ErrorForm failedTasks = new ErrorForm(FailedTasks);
-                    failedTasks.Show();
+                    ErrorForm errorForm = new ErrorForm(FailedTasks);
+                    errorForm.Show();
                 }
 
                 if (MainWindow.main != null)
