@@ -103,7 +103,7 @@ namespace QUALERIO
         {
             // Only file-system drops are accepted; other payloads leave the page unchanged.
             if (!e.Data.GetDataPresent(DataFormats.FileDrop)) return;
-            var ofnFileDialog = (string[]?)e.Data.GetData(DataFormats.FileDrop);
+            var droppedPaths = (string[]?)e.Data.GetData(DataFormats.FileDrop);
             // Inputs stay disabled until DataToUI runs after the worker finishes, so the list is
             // not edited while items are being added.
             AddFileButton.IsEnabled = false;
@@ -121,11 +121,11 @@ namespace QUALERIO
                 DragDropPanel.Visibility = Visibility.Collapsed;
                 // Start the asynchronous operation.
                 if (!backgroundWorker.IsBusy)
-                    backgroundWorker.RunWorkerAsync(ofnFileDialog);
+                    backgroundWorker.RunWorkerAsync(droppedPaths);
                 if (MainWindow.main is not null) MainWindow.main.IsDirty = true;
             }
-            else if (ofnFileDialog != null)
-                droppedWhileBusy.AddRange(ofnFileDialog);
+            else if (droppedPaths != null)
+                droppedWhileBusy.AddRange(droppedPaths);
         }
         private void AddFileButton_Click(object sender, RoutedEventArgs e)
         {
