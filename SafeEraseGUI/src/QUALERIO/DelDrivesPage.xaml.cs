@@ -177,21 +177,21 @@ namespace QUALERIO
         {
             // Throws when the drive list has not been built, since whole drives can only be
             // matched against its partitions.
-            ObservableCollection<XmlFileSystemObject>? item = DriveList.drives?.partitions ?? throw new NullReferenceException(nameof(DriveList.drives.partitions));
+            ObservableCollection<XmlFileSystemObject>? partitions = DriveList.drives?.partitions ?? throw new NullReferenceException(nameof(DriveList.drives.partitions));
 
             if (o.ObjectType == XmlFileSystemObjectType.Disk)
             {
-                foreach (XmlFileSystemObject col in item)
+                foreach (XmlFileSystemObject partition in partitions)
                 {
                     // A drive needs the offline warning if any of its partitions, matched by
                     // DiskId, can only be erased offline; only the first match shows a dialog.
-                    if (col.DiskId == o.DiskId && col.IsOnlyDestructableOffline)
+                    if (partition.DiskId == o.DiskId && partition.IsOnlyDestructableOffline)
                     {
-                        var tderase = new TotalEraseDialog(false);
+                        var dialog = new TotalEraseDialog(false);
                         // Cleared before the dialog, so it is not shown again for the remaining
                         // items even if this one is declined.
                         checkOnce = false;
-                        var result = tderase.ShowDialog();
+                        var result = dialog.ShowDialog();
                         // Only an explicit false rejects; a null dialog result counts as accepted.
                         if (result == false)
                         {
@@ -205,9 +205,9 @@ namespace QUALERIO
             // Partition has been chosen
             else if (o.IsOnlyDestructableOffline == true)
             {
-                var tderase = new TotalEraseDialog(false);
+                var dialog = new TotalEraseDialog(false);
                 checkOnce = false;
-                var result = tderase.ShowDialog();
+                var result = dialog.ShowDialog();
                 if (result == false)
                 {
                     return false;
