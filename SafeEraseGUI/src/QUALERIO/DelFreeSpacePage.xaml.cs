@@ -79,12 +79,12 @@ namespace QUALERIO
             // then throws ArgumentOutOfRangeException.
             int index = DrivesGrid.Children.IndexOf(DriveList.drives);
             DrivesGrid.Children.RemoveAt(index);
-            DriveList drive = new DriveList(true, SelectedDrives);
-            DrivesGrid.Children.Add(drive);
+            DriveList newList = new DriveList(true, SelectedDrives);
+            DrivesGrid.Children.Add(newList);
             // The new list goes into the last row when rows are defined; with none it stays in row
             // 0.
             if (DrivesGrid.RowDefinitions.Count > 0)
-                Grid.SetRow(drive, DrivesGrid.RowDefinitions.Count - 1);
+                Grid.SetRow(newList, DrivesGrid.RowDefinitions.Count - 1);
         }
 
 
