@@ -105,7 +105,7 @@ public partial class PEStartPage : Page
         foreach (var dataObject in TasksToExecute.MarkedForExecution[0].PredefinedAndUserTargetObjects)
             if ((dataObject.BusType != XmlBusType.ebtUnknown) &&
                 (dataObject.DiskType is not XmlDiskType.Unknown and not XmlDiskType.FLOPPY))
-                dataVolume += (decimal)dataObject.Size;
+                dataVolume += dataObject.Size;
 
         // The total replaces the field, so a run of the worker on a reload counts the bytes anew.
         ToDeleteAmountInByte = (long)dataVolume;
