@@ -225,8 +225,7 @@ public partial class PEStartPage : Page
         {
             // wpeutil is the shutdown command of the preinstallation environment; the wait keeps
             // the window open until it returns.
-            Process wpeutilProcess = Process.Start("wpeutil.exe", "shutdown");
-            wpeutilProcess?.WaitForExit();
+            Process.Start("wpeutil.exe", "shutdown")?.WaitForExit();
             MainWindow.main?.Close();
         }
         else
