@@ -134,10 +134,10 @@ public partial class PEStartPage : Page
 
             // Each fixed, non-removable drive root is probed in turn; the first result other than
             // -1 is used, so the estimate comes from one drive only.
-            foreach (var callPath in harddiskRootPaths)
+            foreach (var rootPath in harddiskRootPaths)
             {
                 millisecondsForGigabyteDeletion =
-                    ServiceInterface.GetMillisecondsForGigabyteDeletion(Path.Combine(callPath, "temp.dat"));
+                    ServiceInterface.GetMillisecondsForGigabyteDeletion(Path.Combine(rootPath, "temp.dat"));
                 if (millisecondsForGigabyteDeletion != -1)
                     break;
             }
