@@ -69,7 +69,7 @@ namespace QUALERIO
     /// </summary>
     private readonly ManualResetEventSlim taskListBuilt = new ManualResetEventSlim();
 
-    private readonly BackgroundWorker backgroundWorkerCalcCV = new BackgroundWorker();
+    private readonly BackgroundWorker backgroundWorkerTaskList = new BackgroundWorker();
 
     /// <summary>
     /// Static, so the choice carries over to later page instances and into Start.
@@ -103,11 +103,11 @@ namespace QUALERIO
       UserCancelOperation = false;
       this.TaskList = string.Empty;
 
-      this.backgroundWorkerCalcCV.WorkerSupportsCancellation = true;
-      this.backgroundWorkerCalcCV.DoWork += this.backgroundWorkerCalcCV_DoWork;
-      if (!this.backgroundWorkerCalcCV.IsBusy)
+      this.backgroundWorkerTaskList.WorkerSupportsCancellation = true;
+      this.backgroundWorkerTaskList.DoWork += this.backgroundWorkerTaskList_DoWork;
+      if (!this.backgroundWorkerTaskList.IsBusy)
       {
-        this.backgroundWorkerCalcCV.RunWorkerAsync();
+        this.backgroundWorkerTaskList.RunWorkerAsync();
       }
     }
 
@@ -117,7 +117,7 @@ namespace QUALERIO
     /// Builds "&lt;RunningTasks&gt; A, B" from the marked task names. With no marked tasks only the
     /// prefix and a space remain.
     /// </summary>
-    private void backgroundWorkerCalcCV_DoWork(object sender, DoWorkEventArgs e)
+    private void backgroundWorkerTaskList_DoWork(object sender, DoWorkEventArgs e)
     {
       try
       {
@@ -231,16 +231,16 @@ namespace QUALERIO
           List<DataGrid> grids = Helper.GetVisualChildCollection<DataGrid>(DriveList.drives);
 
           if (grids != null)
-            foreach (DataGrid subV in grids)
+            foreach (DataGrid dataGrid in grids)
             {
-              if (subV != null)
+              if (dataGrid != null)
               {
-                XmlFileSystemObject oo = ((SafeEraseGUI.UI.Controls.Support.DiskPartition)subV.Items[0]).Item;
-                if (oo != null)
+                XmlFileSystemObject firstItem = ((SafeEraseGUI.UI.Controls.Support.DiskPartition)dataGrid.Items[0]).Item;
+                if (firstItem != null)
                 {
-                  if (oo.DiskId == o.DiskId)
+                  if (firstItem.DiskId == o.DiskId)
                   {
-                      foreach (var item in subV.Items)
+                      foreach (var item in dataGrid.Items)
                     {
                       if (((SafeEraseGUI.UI.Controls.Support.DiskPartition)item).Item?.IsOnlyDestructableOffline == true)
                       {
@@ -321,14 +321,14 @@ namespace QUALERIO
       ServiceInterface._interfaceCallback += this.InterfaceCallback;
 
       // peparing Boot
-      string v = AppContext.BaseDirectory;
-      if (v != null)
+      string baseDirectory = AppContext.BaseDirectory;
+      if (baseDirectory != null)
       {
         // AppContext.BaseDirectory ends with a separator, so DirectoryName gives the folder
         // itself. Example: "C:\App\" becomes "C:\App". A missing path makes result false, and the
         // completion handler then shows the failure.
-        string o = new FileInfo(v)?.DirectoryName;
-        this.result = (o != null) && ServiceInterface.PrepareBootEnvironment(o);
+        string folder = new FileInfo(baseDirectory)?.DirectoryName;
+        this.result = (folder != null) && ServiceInterface.PrepareBootEnvironment(folder);
       }
       else
       {
@@ -740,53 +740,52 @@ namespace QUALERIO
         if (TasksToExecute.IsAutomaticCreatedCollection)
         {
           // Automatisch aus den SettingsConfig.cs generiert
-          int currentChildTask2 = this.getValuesForClean(e);
-          if (currentChildTask2 > currentChildTask)
+          int childTaskForClean = this.getValuesForClean(e);
+          if (childTaskForClean > currentChildTask)
           {
-            currentChildTask = currentChildTask2;
+            currentChildTask = childTaskForClean;
           }
         }
         else
         {
           // angeklickten parents erstellt
-          int taskcount = e.Progress.TaskCount;
           // TaskCount is 1-based, so the task being reported is at TaskCount - 1 in
           // MarkedForExecution.
-          BaseTask tt = TasksToExecute.MarkedForExecution[taskcount - 1];
-          BaseTask part = tt.Parent;
-          if (part is DeleteWindowsAndAppFilesTask)
+          BaseTask task = TasksToExecute.MarkedForExecution[e.Progress.TaskCount - 1];
+          BaseTask parent = task.Parent;
+          if (parent is DeleteWindowsAndAppFilesTask)
           {
             countOfTaskInChildren = this.childTaskCountWinApp;
             this.currentChildTaskNumber = e.Progress.TaskCount - 1;
             currentChildTask = this.currentChildTaskNumber;
           }
-          else if (part is DeleteInternetFilesTask)
+          else if (parent is DeleteInternetFilesTask)
           {
             countOfTaskInChildren = this.childTaskCountInternet;
             this.currentChildTaskNumber = e.Progress.TaskCount - 1;
             currentChildTask = this.currentChildTaskNumber;
           }
-          else if (tt is DiskEraseTask)
+          else if (task is DiskEraseTask)
           {
             countOfTaskInChildren = this.childTaskCountOther;
-            foreach (XmlFileSystemObject o in tt.UserSelectedFileSystemObjects)
+            foreach (XmlFileSystemObject o in task.UserSelectedFileSystemObjects)
             {
               // Matching is by substring of the current object text, so the first listed object
               // whose name appears wins.
               if (e.Progress.CurrentObject.Contains(o.ObjectName))
               {
-                this.currentChildTaskNumber = tt.UserSelectedFileSystemObjects.IndexOf(o);
+                this.currentChildTaskNumber = task.UserSelectedFileSystemObjects.IndexOf(o);
                 currentChildTask = this.currentChildTaskNumber;
                 break;
               }
             }
           }
-          else if (tt is DeleteFilesFoldersTask)
+          else if (task is DeleteFilesFoldersTask)
           {
             if (e.Progress.CurrentObject != null)
             {
               countOfTaskInChildren = this.childTaskCountOther;
-              foreach (XmlFileSystemObject o in tt.UserSelectedFileSystemObjects)
+              foreach (XmlFileSystemObject o in task.UserSelectedFileSystemObjects)
               {
                 if (o.ObjectType == XmlFileSystemObjectType.File)
                 {
@@ -794,7 +793,7 @@ namespace QUALERIO
                   // entries on the path alone. The first match wins.
                   if (e.Progress.CurrentObject.Contains(o.ObjectPath + @"\"))
                   {
-                    this.currentChildTaskNumber = tt.UserSelectedFileSystemObjects.IndexOf(o);
+                    this.currentChildTaskNumber = task.UserSelectedFileSystemObjects.IndexOf(o);
                     currentChildTask = this.currentChildTaskNumber;
                     break;
                   }
@@ -803,7 +802,7 @@ namespace QUALERIO
                 {
                   if (e.Progress.CurrentObject.Contains(o.ObjectPath))
                   {
-                    this.currentChildTaskNumber = tt.UserSelectedFileSystemObjects.IndexOf(o);
+                    this.currentChildTaskNumber = task.UserSelectedFileSystemObjects.IndexOf(o);
                     currentChildTask = this.currentChildTaskNumber;
                     break;
                   }
@@ -812,17 +811,17 @@ namespace QUALERIO
                 // matches even without the trailing separator.
                 if (e.Progress.CurrentObject.Contains(o.ObjectPath))
                 {
-                  this.currentChildTaskNumber = tt.UserSelectedFileSystemObjects.IndexOf(o);
+                  this.currentChildTaskNumber = task.UserSelectedFileSystemObjects.IndexOf(o);
                   currentChildTask = this.currentChildTaskNumber;
                   break;
                 }
               }
             }
           }
-          else if (tt is FreeSpaceWipingTask)
+          else if (task is FreeSpaceWipingTask)
           {
             countOfTaskInChildren = this.childTaskCountOther;
-            foreach (XmlFileSystemObject o in tt.UserSelectedFileSystemObjects)
+            foreach (XmlFileSystemObject o in task.UserSelectedFileSystemObjects)
             {
               if (e.Progress.DiskId == o.DiskId)
               {
@@ -848,15 +847,15 @@ namespace QUALERIO
                       // children and a stride of 3, so the MFT step on the second disk is 1 + 1 *
                       // 3 = 4. The stride equals the steps per disk only when no disk-erase or
                       // file tasks also add to childTaskCountOther.
-                      this.currentChildTaskNumber = tt.UserSelectedFileSystemObjects.IndexOf(o)* (countOfTaskInChildren / tt.UserSelectedFileSystemObjects.Count);
+                      this.currentChildTaskNumber = task.UserSelectedFileSystemObjects.IndexOf(o)* (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count);
                     }
                     else if (e.Progress.CurrentStatus.Contains("MFT") || e.Progress.CurrentStatus.Contains("FAT"))
                     {
-                      this.currentChildTaskNumber =  1 + (tt.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / tt.UserSelectedFileSystemObjects.Count));
+                      this.currentChildTaskNumber =  1 + (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                     }
                     else
                     {
-                      this.currentChildTaskNumber = 2 + (tt.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / tt.UserSelectedFileSystemObjects.Count));
+                      this.currentChildTaskNumber = 2 + (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                     }
                   }
                   else if (FreeSpaceWipingTask.Parameter.EraseClusterTips &&
@@ -866,15 +865,15 @@ namespace QUALERIO
                     if (e.Progress.CurrentStatus.Contains("Cluster") ||
                         e.Progress.CurrentStatus.Contains("cluster"))
                     {
-                      this.currentChildTaskNumber = tt.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / tt.UserSelectedFileSystemObjects.Count);
+                      this.currentChildTaskNumber = task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count);
                     }
                     else if (e.Progress.CurrentStatus.Contains("MFT") || e.Progress.CurrentStatus.Contains("FAT"))
                     {
-                      this.currentChildTaskNumber = 1 + (tt.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / tt.UserSelectedFileSystemObjects.Count));
+                      this.currentChildTaskNumber = 1 + (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                     }
                     else
                     {
-                      this.currentChildTaskNumber = (tt.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / tt.UserSelectedFileSystemObjects.Count));
+                      this.currentChildTaskNumber = (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                     }
                   }
                   else if (FreeSpaceWipingTask.Parameter.EraseClusterTips ||
@@ -888,15 +887,15 @@ namespace QUALERIO
                       if (e.Progress.CurrentStatus.Contains("Cluster") ||
                           e.Progress.CurrentStatus.Contains("cluster"))
                       {
-                        this.currentChildTaskNumber = tt.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / tt.UserSelectedFileSystemObjects.Count);
+                        this.currentChildTaskNumber = task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count);
                       }
                       else if (e.Progress.CurrentStatus.Contains("MFT") || e.Progress.CurrentStatus.Contains("FAT"))
                       {
-                        this.currentChildTaskNumber = tt.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / tt.UserSelectedFileSystemObjects.Count);
+                        this.currentChildTaskNumber = task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count);
                       }
                       else
                       {
-                        this.currentChildTaskNumber = 1 + (tt.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / tt.UserSelectedFileSystemObjects.Count));
+                        this.currentChildTaskNumber = 1 + (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                       }
                     }
                   }
@@ -909,11 +908,11 @@ namespace QUALERIO
           else
           {
               countOfTaskInChildren = this.childTaskCountOther;
-            foreach (XmlFileSystemObject o in tt.UserSelectedFileSystemObjects)
+            foreach (XmlFileSystemObject o in task.UserSelectedFileSystemObjects)
             {
               if (e.Progress.CurrentObject.Contains(o.ObjectName))
               {
-                this.currentChildTaskNumber = tt.UserSelectedFileSystemObjects.IndexOf(o);
+                this.currentChildTaskNumber = task.UserSelectedFileSystemObjects.IndexOf(o);
                 currentChildTask = this.currentChildTaskNumber;
                 break;
               }
@@ -944,27 +943,27 @@ namespace QUALERIO
 
         if (e.Progress.TimeLeft != null)
         {
-          string string_currentChildTask = e.Progress.TimeLeft;
+          string timeLeft = e.Progress.TimeLeft;
           // The "x of y" text is 1-based and counts the children of all groups together. Example:
           // index 2 of 6 gives "For 3 of 6".
-          int int_currentChildTask = currentChildTask + 1;
-          int int_countOfTaskInChildren = this.childTaskCountWinApp + this.childTaskCountInternet + this.childTaskCountOther;
-          string for_of_string = Strings.For + int_currentChildTask.ToString() + " " + Strings.of + " " + int_countOfTaskInChildren.ToString();
+          int childTaskNumber = currentChildTask + 1;
+          int childTaskTotal = this.childTaskCountWinApp + this.childTaskCountInternet + this.childTaskCountOther;
+          string positionText = Strings.For + childTaskNumber.ToString() + " " + Strings.of + " " + childTaskTotal.ToString();
 
           // TimeLeft containing a digit is treated as a real estimate and gets the "left" word.
           // Other non-empty text is shown as it is.
-          if (string_currentChildTask.Any(char.IsDigit))
+          if (timeLeft.Any(char.IsDigit))
           {
-            this.txtTimeLeft.Text = e.Progress.TimeLeft + " " + Strings.left + for_of_string;
+            this.txtTimeLeft.Text = e.Progress.TimeLeft + " " + Strings.left + positionText;
           }
-          else if (string_currentChildTask != string.Empty)
+          else if (timeLeft != string.Empty)
           {
-            this.txtTimeLeft.Text = e.Progress.TimeLeft + for_of_string;
+            this.txtTimeLeft.Text = e.Progress.TimeLeft + positionText;
           }
           else if ((e.Progress.CurrentStatus == Strings.DeletingObjects) ||
                    (e.Progress.CurrentStatus == Strings.DeletingObject))
           {
-            this.txtTimeLeft.Text = Strings.CalculatingRemainingTime + for_of_string;
+            this.txtTimeLeft.Text = Strings.CalculatingRemainingTime + positionText;
           }
           else if (e.Progress.CurrentStatus == Strings.Start)
           {
@@ -1006,21 +1005,21 @@ namespace QUALERIO
       int currentChildTask = 0;
       int artType = 0;
       int taskcount = e.Progress.TaskCount;
-      BaseTask c;
+      BaseTask task;
 
       if (SettingClass.AnalyseBrowserData &&
           SettingClass.AnalyseTempWinData &&
           SettingClass.ScanFreeSpace)
       {
-        c = TasksToExecute.MarkedForExecution[taskcount - 1];
-        if (c.Parent is DeleteInternetFilesTask)
+        task = TasksToExecute.MarkedForExecution[taskcount - 1];
+        if (task.Parent is DeleteInternetFilesTask)
         {
           countOfTaskInChildren = this.childTaskCountInternet;
           startvalue = e.Progress.TaskCount - this.childTaskCountOther - 1;
           currentChildTask = e.Progress.TaskCount - 1;
           artType = 1;
         }
-        else if (c.Parent is DeleteWindowsAndAppFilesTask)
+        else if (task.Parent is DeleteWindowsAndAppFilesTask)
         {
           countOfTaskInChildren = this.childTaskCountWinApp;
           startvalue = e.Progress.TaskCount - this.childTaskCountOther - this.childTaskCountInternet - 1;
@@ -1031,7 +1030,7 @@ namespace QUALERIO
         {
           countOfTaskInChildren = this.childTaskCountOther;
           artType = 0;
-          foreach (XmlFileSystemObject o in c.UserSelectedFileSystemObjects)
+          foreach (XmlFileSystemObject o in task.UserSelectedFileSystemObjects)
           {
             if (e.Progress.DiskId == o.DiskId)
             {
@@ -1048,15 +1047,15 @@ namespace QUALERIO
                   if (e.Progress.CurrentStatus.Contains("Cluster") ||
                       e.Progress.CurrentStatus.Contains("cluster"))
                   {
-                    startvalue = c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count);
+                    startvalue = task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count);
                   }
                   else if (e.Progress.CurrentStatus.Contains("MFT") || e.Progress.CurrentStatus.Contains("FAT"))
                   {
-                    startvalue = 1 + (c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count));
+                    startvalue = 1 + (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                   }
                   else
                   {
-                    startvalue = 2 + (c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count));
+                    startvalue = 2 + (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                   }
                 }
                 else if (FreeSpaceWipingTask.Parameter.EraseClusterTips &&
@@ -1066,15 +1065,15 @@ namespace QUALERIO
                   if (e.Progress.CurrentStatus.Contains("Cluster") ||
                       e.Progress.CurrentStatus.Contains("cluster"))
                   {
-                    startvalue = c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count);
+                    startvalue = task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count);
                   }
                   else if (e.Progress.CurrentStatus.Contains("MFT") || e.Progress.CurrentStatus.Contains("FAT"))
                   {
-                    startvalue = 1 + (c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count));
+                    startvalue = 1 + (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                   }
                   else
                   {
-                    startvalue = (c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count));
+                    startvalue = (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                   }
                 }
                 else if (FreeSpaceWipingTask.Parameter.EraseClusterTips ||
@@ -1085,15 +1084,15 @@ namespace QUALERIO
                     if (e.Progress.CurrentStatus.Contains("Cluster") ||
                         e.Progress.CurrentStatus.Contains("cluster"))
                     {
-                      startvalue = c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count);
+                      startvalue = task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count);
                     }
                     else if (e.Progress.CurrentStatus.Contains("MFT") || e.Progress.CurrentStatus.Contains("FAT"))
                     {
-                      startvalue = c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count);
+                      startvalue = task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count);
                     }
                     else
                     {
-                      startvalue = 1 + (c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count));
+                      startvalue = 1 + (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                     }
                   }
                 }
@@ -1109,15 +1108,15 @@ namespace QUALERIO
       else if (SettingClass.AnalyseBrowserData && SettingClass.ScanFreeSpace ||
                SettingClass.AnalyseTempWinData && SettingClass.ScanFreeSpace)
       {
-        c = TasksToExecute.MarkedForExecution[e.Progress.TaskCount - 1];
-        if (c.Parent is DeleteInternetFilesTask)
+        task = TasksToExecute.MarkedForExecution[e.Progress.TaskCount - 1];
+        if (task.Parent is DeleteInternetFilesTask)
         {
           countOfTaskInChildren = this.childTaskCountInternet;
           startvalue = e.Progress.TaskCount - this.childTaskCountOther - 1;
           currentChildTask = e.Progress.TaskCount - 1;
           artType = 1;
         }
-        else if (c.Parent is DeleteWindowsAndAppFilesTask)
+        else if (task.Parent is DeleteWindowsAndAppFilesTask)
         {
           countOfTaskInChildren = this.childTaskCountWinApp;
           startvalue = e.Progress.TaskCount - this.childTaskCountOther - 1;
@@ -1128,7 +1127,7 @@ namespace QUALERIO
         {
           countOfTaskInChildren = this.childTaskCountOther;
           artType = 0;
-          foreach (XmlFileSystemObject o in c.UserSelectedFileSystemObjects)
+          foreach (XmlFileSystemObject o in task.UserSelectedFileSystemObjects)
           {
             if (e.Progress.DiskId == o.DiskId)
             {
@@ -1145,15 +1144,15 @@ namespace QUALERIO
                   if (e.Progress.CurrentStatus.Contains("Cluster") ||
                       e.Progress.CurrentStatus.Contains("cluster"))
                   {
-                    startvalue = c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count);
+                    startvalue = task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count);
                   }
                   else if (e.Progress.CurrentStatus.Contains("MFT") || e.Progress.CurrentStatus.Contains("FAT"))
                   {
-                    startvalue = 1 + (c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count));
+                    startvalue = 1 + (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                   }
                   else
                   {
-                    startvalue = 2 + (c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count));
+                    startvalue = 2 + (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                   }
                 }
                 else if (FreeSpaceWipingTask.Parameter.EraseClusterTips &&
@@ -1163,15 +1162,15 @@ namespace QUALERIO
                   if (e.Progress.CurrentStatus.Contains("Cluster") ||
                       e.Progress.CurrentStatus.Contains("cluster"))
                   {
-                    startvalue = c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count);
+                    startvalue = task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count);
                   }
                   else if (e.Progress.CurrentStatus.Contains("MFT") || e.Progress.CurrentStatus.Contains("FAT"))
                   {
-                    startvalue = 1 + (c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count));
+                    startvalue = 1 + (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                   }
                   else
                   {
-                    startvalue = (c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count));
+                    startvalue = (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                   }
                 }
                 else if (FreeSpaceWipingTask.Parameter.EraseClusterTips ||
@@ -1182,15 +1181,15 @@ namespace QUALERIO
                     if (e.Progress.CurrentStatus.Contains("Cluster") ||
                         e.Progress.CurrentStatus.Contains("cluster"))
                     {
-                      startvalue = c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count);
+                      startvalue = task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count);
                     }
                     else if (e.Progress.CurrentStatus.Contains("MFT") || e.Progress.CurrentStatus.Contains("FAT"))
                     {
-                      startvalue = c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count);
+                      startvalue = task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count);
                     }
                     else
                     {
-                      startvalue = 1 + (c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count));
+                      startvalue = 1 + (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                     }
                   }
                 }
@@ -1206,8 +1205,8 @@ namespace QUALERIO
         // Without free-space scanning only the two cleanup groups exist, with the internet group
         // first (artType 0) and the Windows/app group second (artType 1). A task under neither
         // parent leaves countOfTaskInChildren at 0, so the percentage is not recomputed.
-        c = TasksToExecute.MarkedForExecution[e.Progress.TaskCount - 1];
-        if (c.Parent is DeleteInternetFilesTask)
+        task = TasksToExecute.MarkedForExecution[e.Progress.TaskCount - 1];
+        if (task.Parent is DeleteInternetFilesTask)
         {
           countOfTaskInChildren = this.childTaskCountInternet;
           startvalue = e.Progress.TaskCount - 1;
@@ -1215,7 +1214,7 @@ namespace QUALERIO
           artType = 0;
         }
 
-        if (c.Parent is DeleteWindowsAndAppFilesTask)
+        if (task.Parent is DeleteWindowsAndAppFilesTask)
         {
           countOfTaskInChildren = this.childTaskCountWinApp;
           startvalue = e.Progress.TaskCount - this.childTaskCountInternet - 1;
@@ -1226,15 +1225,15 @@ namespace QUALERIO
       else
       {
         // Es angeklickt
-        c = TasksToExecute.MarkedForExecution[e.Progress.TaskCount - 1];
-        if (c.Parent is DeleteInternetFilesTask)
+        task = TasksToExecute.MarkedForExecution[e.Progress.TaskCount - 1];
+        if (task.Parent is DeleteInternetFilesTask)
         {
           countOfTaskInChildren = this.childTaskCountInternet;
           startvalue = e.Progress.TaskCount - 1;
           currentChildTask = e.Progress.TaskCount - 1;
           artType = 0;
         }
-        else if (c.Parent is DeleteWindowsAndAppFilesTask)
+        else if (task.Parent is DeleteWindowsAndAppFilesTask)
         {
           countOfTaskInChildren = this.childTaskCountWinApp;
           startvalue = e.Progress.TaskCount - 1;
@@ -1245,7 +1244,7 @@ namespace QUALERIO
         {
           countOfTaskInChildren = this.childTaskCountOther;
           artType = 0;
-          foreach (XmlFileSystemObject o in c.UserSelectedFileSystemObjects)
+          foreach (XmlFileSystemObject o in task.UserSelectedFileSystemObjects)
           {
             if (e.Progress.DiskId == o.DiskId)
             {
@@ -1262,15 +1261,15 @@ namespace QUALERIO
                   if (e.Progress.CurrentStatus.Contains("Cluster") ||
                       e.Progress.CurrentStatus.Contains("cluster"))
                   {
-                    startvalue = c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count);
+                    startvalue = task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count);
                   }
                   else if (e.Progress.CurrentStatus.Contains("MFT") || e.Progress.CurrentStatus.Contains("FAT"))
                   {
-                    startvalue = 1 + (c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count));
+                    startvalue = 1 + (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                   }
                   else
                   {
-                    startvalue = 2 + (c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count));
+                    startvalue = 2 + (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                   }
                 }
                 else if (FreeSpaceWipingTask.Parameter.EraseClusterTips &&
@@ -1280,15 +1279,15 @@ namespace QUALERIO
                   if (e.Progress.CurrentStatus.Contains("Cluster") ||
                       e.Progress.CurrentStatus.Contains("cluster"))
                   {
-                    startvalue = c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count);
+                    startvalue = task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count);
                   }
                   else if (e.Progress.CurrentStatus.Contains("MFT") || e.Progress.CurrentStatus.Contains("FAT"))
                   {
-                    startvalue = 1 + (c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count));
+                    startvalue = 1 + (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                   }
                   else
                   {
-                    startvalue = (c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count));
+                    startvalue = (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                   }
                 }
                 else if (FreeSpaceWipingTask.Parameter.EraseClusterTips ||
@@ -1299,15 +1298,15 @@ namespace QUALERIO
                     if (e.Progress.CurrentStatus.Contains("Cluster") ||
                         e.Progress.CurrentStatus.Contains("cluster"))
                     {
-                      startvalue = c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count);
+                      startvalue = task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count);
                     }
                     else if (e.Progress.CurrentStatus.Contains("MFT") || e.Progress.CurrentStatus.Contains("FAT"))
                     {
-                      startvalue = c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count);
+                      startvalue = task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count);
                     }
                     else
                     {
-                      startvalue = 1 + (c.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / c.UserSelectedFileSystemObjects.Count));
+                      startvalue = 1 + (task.UserSelectedFileSystemObjects.IndexOf(o) * (countOfTaskInChildren / task.UserSelectedFileSystemObjects.Count));
                     }
                   }
                 }
@@ -1502,19 +1501,19 @@ namespace QUALERIO
     /// An empty string selects saving the report; any other value cancels boot preparation. Threads
     /// created this way are foreground threads, so the process stays alive until they end.
     /// </summary>
-    public Thread StartTheThread(string param1)
+    public Thread StartTheThread(string command)
     {
-      if (param1 == string.Empty)
+      if (command == string.Empty)
       {
-        Thread t2 = new Thread(() => { Controller.SaveReport(param1); });
-        t2.Start();
-        return t2;
+        Thread thread = new Thread(() => { Controller.SaveReport(command); });
+        thread.Start();
+        return thread;
       }
       else
       {
-        Thread t2 = new Thread(() => { ServiceInterface.CancelBootEnvironmentPrepare(); });
-        t2.Start();
-        return t2;
+        Thread thread = new Thread(() => { ServiceInterface.CancelBootEnvironmentPrepare(); });
+        thread.Start();
+        return thread;
       }
     }
 

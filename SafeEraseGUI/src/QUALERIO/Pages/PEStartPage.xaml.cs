@@ -105,7 +105,7 @@ public partial class PEStartPage : Page
         foreach (var dataObject in TasksToExecute.MarkedForExecution[0].PredefinedAndUserTargetObjects)
             if ((dataObject.BusType != XmlBusType.ebtUnknown) &&
                 (dataObject.DiskType is not XmlDiskType.Unknown and not XmlDiskType.FLOPPY))
-                dataVolume += (decimal)dataObject.Size;
+                dataVolume += dataObject.Size;
 
         // The total replaces the field, so a run of the worker on a reload counts the bytes anew.
         ToDeleteAmountInByte = (long)dataVolume;
@@ -134,10 +134,10 @@ public partial class PEStartPage : Page
 
             // Each fixed, non-removable drive root is probed in turn; the first result other than
             // -1 is used, so the estimate comes from one drive only.
-            foreach (var callPath in harddiskRootPaths)
+            foreach (var rootPath in harddiskRootPaths)
             {
                 millisecondsForGigabyteDeletion =
-                    ServiceInterface.GetMillisecondsForGigabyteDeletion(Path.Combine(callPath, "temp.dat"));
+                    ServiceInterface.GetMillisecondsForGigabyteDeletion(Path.Combine(rootPath, "temp.dat"));
                 if (millisecondsForGigabyteDeletion != -1)
                     break;
             }
@@ -225,8 +225,7 @@ public partial class PEStartPage : Page
         {
             // wpeutil is the shutdown command of the preinstallation environment; the wait keeps
             // the window open until it returns.
-            Process wpeutilProcess = Process.Start("wpeutil.exe", "shutdown");
-            wpeutilProcess?.WaitForExit();
+            Process.Start("wpeutil.exe", "shutdown")?.WaitForExit();
             MainWindow.main?.Close();
         }
         else
