@@ -75,22 +75,22 @@ namespace FunctionNano
                 {
                     String basePath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
                     String relative = @"\Microsoft\Windows\WebCache\WebCacheV01.dat";
-                    String v01path = basePath + relative;
+                    String webCachePath = basePath + relative;
                     // Removes the "history" entries from the WebCache ESENT database. 0 means
                     // success, and -1032 is handled as the file being locked by another process.
-                    Int32 result = ServiceInterface.DelFromWebcacheV01(v01path, "history");
+                    Int32 result = ServiceInterface.DelFromWebcacheV01(webCachePath, "history");
                     if (result == 0)
                     {
-                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(v01path, 0, Strings.SecurelyDeleted);
+                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(webCachePath, 0, Strings.SecurelyDeleted);
                         // These events are raised without a null check, unlike in DelFileCallback,
                         // so subscribers must be attached before a browser task runs.
                         InsertItemsIntoReport(null, inserItemsIntoReport);
-                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = v01path, DatagridViewLogRowMessage = String.Format(Strings.DeletingObject, v01path) });
+                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = webCachePath, DatagridViewLogRowMessage = String.Format(Strings.DeletingObject, webCachePath) });
                     }
                     else if (result == -1032)
                     {
                         string errmsg = Strings.LockedBy + " ";
-                        lockingProcesses = ServiceInterface.WhoIsLocking(v01path);
+                        lockingProcesses = ServiceInterface.WhoIsLocking(webCachePath);
                         lockingProcesses.ForEach(e =>
                         {
                             errmsg += e;
@@ -100,15 +100,15 @@ namespace FunctionNano
                         });
                         bool collresult = result == 0;
                         ServiceInterface.WriteToLog("res ist " + collresult.ToString());
-                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = collresult, ObjectName = v01path, DatagridViewLogRowMessage = v01path + " " + errmsg, ErrMsg = errmsg });
-                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(v01path, 0, errmsg);
+                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = collresult, ObjectName = webCachePath, DatagridViewLogRowMessage = webCachePath + " " + errmsg, ErrMsg = errmsg });
+                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(webCachePath, 0, errmsg);
                         InsertItemsIntoReport(null, inserItemsIntoReport);
                     }
                     else
                     {
-                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(v01path, 0, Strings.DatabaseError);
+                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(webCachePath, 0, Strings.DatabaseError);
                         InsertItemsIntoReport(null, inserItemsIntoReport);
-                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = v01path, DatagridViewLogRowMessage = v01path + " " + Strings.DatabaseError, ErrMsg = Strings.DatabaseError });
+                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = webCachePath, DatagridViewLogRowMessage = webCachePath + " " + Strings.DatabaseError, ErrMsg = Strings.DatabaseError });
                     }
                     // The history entries go through IEHelper whatever the database result was.
                     IEHelper.CleanUpIEBrowsingHistory();
@@ -132,35 +132,35 @@ namespace FunctionNano
                 {
                     String basePath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
                     String relative = @"\Microsoft\Windows\WebCache\WebCacheV01.dat";
-                    String v01path = String.Format(@"{0}{1}", basePath, relative);
+                    String webCachePath = String.Format(@"{0}{1}", basePath, relative);
                     // Same handling as the history block, but for the "cookies" table, followed by
                     // the IEHelper cookie cleanup.
-                    Int32 result = ServiceInterface.DelFromWebcacheV01(v01path, "cookies");
+                    Int32 result = ServiceInterface.DelFromWebcacheV01(webCachePath, "cookies");
                     ServiceInterface.WriteToLog("result ist " + result.ToString());
                     if (result == 0)
                     {
-                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(v01path, 0, Strings.SecurelyDeleted);
+                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(webCachePath, 0, Strings.SecurelyDeleted);
                         InsertItemsIntoReport(null, inserItemsIntoReport);
-                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = v01path, DatagridViewLogRowMessage = String.Format(Strings.DeletingObject, v01path) });
+                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = webCachePath, DatagridViewLogRowMessage = String.Format(Strings.DeletingObject, webCachePath) });
                     }
                     else if (result == -1032)
                     {
                         string errmsg = Strings.LockedBy + " ";
-                        lockingProcesses = ServiceInterface.WhoIsLocking(v01path);
+                        lockingProcesses = ServiceInterface.WhoIsLocking(webCachePath);
                         lockingProcesses.ForEach(e =>
                         {
                             errmsg += e;
                             if (lockingProcesses.Count > 1) errmsg += "; ";
                         });
-                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = v01path, DatagridViewLogRowMessage = v01path + " " + errmsg, ErrMsg = errmsg });
-                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(v01path, 0, errmsg);
+                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = webCachePath, DatagridViewLogRowMessage = webCachePath + " " + errmsg, ErrMsg = errmsg });
+                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(webCachePath, 0, errmsg);
                         InsertItemsIntoReport(null, inserItemsIntoReport);
                     }
                     else
                     {
-                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(v01path, 0, Strings.DatabaseError);
+                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(webCachePath, 0, Strings.DatabaseError);
                         InsertItemsIntoReport(null, inserItemsIntoReport);
-                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = v01path, DatagridViewLogRowMessage = v01path + " " + Strings.DatabaseError, ErrMsg = Strings.DatabaseError });
+                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = webCachePath, DatagridViewLogRowMessage = webCachePath + " " + Strings.DatabaseError, ErrMsg = Strings.DatabaseError });
                     }
                     IEHelper.CleanUpIECookies();
                 }
@@ -170,34 +170,34 @@ namespace FunctionNano
                 {
                     String basePath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
                     String relative = @"\Microsoft\Windows\WebCache\WebCacheV01.dat";
-                    String v01path = String.Format(@"{0}{1}", basePath, relative);
+                    String webCachePath = String.Format(@"{0}{1}", basePath, relative);
                     // Same handling for the "cache" table, followed by removal of the temporary
                     // internet files.
-                    Int32 result = ServiceInterface.DelFromWebcacheV01(v01path, "cache");
+                    Int32 result = ServiceInterface.DelFromWebcacheV01(webCachePath, "cache");
                     if (result == 0)
                     {
-                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(v01path, 0, Strings.SecurelyDeleted);
+                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(webCachePath, 0, Strings.SecurelyDeleted);
                         InsertItemsIntoReport(null, inserItemsIntoReport);
-                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = v01path, DatagridViewLogRowMessage = String.Format(Strings.DeletingObject, v01path) });
+                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = webCachePath, DatagridViewLogRowMessage = String.Format(Strings.DeletingObject, webCachePath) });
                     }
                     else if (result == -1032)
                     {
                         string errmsg = Strings.LockedBy + " ";
-                        lockingProcesses = ServiceInterface.WhoIsLocking(v01path);
+                        lockingProcesses = ServiceInterface.WhoIsLocking(webCachePath);
                         lockingProcesses.ForEach(e =>
                         {
                             errmsg += e;
                             if (lockingProcesses.Count > 1) errmsg += "; ";
                         });
-                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = v01path, DatagridViewLogRowMessage = v01path + " " + errmsg, ErrMsg = errmsg });
-                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(v01path, 0, errmsg);
+                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = webCachePath, DatagridViewLogRowMessage = webCachePath + " " + errmsg, ErrMsg = errmsg });
+                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(webCachePath, 0, errmsg);
                         InsertItemsIntoReport(null, inserItemsIntoReport);
                     }
                     else
                     {
-                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(v01path, 0, Strings.DatabaseError);
+                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(webCachePath, 0, Strings.DatabaseError);
                         InsertItemsIntoReport(null, inserItemsIntoReport);
-                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = v01path, DatagridViewLogRowMessage = v01path + " " + Strings.DatabaseError, ErrMsg = Strings.DatabaseError });
+                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = webCachePath, DatagridViewLogRowMessage = webCachePath + " " + Strings.DatabaseError, ErrMsg = Strings.DatabaseError });
                     }
                     IEHelper.CleanUpIETempFiles();
                 }
