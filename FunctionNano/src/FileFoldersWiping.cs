@@ -98,9 +98,9 @@ namespace FunctionNano
                             // ends with a trailing separator.
                             if (lockingProcesses.Count > 1) errmsg += "; ";
                         });
-                        bool collresult = result == 0;
-                        ServiceInterface.WriteToLog("res ist " + collresult.ToString());
-                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = collresult, ObjectName = webCachePath, DatagridViewLogRowMessage = webCachePath + " " + errmsg, ErrMsg = errmsg });
+                        bool succeeded = result == 0;
+                        ServiceInterface.WriteToLog("res ist " + succeeded.ToString());
+                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = succeeded, ObjectName = webCachePath, DatagridViewLogRowMessage = webCachePath + " " + errmsg, ErrMsg = errmsg });
                         var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(webCachePath, 0, errmsg);
                         InsertItemsIntoReport(null, inserItemsIntoReport);
                     }
@@ -238,13 +238,13 @@ namespace FunctionNano
             {
                 if (listEventArgs.processStep.HasFlag(EProcessingStep.ePsCalculateTime)) //geschätzte verbleibende Zeit
                 {
-                    var eEv = new ExecutionEventArgs(_task) { Status = Strings.CalculatingRemainingTime, Result = true };
-                    FileFoldersWipingChangedState(null, eEv);
+                    var stepArgs = new ExecutionEventArgs(_task) { Status = Strings.CalculatingRemainingTime, Result = true };
+                    FileFoldersWipingChangedState(null, stepArgs);
                 }
                 if (listEventArgs.processStep.HasFlag(EProcessingStep.ePsMarkHdrs))
                 {
-                    var eEv = new ExecutionEventArgs(_task) { Status = Strings.DeletingObjects, Result = true };
-                    FileFoldersWipingChangedState(null, eEv);
+                    var stepArgs = new ExecutionEventArgs(_task) { Status = Strings.DeletingObjects, Result = true };
+                    FileFoldersWipingChangedState(null, stepArgs);
                 }
             }
             myProgress = new ExecutionEventArgs(_task) { Result = !listEventArgs.isErrorOccured };
