@@ -87,7 +87,7 @@ namespace FunctionNano
                         InsertItemsIntoReport(null, inserItemsIntoReport);
                         FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = webCachePath, DatagridViewLogRowMessage = String.Format(Strings.DeletingObject, webCachePath) });
                     }
-                    else if (result == -1032)
+                    else if (result == IEHelper.JetErrFileAccessDenied)
                     {
                         string errmsg = Strings.LockedBy + " ";
                         lockingProcesses = ServiceInterface.WhoIsLocking(webCachePath);
@@ -143,7 +143,7 @@ namespace FunctionNano
                         InsertItemsIntoReport(null, inserItemsIntoReport);
                         FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = webCachePath, DatagridViewLogRowMessage = String.Format(Strings.DeletingObject, webCachePath) });
                     }
-                    else if (result == -1032)
+                    else if (result == IEHelper.JetErrFileAccessDenied)
                     {
                         string errmsg = Strings.LockedBy + " ";
                         lockingProcesses = ServiceInterface.WhoIsLocking(webCachePath);
@@ -180,7 +180,7 @@ namespace FunctionNano
                         InsertItemsIntoReport(null, inserItemsIntoReport);
                         FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = webCachePath, DatagridViewLogRowMessage = String.Format(Strings.DeletingObject, webCachePath) });
                     }
-                    else if (result == -1032)
+                    else if (result == IEHelper.JetErrFileAccessDenied)
                     {
                         string errmsg = Strings.LockedBy + " ";
                         lockingProcesses = ServiceInterface.WhoIsLocking(webCachePath);

@@ -21,7 +21,7 @@ namespace FunctionNano
 
         // What the WebCache database answers when it is missing or held by another process.
         private const int JetErrFileNotFound = -1811;
-        private const int JetErrFileAccessDenied = -1032;
+        internal const int JetErrFileAccessDenied = -1032;
 
         public static int DelHistoryFromWebCacheV01(string path, Func<string, bool> log)
         {
