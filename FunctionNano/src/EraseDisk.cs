@@ -33,8 +33,8 @@ namespace FunctionNano
             // These callbacks are static and are assigned again for every instance. All work items
             // share one prompt handler and one progress handler, so per-disk state has to be keyed
             // by disk id.
-            ServiceInterface._userPrompt = (ServiceInterface.UserPrompt)DiskErasePromptCallback;
-            ServiceInterface._eraseDiskCallback = (ServiceInterface.EraseDiskCallback)DiskEraseCallBack;
+            ServiceInterface._userPrompt = DiskErasePromptCallback;
+            ServiceInterface._eraseDiskCallback = DiskEraseCallBack;
         }
 
         public void Start()

@@ -298,7 +298,7 @@ namespace FunctionNano
                 myProgress.DatagridViewLogRowMessage = myProgress.ObjectName + " " + myProgress.ErrMsg;
                 if (InsertItemsIntoReport != null)
                 {
-                    var insertItemsIntoReport = new InsertItemsIntoReportEventArgs(myProgress.ObjectName, (long)listEventArgs.itemDoneSize, myProgress.ErrMsg);
+                    var insertItemsIntoReport = new InsertItemsIntoReportEventArgs(myProgress.ObjectName, listEventArgs.itemDoneSize, myProgress.ErrMsg);
                     InsertItemsIntoReport(null, insertItemsIntoReport);
                 }
                 FileFoldersWipingChangedState(null, myProgress);
@@ -308,7 +308,7 @@ namespace FunctionNano
             {
                 if (InsertItemsIntoReport != null)
                 {
-                    var insertItemsIntoReport = new InsertItemsIntoReportEventArgs(myProgress.ObjectName, (long)listEventArgs.itemDoneSize, Strings.CanSecurelyDeleted);
+                    var insertItemsIntoReport = new InsertItemsIntoReportEventArgs(myProgress.ObjectName, listEventArgs.itemDoneSize, Strings.CanSecurelyDeleted);
                     InsertItemsIntoReport(null, insertItemsIntoReport);
                 }
                 myProgress.DatagridViewLogRowMessage = String.Format(Strings.DeletingObject, myProgress.ObjectName);
@@ -325,7 +325,7 @@ namespace FunctionNano
             {
                 if (InsertItemsIntoReport != null)
                 {
-                    var insertItemsIntoReport = new InsertItemsIntoReportEventArgs(myProgress.ObjectName, (long)listEventArgs.itemDoneSize, Strings.SecurelyDeleted);
+                    var insertItemsIntoReport = new InsertItemsIntoReportEventArgs(myProgress.ObjectName, listEventArgs.itemDoneSize, Strings.SecurelyDeleted);
                     InsertItemsIntoReport(null, insertItemsIntoReport);
                 }
                 return 1;

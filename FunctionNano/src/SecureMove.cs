@@ -99,15 +99,15 @@ namespace FunctionNano
 					MessageChannel.SendQuestionEvent(q, true);
 
 					// A result that matches none of the three buttons falls through to Abort.
-					if ((string)MessageChannel.PressedButtonResult == Strings.Yes)
+					if (MessageChannel.PressedButtonResult == Strings.Yes)
 					{
 						return NativeMethods.ESafeErasePromptAnswer.Overwrite;
 					}
-					if ((string)MessageChannel.PressedButtonResult == Strings.OK)
+					if (MessageChannel.PressedButtonResult == Strings.OK)
 					{
 						return NativeMethods.ESafeErasePromptAnswer.OverwriteAll;
 					}
-					if ((string)MessageChannel.PressedButtonResult == Strings.No)
+					if (MessageChannel.PressedButtonResult == Strings.No)
 					{
 						return NativeMethods.ESafeErasePromptAnswer.Skip;
 					}
