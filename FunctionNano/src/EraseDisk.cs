@@ -239,23 +239,22 @@ namespace FunctionNano
                 {
                     XmlFileSystemObject obj = GetXmlFileSystemObjectByDiskIdAndRegionId(args.iDiskId, args.iRegionId);
 
-                    var objectName = String.Format(Strings.DismountVolumeText, obj.ObjectName);
-                    var args1 = new MessageChannel.QuestionEventArgs();
-                    args1.QuestionParameters.Caption = Strings.UnlockDrive;
-                    args1.QuestionParameters.MessageText = objectName;
-                    args1.QuestionParameters.ButtonRightText = Strings.Unlock;
-                    args1.QuestionParameters.ButtonRightResult = Strings.Yes;
-                    args1.QuestionParameters.ButtonRightResultChar = Strings.UnlockAbbreviation[0];
-                    args1.QuestionParameters.ButtonMiddleText = Strings.Retry;
-                    args1.QuestionParameters.ButtonMiddleResult = Strings.Retry;
-                    args1.QuestionParameters.ButtonMiddleResultChar = Strings.RetryAbbreviation[0];
-                    args1.QuestionParameters.ButtonLeftText = Strings.Ignore;
-                    args1.QuestionParameters.ButtonLeftResult = Strings.Ignore;
-                    args1.QuestionParameters.ButtonLeftResultChar = Strings.IgnoreAbbreviation[0];
-                    args1.QuestionParameters.MessageIcon = MessageChannel.EIcon.Question;
-                    args1.QuestionParameters.DefaultDialogResult = Strings.Yes;
-                    args1.QuestionParameters.ShowRememberchk = true;
-                    var questionArgs = args1;
+                    var messageText = String.Format(Strings.DismountVolumeText, obj.ObjectName);
+                    var questionArgs = new MessageChannel.QuestionEventArgs();
+                    questionArgs.QuestionParameters.Caption = Strings.UnlockDrive;
+                    questionArgs.QuestionParameters.MessageText = messageText;
+                    questionArgs.QuestionParameters.ButtonRightText = Strings.Unlock;
+                    questionArgs.QuestionParameters.ButtonRightResult = Strings.Yes;
+                    questionArgs.QuestionParameters.ButtonRightResultChar = Strings.UnlockAbbreviation[0];
+                    questionArgs.QuestionParameters.ButtonMiddleText = Strings.Retry;
+                    questionArgs.QuestionParameters.ButtonMiddleResult = Strings.Retry;
+                    questionArgs.QuestionParameters.ButtonMiddleResultChar = Strings.RetryAbbreviation[0];
+                    questionArgs.QuestionParameters.ButtonLeftText = Strings.Ignore;
+                    questionArgs.QuestionParameters.ButtonLeftResult = Strings.Ignore;
+                    questionArgs.QuestionParameters.ButtonLeftResultChar = Strings.IgnoreAbbreviation[0];
+                    questionArgs.QuestionParameters.MessageIcon = MessageChannel.EIcon.Question;
+                    questionArgs.QuestionParameters.DefaultDialogResult = Strings.Yes;
+                    questionArgs.QuestionParameters.ShowRememberchk = true;
 
                     // The setting holds one of AlwaysAsk, AlwaysUnlock or AlwaysIgnore. Any other
                     // value answers retry.
