@@ -17,7 +17,7 @@ namespace FunctionNano
         private readonly bool _analyseOnly;
         private readonly NativeMethods.ESafeEraseMethode _eraseMethod;
         private readonly IEnumerable<XmlFileSystemObject> _objectsToDelete;
-        private static List<XmlFileSystemObject> _objectDictionary;
+        private static List<XmlFileSystemObject> _targetObjects;
         private enum DeletableObjectsToGet
         {
             Onlinedeletable,
@@ -106,7 +106,7 @@ namespace FunctionNano
         private static XmlFileSystemObject GetXmlFileSystemObjectByDiskIdAndRegionId(int diskId, int regionId)
         {
             XmlFileSystemObject diskEntry = null;
-            foreach (XmlFileSystemObject xml in _objectDictionary)
+            foreach (XmlFileSystemObject xml in _targetObjects)
             {
                 var isDiskMatching = xml.DiskId == diskId;
                 var isRegionMatching = xml.RegionId == regionId;
@@ -167,9 +167,9 @@ namespace FunctionNano
 
             // This rebuilds the shared lookup used by the callbacks to map disk and region ids
             // back to objects. It has to be filled before any work item starts.
-            _objectDictionary = new List<XmlFileSystemObject>(task.PredefinedAndUserTargetObjects);
-            Collection<XmlFileSystemObject> offlineDeletableObjects = GetDeleteableObjects(_objectDictionary, DeletableObjectsToGet.Offlinedeletable);
-            Collection<XmlFileSystemObject> onlineDeletableObjects = GetDeleteableObjects(_objectDictionary, DeletableObjectsToGet.Onlinedeletable);
+            _targetObjects = new List<XmlFileSystemObject>(task.PredefinedAndUserTargetObjects);
+            Collection<XmlFileSystemObject> offlineDeletableObjects = GetDeleteableObjects(_targetObjects, DeletableObjectsToGet.Offlinedeletable);
+            Collection<XmlFileSystemObject> onlineDeletableObjects = GetDeleteableObjects(_targetObjects, DeletableObjectsToGet.Onlinedeletable);
 
             //Group the Regions by disk as needed by multithreading
             Dictionary<int, List<XmlFileSystemObject>> dictionary = Controller.GroupXmlFileSystemObjectsByDisk(onlineDeletableObjects);

@@ -23,7 +23,7 @@ namespace FunctionNano
         /// Static and set by StartProcessing, so every instance and both callbacks look up objects
         /// in the last task started.
         /// </summary>
-        private static IEnumerable<XmlFileSystemObject> _objectDictionary;
+        private static IEnumerable<XmlFileSystemObject> _targetObjects;
 
         private readonly bool _analyseOnly;
         private readonly ESafeEraseMethode _eraseMethod;
@@ -70,9 +70,9 @@ namespace FunctionNano
         //entry point to perform freespace wiping
         public static void StartProcessing(BaseTask task, ESafeEraseMethode engineMethod, bool analyzeOnly)
         {
-            // Must be set before any worker starts, because the callbacks read _objectDictionary
+            // Must be set before any worker starts, because the callbacks read _targetObjects
             // and _stopProcessingSentToDisk and would fail on null.
-            _objectDictionary = task.PredefinedAndUserTargetObjects;
+            _targetObjects = task.PredefinedAndUserTargetObjects;
             _stopProcessingSentToDisk = new List<int>();
             Thread.CurrentThread.CurrentUICulture = CurrentCulture;
             // An empty task returns here, before grouping and before any worker is created.
@@ -155,7 +155,7 @@ namespace FunctionNano
         private static XmlFileSystemObject GetXmlFileSystemObjectByDiskIdAndRegionId(int diskId, int regionId)
         {
             XmlFileSystemObject diskEntry = null;
-            foreach (var obj in _objectDictionary)
+            foreach (var obj in _targetObjects)
             {
                 // An exact match wins over an object with region -1, wherever each one stands.
                 if (obj.DiskId != diskId) continue;
