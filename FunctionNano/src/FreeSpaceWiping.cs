@@ -126,7 +126,7 @@ namespace FunctionNano
 
                     if (MessageChannel.QuestionEventListenersExist)
                     {
-                        MessageChannel.QuestionEventArgs param1 = new MessageChannel.QuestionEventArgs
+                        MessageChannel.QuestionEventArgs questionArgs = new MessageChannel.QuestionEventArgs
                         {
                             QuestionParameters =
                             {
@@ -141,7 +141,7 @@ namespace FunctionNano
 
                         // A single OK button, so the answer is not read back; the question only
                         // informs.
-                        MessageChannel.SendQuestionEvent(param1, true);
+                        MessageChannel.SendQuestionEvent(questionArgs, true);
                     }
                 }
             }
