@@ -83,14 +83,14 @@ namespace FunctionNano
             {
                 if (ptArgs.processStep.HasFlag(NativeMethods.EProcessingStep.ePsCalculateTime))
                 {
-                    var ee1 = new ExecutionEventArgs(DeleteRecyclerTask.Instance) { Status = Strings.CalculatingRemainingTime, Result = true };
-                    DeleteTrashChangedState(null, ee1);
+                    var stepArgs = new ExecutionEventArgs(DeleteRecyclerTask.Instance) { Status = Strings.CalculatingRemainingTime, Result = true };
+                    DeleteTrashChangedState(null, stepArgs);
                 }
 
                 if (ptArgs.processStep.HasFlag(NativeMethods.EProcessingStep.ePsMarkHdrs))
                 {
-                    var ee1 = new ExecutionEventArgs(DeleteRecyclerTask.Instance) { Status = Strings.DeletingObjects, Result = true };
-                    DeleteTrashChangedState(null, ee1);
+                    var stepArgs = new ExecutionEventArgs(DeleteRecyclerTask.Instance) { Status = Strings.DeletingObjects, Result = true };
+                    DeleteTrashChangedState(null, stepArgs);
                 }
             }
 
