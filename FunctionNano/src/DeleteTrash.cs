@@ -45,7 +45,7 @@ namespace FunctionNano
             ServiceInterface.WriteToLog("Successfully processed trash. Use now EmptyRecycleBin function of windows to reset desktop icon.");
             // Flags 0x5 empty the bin without confirmation or sound; this only refreshes the shell
             // state and desktop icon after the service has already processed the items.
-            NativeMethods.SHEmptyRecycleBin(IntPtr.Zero, null, (NativeTypes.RecycleFlag)0x00000005);
+            NativeMethods.SHEmptyRecycleBin(IntPtr.Zero, null, NativeTypes.RecycleFlag.SHERB_NOCONFIRMATION | NativeTypes.RecycleFlag.SHERB_NOSOUND);
             ServiceInterface.WriteToLog("Resetted Desktop icon of recycle bin");
         }
 
