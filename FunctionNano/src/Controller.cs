@@ -908,7 +908,7 @@ namespace FunctionNano
                     TimeLeft = string.Empty;
                     TaskCount = 1;
                     SavedReportPath = string.Empty;
-                    DiskId = -1;
+                    DiskId = Constants.DISKID_NOT_DEFINED;
 
                     //Tags
                     DataGridNextRowIsNewRow = true;

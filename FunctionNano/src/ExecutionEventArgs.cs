@@ -14,7 +14,7 @@ namespace FunctionNano
             ObjectName = string.Empty;
             // -1 means no specific disk. ErrMsg and the other strings stay null unless set, and
             // the handler tests them for null or empty.
-            DiskId = -1;
+            DiskId = Constants.DISKID_NOT_DEFINED;
         }
 
         public string NameOfFileSystemObject { get; set; }

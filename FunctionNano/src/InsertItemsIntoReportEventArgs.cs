@@ -26,7 +26,7 @@ namespace FunctionNano
             _dt = DateTime.Now;
             _result = result;
             _isSubTask = false;
-            _diskId = -1;
+            _diskId = Constants.DISKID_NOT_DEFINED;
         }
 
         public InsertItemsIntoReportEventArgs(string objectName, long size, string result, int diskId)

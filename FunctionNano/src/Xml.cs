@@ -738,7 +738,7 @@ namespace FunctionNano
 
 		public void InsertNewReportTaskObject(string firstCol, string secondCol, bool isSubTask)
 		{
-			this.InsertNewReportTaskObject(firstCol, secondCol, isSubTask, -1);
+			this.InsertNewReportTaskObject(firstCol, secondCol, isSubTask, Constants.DISKID_NOT_DEFINED);
 		}
 
 		public void InsertNewReportTaskObject(string firstCol, string secondCol, bool isSubTask, int diskId)
