@@ -198,7 +198,7 @@ namespace FunctionNano
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void backgroundWorker1_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
+        private void bgWorker_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
             // The worker thread does not inherit the UI culture, and the localized Strings used in
             // progress messages depend on it.
@@ -445,7 +445,7 @@ namespace FunctionNano
         /// Runs on the thread that started the worker. It turns a raw worker message, either
         /// ExecutionEventArgs or WorkProgress, into one EngineProgress for the UI.
         /// </summary>
-        private void backgroundWorker1_ProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
+        private void bgWorker_ProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
         {
             if (Thread.CurrentThread.CurrentUICulture != CurrentCulture)
                 Thread.CurrentThread.CurrentUICulture = CurrentCulture;
@@ -688,7 +688,7 @@ namespace FunctionNano
             Instance.Cancel(immediateStopAllTasks);
         }
 
-        private void backgroundWorker1_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
+        private void bgWorker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
             if (Thread.CurrentThread.CurrentUICulture != CurrentCulture)
                 Thread.CurrentThread.CurrentUICulture = CurrentCulture;
@@ -865,9 +865,9 @@ namespace FunctionNano
 
             bgWorker.WorkerReportsProgress = true;
             bgWorker.WorkerSupportsCancellation = true;
-            bgWorker.DoWork += backgroundWorker1_DoWork;
-            bgWorker.RunWorkerCompleted += backgroundWorker1_RunWorkerCompleted;
-            bgWorker.ProgressChanged += backgroundWorker1_ProgressChanged;
+            bgWorker.DoWork += bgWorker_DoWork;
+            bgWorker.RunWorkerCompleted += bgWorker_RunWorkerCompleted;
+            bgWorker.ProgressChanged += bgWorker_ProgressChanged;
         }
 
         #endregion
