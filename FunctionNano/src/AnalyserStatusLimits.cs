@@ -94,9 +94,7 @@ namespace FunctionNano
                 sr = new StringReader(xmlData);
                 xr = new XmlTextReader(sr);
                 xr.XmlResolver = null;
-                AnalyserStatusLimits retValue = (AnalyserStatusLimits)xs.Deserialize(xr);
-
-                return retValue;
+                return (AnalyserStatusLimits)xs.Deserialize(xr);
             }
             catch (Exception ex)
             {

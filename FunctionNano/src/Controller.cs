@@ -830,10 +830,7 @@ namespace FunctionNano
                         return string.Empty;
                 }
 
-                var saveReportPath = XmlReport.ToFileSystem(_report, path);
-
-
-                return saveReportPath;
+                return XmlReport.ToFileSystem(_report, path);
             }
             catch (Exception ex) //es kann z.B. wegen Berechtigungsproblemen das verzeichnis nicht angelegt werden
             {

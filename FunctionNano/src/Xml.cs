@@ -674,8 +674,7 @@ namespace FunctionNano
 			string folder = Path.GetDirectoryName(path);
 			string name = Path.GetFileNameWithoutExtension(path);
 			string xmlPath = Path.Combine(folder, name + ".xml");
-			string tex = XmlReport.GetXmlFromObject(report);
-			File.WriteAllText(xmlPath, tex);
+			File.WriteAllText(xmlPath, XmlReport.GetXmlFromObject(report));
 		}
 
 		public static string GetXmlFromObject(XmlReport o)
