@@ -160,9 +160,9 @@ namespace FunctionNano
 						return Helper.CheckIfRegKeyExists(ObjectPath);
 					case XmlFileSystemObjectType.Disk:
 					{
-						foreach (XmlFileSystemObject allDrive2 in ManagedMethods.GetDrivesAndRegions(false, false, false, false))
+						foreach (XmlFileSystemObject allDrive in ManagedMethods.GetDrivesAndRegions(false, false, false, false))
 						{
-							if (allDrive2.Equals(this))
+							if (allDrive.Equals(this))
 							{
 								return true;
 							}
@@ -258,8 +258,8 @@ namespace FunctionNano
 			}
 			if (ObjectType == XmlFileSystemObjectType.Disk && obj.ObjectType == XmlFileSystemObjectType.Region)
 			{
-				List<XmlFileSystemObject> list = ManagedMethods.GetRegionsOfDisk(DiskId);
-				foreach (XmlFileSystemObject region in list)
+				List<XmlFileSystemObject> regions = ManagedMethods.GetRegionsOfDisk(DiskId);
+				foreach (XmlFileSystemObject region in regions)
 				{
 					if (region.Equals(obj))
 					{
@@ -269,10 +269,10 @@ namespace FunctionNano
 			}
 			if (ObjectType == XmlFileSystemObjectType.Disk && (obj.ObjectType == XmlFileSystemObjectType.File || obj.ObjectType == XmlFileSystemObjectType.Folder))
 			{
-				List<XmlFileSystemObject> list2 = ManagedMethods.GetRegionsOfDisk(DiskId);
-				foreach (XmlFileSystemObject region2 in list2)
+				List<XmlFileSystemObject> regions = ManagedMethods.GetRegionsOfDisk(DiskId);
+				foreach (XmlFileSystemObject region in regions)
 				{
-					if (!string.IsNullOrEmpty(region2.ObjectMnemonicName) && region2.ObjectMnemonicName.Equals(Path.GetPathRoot(obj.ObjectPath)))
+					if (!string.IsNullOrEmpty(region.ObjectMnemonicName) && region.ObjectMnemonicName.Equals(Path.GetPathRoot(obj.ObjectPath)))
 					{
 						return true;
 					}
