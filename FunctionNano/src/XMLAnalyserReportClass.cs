@@ -478,14 +478,14 @@ namespace FunctionNano
 					fList.Add(string.Format(Strings.FoundXMoreFiles, more));
 				}
 
-				var num = XmlAnalyserReportTask.Length - 1;
+				var lastIndex = XmlAnalyserReportTask.Length - 1;
 
-				if (XmlAnalyserReportTask[num].XMLAnalyserReportObject == null)
+				if (XmlAnalyserReportTask[lastIndex].XMLAnalyserReportObject == null)
 				{
-					XmlAnalyserReportTask[num].XMLAnalyserReportObject = new string[fList.Count];
+					XmlAnalyserReportTask[lastIndex].XMLAnalyserReportObject = new string[fList.Count];
 				}
 
-				fList.CopyTo(XmlAnalyserReportTask[num].XMLAnalyserReportObject, 0);
+				fList.CopyTo(XmlAnalyserReportTask[lastIndex].XMLAnalyserReportObject, 0);
 			}
 		}
 	}
