@@ -761,11 +761,11 @@ namespace FunctionNano
                 report += Environment.NewLine;
                 report += string.Format(Strings.FoundFiles, _foundAnalyserFiles.Count.ToString("#,##0"));
 
-                var progress1 = new AnalyserScanProgress(report, Strings.AnalyseInProgress,
+                var scanProgress = new AnalyserScanProgress(report, Strings.AnalyseInProgress,
                     _currentAnalyzeDriveForUnerase);
                 // Here the progress value comes from the callback, not from
                 // _currentProgressInPercent. ProgressChanged clamps anything above 100.
-                _bgWorker.ReportProgress(progress, progress1);
+                _bgWorker.ReportProgress(progress, scanProgress);
             }
             else
             {
@@ -831,21 +831,21 @@ namespace FunctionNano
                     return _currentAnalyserResult;
                 }
                 // Zur Ausgabe befähigen
-                var showFileName = "";
+                var entryFormat = "";
                 // Registry keys are reported by their full path, files and folders by their name.
                 switch (objectToSearch.ObjectType)
                 {
                     case XmlFileSystemObjectType.File:
-                        showFileName = Strings.TemporaryFile;
-                        _report.InsertNewReportTaskObject(String.Format(showFileName, objectToSearch.ObjectName));
+                        entryFormat = Strings.TemporaryFile;
+                        _report.InsertNewReportTaskObject(String.Format(entryFormat, objectToSearch.ObjectName));
                         break;
                     case XmlFileSystemObjectType.RegistryKey:
-                        showFileName = "Registry Key: {0}";
-                        _report.InsertNewReportTaskObject(String.Format(showFileName, objectToSearch.ObjectPath));
+                        entryFormat = "Registry Key: {0}";
+                        _report.InsertNewReportTaskObject(String.Format(entryFormat, objectToSearch.ObjectPath));
                         break;
                     default:
-                        showFileName = Strings.TemporaryFolder;
-                        _report.InsertNewReportTaskObject(String.Format(showFileName, objectToSearch.ObjectName));
+                        entryFormat = Strings.TemporaryFolder;
+                        _report.InsertNewReportTaskObject(String.Format(entryFormat, objectToSearch.ObjectName));
                         break;
                 }
 
