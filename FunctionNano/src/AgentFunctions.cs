@@ -505,14 +505,14 @@ namespace FunctionNano {
     /// engine. Returning 0 passes a stop request from the service callback back to the engine, and
     /// 1 means continue. A null argument counts as continue.
     /// </summary>
-    private static int UneraseCallback(IntPtr param0) {
+    private static int UneraseCallback(IntPtr callbackData) {
       if (_pauseEngine) { 
         while(_pauseEngine)
           System.Threading.Thread.Sleep(500);
         }
-      if (param0 == IntPtr.Zero)
+      if (callbackData == IntPtr.Zero)
         return 1;
-      var analyzeCallback = (NativeMethods.ANALYZE_CALLBACK)Marshal.PtrToStructure(param0, typeof(NativeMethods.ANALYZE_CALLBACK));
+      var analyzeCallback = (NativeMethods.ANALYZE_CALLBACK)Marshal.PtrToStructure(callbackData, typeof(NativeMethods.ANALYZE_CALLBACK));
       try {
         if (ServiceInterface._uneraseCallback(analyzeCallback.szFilename, analyzeCallback.iProgress,
           analyzeCallback.ullFoundCount) == 0)
@@ -544,14 +544,14 @@ namespace FunctionNano {
     /// Same pause and stop protocol as UneraseCallback. It copies the native record into managed
     /// event args before forwarding.
     /// </summary>
-    private static int ListCallback(IntPtr param0) {
+    private static int ListCallback(IntPtr callbackData) {
       if (_pauseEngine) { 
         while(_pauseEngine)
           System.Threading.Thread.Sleep(500);
           }
-      if (param0 == IntPtr.Zero)
+      if (callbackData == IntPtr.Zero)
         return 1;
-      var listear = (NativeMethods.LISTEARSE_CALLBACK)Marshal.PtrToStructure(param0, typeof(NativeMethods.LISTEARSE_CALLBACK));
+      var listear = (NativeMethods.LISTEARSE_CALLBACK)Marshal.PtrToStructure(callbackData, typeof(NativeMethods.LISTEARSE_CALLBACK));
       ServiceInterface.ListEventArgs ev = new ServiceInterface.ListEventArgs {
         itemDoneSize = listear.llItemDoneSize,
         processStep = listear.eProcessStep,
@@ -688,15 +688,15 @@ namespace FunctionNano {
     /// <summary>
     /// Same pause and stop protocol. Native field names are copied as they stand.
     /// </summary>
-    private static int EraseFreespaceCallback(IntPtr param0)
+    private static int EraseFreespaceCallback(IntPtr callbackData)
     {
       if (_pauseEngine) { 
         while(_pauseEngine)
           System.Threading.Thread.Sleep(500);
           }
-      if (param0 == IntPtr.Zero)
+      if (callbackData == IntPtr.Zero)
         return 1;
-      var fswipe = (NativeMethods.FREESPACEWIPING_CALLBACK)Marshal.PtrToStructure(param0, typeof(NativeMethods.FREESPACEWIPING_CALLBACK));
+      var fswipe = (NativeMethods.FREESPACEWIPING_CALLBACK)Marshal.PtrToStructure(callbackData, typeof(NativeMethods.FREESPACEWIPING_CALLBACK));
       ServiceInterface.FreespaceWipingEventArgs ev = new ServiceInterface.FreespaceWipingEventArgs {
         win32Error = fswipe.dwWin32Error,
         progress = fswipe.iProgress,
@@ -758,14 +758,14 @@ namespace FunctionNano {
     ///<summary>
     /// Automatic data transfer
     /// </summary>
-    private static int MoveFilesCallback(IntPtr param0) {
+    private static int MoveFilesCallback(IntPtr callbackData) {
       if (_pauseEngine) { 
         while(_pauseEngine)
           System.Threading.Thread.Sleep(500);
           }
-      if (param0 == IntPtr.Zero)
+      if (callbackData == IntPtr.Zero)
         return 1;
-      var callback = (NativeMethods._LISTMOVE_CALLBACK)Marshal.PtrToStructure(param0, typeof(NativeMethods._LISTMOVE_CALLBACK));
+      var callback = (NativeMethods._LISTMOVE_CALLBACK)Marshal.PtrToStructure(callbackData, typeof(NativeMethods._LISTMOVE_CALLBACK));
       if (ServiceInterface._listMoveCallback(callback) == 0)
         return 0;
       return 1;
@@ -778,15 +778,15 @@ namespace FunctionNano {
     /// <summary>
     /// Shared by EraseRegion and EraseDisk. Same pause and stop protocol.
     /// </summary>
-    private static int EraseRegionCallback(IntPtr param0) {
+    private static int EraseRegionCallback(IntPtr callbackData) {
       if (_pauseEngine) { 
         while(_pauseEngine)
           System.Threading.Thread.Sleep(500);
           }
-      if (param0 == IntPtr.Zero)
+      if (callbackData == IntPtr.Zero)
         return 1;
       
-      var callback = (NativeMethods._DISKEARSE_CALLBACK)Marshal.PtrToStructure(param0, typeof(NativeMethods._DISKEARSE_CALLBACK));
+      var callback = (NativeMethods._DISKEARSE_CALLBACK)Marshal.PtrToStructure(callbackData, typeof(NativeMethods._DISKEARSE_CALLBACK));
       if (ServiceInterface._eraseDiskCallback(callback) == 0)
         return 0;
       return 1;
@@ -1102,8 +1102,8 @@ namespace FunctionNano {
     /// Hands the engine's questions (unlock a drive, overwrite a file) to the prompt handler that
     /// the running erase class has set.
     /// </summary>
-    private static int PromptCallback(IntPtr param0) {
-      var prompt = (NativeMethods.PROMPT_CALLBACK)Marshal.PtrToStructure(param0, typeof(NativeMethods.PROMPT_CALLBACK));
+    private static int PromptCallback(IntPtr callbackData) {
+      var prompt = (NativeMethods.PROMPT_CALLBACK)Marshal.PtrToStructure(callbackData, typeof(NativeMethods.PROMPT_CALLBACK));
       return (int)ServiceInterface._userPrompt(prompt);
     }
 
