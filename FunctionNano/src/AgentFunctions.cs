@@ -174,16 +174,16 @@ namespace FunctionNano {
         File.SetAttributes(recoveryFile, FileAttributes.Normal);
 
         string safeEraseDir = string.Format("{0}:\\QUALERIO",drive);
-        string sebrDir = Path.Combine(safeEraseDir,"qualerio.wim");
+        string wimCopyPath = Path.Combine(safeEraseDir,"qualerio.wim");
         // The folder is rebuilt from scratch because the File.Copy below does not overwrite, so an
         // existing qualerio.wim would make it throw.
         if (Directory.Exists(safeEraseDir)){
           Directory.Delete(safeEraseDir,true);
         }
         Directory.CreateDirectory(safeEraseDir);
-        File.Copy(recoveryFile,sebrDir);
+        File.Copy(recoveryFile,wimCopyPath);
         wimMountDir = drive+":\\mount";
-        wimFile = sebrDir;
+        wimFile = wimCopyPath;
 
         // Copies boot.sdi into the folder created above, so it must run after CreateDirectory.
         // Each call adds another boot entry.
