@@ -25,13 +25,13 @@ namespace FunctionNano
 
                 // Each "[Profile" header is expected to have its relative flag two lines below and
                 // its path three lines below. A flag line containing "1" counts as relative.
-                bool sucessfulSearch = lines[i + 2].Contains("1");
+                bool isRelative = lines[i + 2].Contains("1");
                 // The first five characters are dropped: "Path=Profiles/ab.default" becomes
                 // "Profiles/ab.default", and then "Profiles\ab.default".
                 var resultingPath = lines[i + 3].Remove(0, 5);
                 resultingPath = resultingPath.Replace("/", @"\");
 
-                if (sucessfulSearch)  //path is relative to programpath, so we need to add it
+                if (isRelative)  //path is relative to programpath, so we need to add it
                 {
                     // Relative local profiles resolve under the local application data folder, not
                     // next to the ini file.
@@ -62,11 +62,11 @@ namespace FunctionNano
                     continue;
                 }
 
-                bool sucessfulSearch = lines[i + 2].Contains("1");
+                bool isRelative = lines[i + 2].Contains("1");
                 var resultingPath = lines[i + 3].Remove(0, 5);
                 resultingPath = resultingPath.Replace("/", @"\");
 
-                if (sucessfulSearch)  //path is relative to programpath, so we need to add it
+                if (isRelative)  //path is relative to programpath, so we need to add it
                 {
                     // Relative roaming profiles resolve against the ini file's own folder.
                     listOfPathes.Add(Path.Combine(Path.GetDirectoryName(pathToIniFileWithProfiles), resultingPath));
