@@ -91,11 +91,11 @@ namespace FunctionNano
                 //Replace profilepath of firefox with official xml definitions
                 foreach (var key in XmlPrograms.BasicKnownXmlTags.Keys)
                 {
-                    // Each known key in the ini path is swapped for its tag before the file is
+                    // Each known key in the ini path is swapped for its folder before the file is
                     // read.
-                    var tag = XmlPrograms.BasicKnownXmlTags[key];
+                    var folder = XmlPrograms.BasicKnownXmlTags[key];
                     if (pathToIniFileWithProfiles.Contains(key))
-                        pathToIniFileWithProfiles = pathToIniFileWithProfiles.Replace(key, tag);
+                        pathToIniFileWithProfiles = pathToIniFileWithProfiles.Replace(key, folder);
 
                 }
                 var result = new List<string>();
