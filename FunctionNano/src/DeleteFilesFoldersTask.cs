@@ -84,8 +84,8 @@ namespace FunctionNano
 					{
 						try
 						{
-							XmlFileSystemObject[] objectsToAdd1 = DirectoryHelper.ResolveDirectoryToXmlFileSystemObjects(new DirectoryInfo(s));
-							foreach (XmlFileSystemObject fileSystemObject in objectsToAdd1) newList.Add(fileSystemObject.ObjectPath);
+							XmlFileSystemObject[] resolvedObjects = DirectoryHelper.ResolveDirectoryToXmlFileSystemObjects(new DirectoryInfo(s));
+							foreach (XmlFileSystemObject fileSystemObject in resolvedObjects) newList.Add(fileSystemObject.ObjectPath);
 
 						}
 						catch (Exception)
