@@ -39,11 +39,11 @@ namespace FunctionNano
 					// Adobe and Macromedia locations are both queued so data from either install
 					// location is covered.
 					long dirSize = Helper.GetDirectorySize(adobePath);
-					var xmlPath = new XmlFileSystemObject(adobePath, XmlFileSystemObjectType.Folder, true, dirSize);
-					_instance.PredefinedFileSystemObjects.Add(xmlPath);
+					var adobeFolder = new XmlFileSystemObject(adobePath, XmlFileSystemObjectType.Folder, true, dirSize);
+					_instance.PredefinedFileSystemObjects.Add(adobeFolder);
 					dirSize = Helper.GetDirectorySize(macromediaPath);
-					var xmlPath2 = new XmlFileSystemObject(macromediaPath, XmlFileSystemObjectType.Folder, true, dirSize);
-					_instance.PredefinedFileSystemObjects.Add(xmlPath2);
+					var macromediaFolder = new XmlFileSystemObject(macromediaPath, XmlFileSystemObjectType.Folder, true, dirSize);
+					_instance.PredefinedFileSystemObjects.Add(macromediaFolder);
 				}
 				catch
 				{
