@@ -101,12 +101,12 @@ namespace FunctionNano
             }
         }
 
-        private static void WriteStartParameterToLog(string[] e)
+        private static void WriteStartParameterToLog(string[] args)
         {
-            if (e.Length == 0) return;
+            if (args.Length == 0) return;
 
             ServiceInterface.WriteToLog(@"StartParameter start ");
-            foreach (string eArg in e) ServiceInterface.WriteToLog(eArg);
+            foreach (string arg in args) ServiceInterface.WriteToLog(arg);
             ServiceInterface.WriteToLog(@"StartParameter end");
         }
 
