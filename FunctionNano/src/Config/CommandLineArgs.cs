@@ -62,47 +62,47 @@ namespace FunctionNano.Config
             // times.
             for (int i = 0; i < argList.Count(); i++)
             {
-                string argsStream = argList.ElementAt(i);
-                if (i == 0 && argsStream is not null)
+                string arg = argList.ElementAt(i);
+                if (i == 0 && arg is not null)
                 {
                     // The path is lower-cased and ".dll" becomes ".exe". For example
                     // "C:\App\Tool.dll" gives "c:\app\tool.exe". If the first element is null,
                     // this is skipped and that element goes on to the switch comparisons.
-                    StartCmdLine = argsStream.ToLower().Replace(".dll", ".exe");
+                    StartCmdLine = arg.ToLower().Replace(".dll", ".exe");
                     WorkingDirectory = AppContext.BaseDirectory;
                 }
-                else if (argsStream.Equals(SilentModeCommandLineArgnument, StringComparison.CurrentCultureIgnoreCase))
+                else if (arg.Equals(SilentModeCommandLineArgnument, StringComparison.CurrentCultureIgnoreCase))
                 {
                     StartInSilentMode = true;
                 }
-                else if (argsStream.Equals(SharedMemoryReadCommandLineArgnument, StringComparison.CurrentCultureIgnoreCase))
+                else if (arg.Equals(SharedMemoryReadCommandLineArgnument, StringComparison.CurrentCultureIgnoreCase))
                 {
                     ReadFromSharedMemory = true;
                 }
-                else if (argsStream.Equals(EmptyTrashCommandLineArgument, StringComparison.CurrentCultureIgnoreCase))
+                else if (arg.Equals(EmptyTrashCommandLineArgument, StringComparison.CurrentCultureIgnoreCase))
                 {
                     RecyclerWiping = true;
                 }
-                else if (argsStream.Equals(DoAnalyseOnStartCommandLineArgument, StringComparison.CurrentCultureIgnoreCase))
+                else if (arg.Equals(DoAnalyseOnStartCommandLineArgument, StringComparison.CurrentCultureIgnoreCase))
                 {
                     DoAnalyseOnStart = true;
                 }
-                else if (argsStream.Equals(FileShredderCommandLineArgument, StringComparison.CurrentCultureIgnoreCase))
+                else if (arg.Equals(FileShredderCommandLineArgument, StringComparison.CurrentCultureIgnoreCase))
                 {
                     StartedFromFileShredder = true;
                 }
-                else if (argsStream.Equals(CompatCommandLineArgument, StringComparison.CurrentCultureIgnoreCase))
+                else if (arg.Equals(CompatCommandLineArgument, StringComparison.CurrentCultureIgnoreCase))
                 {
                     CompatMode = true;
                 }
-                else if (argsStream.Equals(StartServiceCommandLineArgument, StringComparison.CurrentCultureIgnoreCase))
+                else if (arg.Equals(StartServiceCommandLineArgument, StringComparison.CurrentCultureIgnoreCase))
                 {
                     StartService = true;
                 }
-                else if (argsStream.EndsWith(Constants.DeleteListExtention(), StringComparison.CurrentCultureIgnoreCase))
+                else if (arg.EndsWith(Constants.DeleteListExtention(), StringComparison.CurrentCultureIgnoreCase))
                 {
                     // A delete list saved by the program, e.g. opened from the Explorer.
-                    StartedFromThisFile = argsStream;
+                    StartedFromThisFile = arg;
                 }
             }
         }
