@@ -72,11 +72,11 @@ namespace FunctionNano
             {
                 // Version attributes are read from the assembly containing Strings, not the entry
                 // assembly, so all components report the resources assembly's version.
-                var fileVersionInfo = Assembly.GetAssembly(typeof(Strings)).GetCustomAttributes(typeof(AssemblyFileVersionAttribute), false);
+                var fileVersionAttributes = Assembly.GetAssembly(typeof(Strings)).GetCustomAttributes(typeof(AssemblyFileVersionAttribute), false);
 
                 AssemblyFileVersionAttribute fileVersionAttribute = null;
-                if (fileVersionInfo.Length > 0)
-                    fileVersionAttribute = fileVersionInfo[0] as AssemblyFileVersionAttribute;
+                if (fileVersionAttributes.Length > 0)
+                    fileVersionAttribute = fileVersionAttributes[0] as AssemblyFileVersionAttribute;
 
                 // Falls back to "1.0" when the assembly carries no file version attribute.
                 return fileVersionAttribute != null ? fileVersionAttribute.Version : new Version(1, 0).ToString();
@@ -90,11 +90,11 @@ namespace FunctionNano
         {
             get
             {
-                var fileVersionInfo = Assembly.GetAssembly(typeof(Strings)).GetCustomAttributes(typeof(AssemblyFileVersionAttribute), false);
+                var fileVersionAttributes = Assembly.GetAssembly(typeof(Strings)).GetCustomAttributes(typeof(AssemblyFileVersionAttribute), false);
 
                 AssemblyFileVersionAttribute fileVersionAttribute = null;
-                if (fileVersionInfo.Length > 0)
-                    fileVersionAttribute = fileVersionInfo[0] as AssemblyFileVersionAttribute;
+                if (fileVersionAttributes.Length > 0)
+                    fileVersionAttribute = fileVersionAttributes[0] as AssemblyFileVersionAttribute;
 
                 // Version parsing throws if the attribute text is not a valid version string;
                 // without the attribute the result is "1".
@@ -129,11 +129,11 @@ namespace FunctionNano
         {
             get
             {
-                var fileVersionInfo = Assembly.GetAssembly(typeof(Strings)).GetCustomAttributes(typeof(AssemblyFileVersionAttribute), false);
+                var fileVersionAttributes = Assembly.GetAssembly(typeof(Strings)).GetCustomAttributes(typeof(AssemblyFileVersionAttribute), false);
 
                 AssemblyFileVersionAttribute fileVersionAttribute = null;
-                if (fileVersionInfo.Length > 0)
-                    fileVersionAttribute = fileVersionInfo[0] as AssemblyFileVersionAttribute;
+                if (fileVersionAttributes.Length > 0)
+                    fileVersionAttribute = fileVersionAttributes[0] as AssemblyFileVersionAttribute;
 
                 if (fileVersionAttribute != null)
                 {
