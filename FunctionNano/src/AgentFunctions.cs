@@ -884,8 +884,8 @@ namespace FunctionNano {
 
       try {
         RegistryKey key = Registry.LocalMachine;
-        using RegistryKey key1 = key.CreateSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorAssemblyVersion.ToString());
-        key1.SetValue("LogFile", Path.Combine(LogClass.LogDirectory,"DI_Engine.log"));
+        using RegistryKey productKey = key.CreateSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorAssemblyVersion.ToString());
+        productKey.SetValue("LogFile", Path.Combine(LogClass.LogDirectory,"DI_Engine.log"));
       } catch {
         return false;
       }
@@ -922,8 +922,8 @@ namespace FunctionNano {
 
       try {
         RegistryKey key = Registry.LocalMachine;
-        using RegistryKey key1 = key.CreateSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion);
-        key1.SetValue("LogFile", Path.Combine(path, "DI_Engine.log"));
+        using RegistryKey productKey = key.CreateSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion);
+        productKey.SetValue("LogFile", Path.Combine(path, "DI_Engine.log"));
       } catch {
         return false;
       }
@@ -964,9 +964,9 @@ namespace FunctionNano {
         RegistryKey key = Registry.LocalMachine;
         // If the key is missing, OpenSubKey returns null. The resulting exception is caught and
         // reported as false.
-        using RegistryKey key2 = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion, true);
-        if (key2.GetValue("LogFile") != null)
-          key2.DeleteValue("LogFile");
+        using RegistryKey productKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\ALRITRA\ALRITRA SafeErase\" + Constants.MajorVersion, true);
+        if (productKey.GetValue("LogFile") != null)
+          productKey.DeleteValue("LogFile");
       } catch {
         return false;
       }
