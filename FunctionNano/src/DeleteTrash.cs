@@ -45,7 +45,7 @@ namespace FunctionNano
             ServiceInterface.WriteToLog("Successfully processed trash. Use now EmptyRecycleBin function of windows to reset desktop icon.");
             // Flags 0x5 empty the bin without confirmation or sound; this only refreshes the shell
             // state and desktop icon after the service has already processed the items.
-            NativeMethods.SHEmptyRecycleBin(IntPtr.Zero, null, (NativeTypes.RecycleFlag)0x00000005);
+            NativeMethods.SHEmptyRecycleBin(IntPtr.Zero, null, NativeTypes.RecycleFlag.SHERB_NOCONFIRMATION | NativeTypes.RecycleFlag.SHERB_NOSOUND);
             ServiceInterface.WriteToLog("Resetted Desktop icon of recycle bin");
         }
 
@@ -83,14 +83,14 @@ namespace FunctionNano
             {
                 if (ptArgs.processStep.HasFlag(NativeMethods.EProcessingStep.ePsCalculateTime))
                 {
-                    var ee1 = new ExecutionEventArgs(DeleteRecyclerTask.Instance) { Status = Strings.CalculatingRemainingTime, Result = true };
-                    DeleteTrashChangedState(null, ee1);
+                    var stepArgs = new ExecutionEventArgs(DeleteRecyclerTask.Instance) { Status = Strings.CalculatingRemainingTime, Result = true };
+                    DeleteTrashChangedState(null, stepArgs);
                 }
 
                 if (ptArgs.processStep.HasFlag(NativeMethods.EProcessingStep.ePsMarkHdrs))
                 {
-                    var ee1 = new ExecutionEventArgs(DeleteRecyclerTask.Instance) { Status = Strings.DeletingObjects, Result = true };
-                    DeleteTrashChangedState(null, ee1);
+                    var stepArgs = new ExecutionEventArgs(DeleteRecyclerTask.Instance) { Status = Strings.DeletingObjects, Result = true };
+                    DeleteTrashChangedState(null, stepArgs);
                 }
             }
 

@@ -17,7 +17,7 @@ namespace FunctionNano
         private readonly bool _analyseOnly;
         private readonly NativeMethods.ESafeEraseMethode _eraseMethod;
         private readonly IEnumerable<XmlFileSystemObject> _objectsToDelete;
-        private static List<XmlFileSystemObject> _objectDictionary;
+        private static List<XmlFileSystemObject> _targetObjects;
         private enum DeletableObjectsToGet
         {
             Onlinedeletable,
@@ -33,8 +33,8 @@ namespace FunctionNano
             // These callbacks are static and are assigned again for every instance. All work items
             // share one prompt handler and one progress handler, so per-disk state has to be keyed
             // by disk id.
-            ServiceInterface._userPrompt = (ServiceInterface.UserPrompt)DiskErasePromptCallback;
-            ServiceInterface._eraseDiskCallback = (ServiceInterface.EraseDiskCallback)DiskEraseCallBack;
+            ServiceInterface._userPrompt = DiskErasePromptCallback;
+            ServiceInterface._eraseDiskCallback = DiskEraseCallBack;
         }
 
         public void Start()
@@ -106,7 +106,7 @@ namespace FunctionNano
         private static XmlFileSystemObject GetXmlFileSystemObjectByDiskIdAndRegionId(int diskId, int regionId)
         {
             XmlFileSystemObject diskEntry = null;
-            foreach (XmlFileSystemObject xml in _objectDictionary)
+            foreach (XmlFileSystemObject xml in _targetObjects)
             {
                 var isDiskMatching = xml.DiskId == diskId;
                 var isRegionMatching = xml.RegionId == regionId;
@@ -167,9 +167,9 @@ namespace FunctionNano
 
             // This rebuilds the shared lookup used by the callbacks to map disk and region ids
             // back to objects. It has to be filled before any work item starts.
-            _objectDictionary = new List<XmlFileSystemObject>(task.PredefinedAndUserTargetObjects);
-            Collection<XmlFileSystemObject> offlineDeletableObjects = GetDeleteableObjects(_objectDictionary, DeletableObjectsToGet.Offlinedeletable);
-            Collection<XmlFileSystemObject> onlineDeletableObjects = GetDeleteableObjects(_objectDictionary, DeletableObjectsToGet.Onlinedeletable);
+            _targetObjects = new List<XmlFileSystemObject>(task.PredefinedAndUserTargetObjects);
+            Collection<XmlFileSystemObject> offlineDeletableObjects = GetDeleteableObjects(_targetObjects, DeletableObjectsToGet.Offlinedeletable);
+            Collection<XmlFileSystemObject> onlineDeletableObjects = GetDeleteableObjects(_targetObjects, DeletableObjectsToGet.Onlinedeletable);
 
             //Group the Regions by disk as needed by multithreading
             Dictionary<int, List<XmlFileSystemObject>> dictionary = Controller.GroupXmlFileSystemObjectsByDisk(onlineDeletableObjects);
@@ -239,23 +239,22 @@ namespace FunctionNano
                 {
                     XmlFileSystemObject obj = GetXmlFileSystemObjectByDiskIdAndRegionId(args.iDiskId, args.iRegionId);
 
-                    var objectName = String.Format(Strings.DismountVolumeText, obj.ObjectName);
-                    var args1 = new MessageChannel.QuestionEventArgs();
-                    args1.QuestionParameters.Caption = Strings.UnlockDrive;
-                    args1.QuestionParameters.MessageText = objectName;
-                    args1.QuestionParameters.ButtonRightText = Strings.Unlock;
-                    args1.QuestionParameters.ButtonRightResult = Strings.Yes;
-                    args1.QuestionParameters.ButtonRightResultChar = Strings.UnlockAbbreviation[0];
-                    args1.QuestionParameters.ButtonMiddleText = Strings.Retry;
-                    args1.QuestionParameters.ButtonMiddleResult = Strings.Retry;
-                    args1.QuestionParameters.ButtonMiddleResultChar = Strings.RetryAbbreviation[0];
-                    args1.QuestionParameters.ButtonLeftText = Strings.Ignore;
-                    args1.QuestionParameters.ButtonLeftResult = Strings.Ignore;
-                    args1.QuestionParameters.ButtonLeftResultChar = Strings.IgnoreAbbreviation[0];
-                    args1.QuestionParameters.MessageIcon = MessageChannel.EIcon.Question;
-                    args1.QuestionParameters.DefaultDialogResult = Strings.Yes;
-                    args1.QuestionParameters.ShowRememberchk = true;
-                    var questionArgs = args1;
+                    var messageText = String.Format(Strings.DismountVolumeText, obj.ObjectName);
+                    var questionArgs = new MessageChannel.QuestionEventArgs();
+                    questionArgs.QuestionParameters.Caption = Strings.UnlockDrive;
+                    questionArgs.QuestionParameters.MessageText = messageText;
+                    questionArgs.QuestionParameters.ButtonRightText = Strings.Unlock;
+                    questionArgs.QuestionParameters.ButtonRightResult = Strings.Yes;
+                    questionArgs.QuestionParameters.ButtonRightResultChar = Strings.UnlockAbbreviation[0];
+                    questionArgs.QuestionParameters.ButtonMiddleText = Strings.Retry;
+                    questionArgs.QuestionParameters.ButtonMiddleResult = Strings.Retry;
+                    questionArgs.QuestionParameters.ButtonMiddleResultChar = Strings.RetryAbbreviation[0];
+                    questionArgs.QuestionParameters.ButtonLeftText = Strings.Ignore;
+                    questionArgs.QuestionParameters.ButtonLeftResult = Strings.Ignore;
+                    questionArgs.QuestionParameters.ButtonLeftResultChar = Strings.IgnoreAbbreviation[0];
+                    questionArgs.QuestionParameters.MessageIcon = MessageChannel.EIcon.Question;
+                    questionArgs.QuestionParameters.DefaultDialogResult = Strings.Yes;
+                    questionArgs.QuestionParameters.ShowRememberchk = true;
 
                     // The setting holds one of AlwaysAsk, AlwaysUnlock or AlwaysIgnore. Any other
                     // value answers retry.

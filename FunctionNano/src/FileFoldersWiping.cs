@@ -75,22 +75,22 @@ namespace FunctionNano
                 {
                     String basePath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
                     String relative = @"\Microsoft\Windows\WebCache\WebCacheV01.dat";
-                    String v01path = basePath + relative;
+                    String webCachePath = basePath + relative;
                     // Removes the "history" entries from the WebCache ESENT database. 0 means
                     // success, and -1032 is handled as the file being locked by another process.
-                    Int32 result = ServiceInterface.DelFromWebcacheV01(v01path, "history");
+                    Int32 result = ServiceInterface.DelFromWebcacheV01(webCachePath, "history");
                     if (result == 0)
                     {
-                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(v01path, 0, Strings.SecurelyDeleted);
+                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(webCachePath, 0, Strings.SecurelyDeleted);
                         // These events are raised without a null check, unlike in DelFileCallback,
                         // so subscribers must be attached before a browser task runs.
                         InsertItemsIntoReport(null, inserItemsIntoReport);
-                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = v01path, DatagridViewLogRowMessage = String.Format(Strings.DeletingObject, v01path) });
+                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = webCachePath, DatagridViewLogRowMessage = String.Format(Strings.DeletingObject, webCachePath) });
                     }
-                    else if (result == -1032)
+                    else if (result == IEHelper.JetErrFileAccessDenied)
                     {
                         string errmsg = Strings.LockedBy + " ";
-                        lockingProcesses = ServiceInterface.WhoIsLocking(v01path);
+                        lockingProcesses = ServiceInterface.WhoIsLocking(webCachePath);
                         lockingProcesses.ForEach(e =>
                         {
                             errmsg += e;
@@ -98,17 +98,17 @@ namespace FunctionNano
                             // ends with a trailing separator.
                             if (lockingProcesses.Count > 1) errmsg += "; ";
                         });
-                        bool collresult = result == 0;
-                        ServiceInterface.WriteToLog("res ist " + collresult.ToString());
-                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = collresult, ObjectName = v01path, DatagridViewLogRowMessage = v01path + " " + errmsg, ErrMsg = errmsg });
-                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(v01path, 0, errmsg);
+                        bool succeeded = result == 0;
+                        ServiceInterface.WriteToLog("res ist " + succeeded.ToString());
+                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = succeeded, ObjectName = webCachePath, DatagridViewLogRowMessage = webCachePath + " " + errmsg, ErrMsg = errmsg });
+                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(webCachePath, 0, errmsg);
                         InsertItemsIntoReport(null, inserItemsIntoReport);
                     }
                     else
                     {
-                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(v01path, 0, Strings.DatabaseError);
+                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(webCachePath, 0, Strings.DatabaseError);
                         InsertItemsIntoReport(null, inserItemsIntoReport);
-                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = v01path, DatagridViewLogRowMessage = v01path + " " + Strings.DatabaseError, ErrMsg = Strings.DatabaseError });
+                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = webCachePath, DatagridViewLogRowMessage = webCachePath + " " + Strings.DatabaseError, ErrMsg = Strings.DatabaseError });
                     }
                     // The history entries go through IEHelper whatever the database result was.
                     IEHelper.CleanUpIEBrowsingHistory();
@@ -132,35 +132,35 @@ namespace FunctionNano
                 {
                     String basePath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
                     String relative = @"\Microsoft\Windows\WebCache\WebCacheV01.dat";
-                    String v01path = String.Format(@"{0}{1}", basePath, relative);
+                    String webCachePath = String.Format(@"{0}{1}", basePath, relative);
                     // Same handling as the history block, but for the "cookies" table, followed by
                     // the IEHelper cookie cleanup.
-                    Int32 result = ServiceInterface.DelFromWebcacheV01(v01path, "cookies");
+                    Int32 result = ServiceInterface.DelFromWebcacheV01(webCachePath, "cookies");
                     ServiceInterface.WriteToLog("result ist " + result.ToString());
                     if (result == 0)
                     {
-                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(v01path, 0, Strings.SecurelyDeleted);
+                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(webCachePath, 0, Strings.SecurelyDeleted);
                         InsertItemsIntoReport(null, inserItemsIntoReport);
-                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = v01path, DatagridViewLogRowMessage = String.Format(Strings.DeletingObject, v01path) });
+                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = webCachePath, DatagridViewLogRowMessage = String.Format(Strings.DeletingObject, webCachePath) });
                     }
-                    else if (result == -1032)
+                    else if (result == IEHelper.JetErrFileAccessDenied)
                     {
                         string errmsg = Strings.LockedBy + " ";
-                        lockingProcesses = ServiceInterface.WhoIsLocking(v01path);
+                        lockingProcesses = ServiceInterface.WhoIsLocking(webCachePath);
                         lockingProcesses.ForEach(e =>
                         {
                             errmsg += e;
                             if (lockingProcesses.Count > 1) errmsg += "; ";
                         });
-                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = v01path, DatagridViewLogRowMessage = v01path + " " + errmsg, ErrMsg = errmsg });
-                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(v01path, 0, errmsg);
+                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = webCachePath, DatagridViewLogRowMessage = webCachePath + " " + errmsg, ErrMsg = errmsg });
+                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(webCachePath, 0, errmsg);
                         InsertItemsIntoReport(null, inserItemsIntoReport);
                     }
                     else
                     {
-                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(v01path, 0, Strings.DatabaseError);
+                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(webCachePath, 0, Strings.DatabaseError);
                         InsertItemsIntoReport(null, inserItemsIntoReport);
-                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = v01path, DatagridViewLogRowMessage = v01path + " " + Strings.DatabaseError, ErrMsg = Strings.DatabaseError });
+                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = webCachePath, DatagridViewLogRowMessage = webCachePath + " " + Strings.DatabaseError, ErrMsg = Strings.DatabaseError });
                     }
                     IEHelper.CleanUpIECookies();
                 }
@@ -170,34 +170,34 @@ namespace FunctionNano
                 {
                     String basePath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
                     String relative = @"\Microsoft\Windows\WebCache\WebCacheV01.dat";
-                    String v01path = String.Format(@"{0}{1}", basePath, relative);
+                    String webCachePath = String.Format(@"{0}{1}", basePath, relative);
                     // Same handling for the "cache" table, followed by removal of the temporary
                     // internet files.
-                    Int32 result = ServiceInterface.DelFromWebcacheV01(v01path, "cache");
+                    Int32 result = ServiceInterface.DelFromWebcacheV01(webCachePath, "cache");
                     if (result == 0)
                     {
-                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(v01path, 0, Strings.SecurelyDeleted);
+                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(webCachePath, 0, Strings.SecurelyDeleted);
                         InsertItemsIntoReport(null, inserItemsIntoReport);
-                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = v01path, DatagridViewLogRowMessage = String.Format(Strings.DeletingObject, v01path) });
+                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = webCachePath, DatagridViewLogRowMessage = String.Format(Strings.DeletingObject, webCachePath) });
                     }
-                    else if (result == -1032)
+                    else if (result == IEHelper.JetErrFileAccessDenied)
                     {
                         string errmsg = Strings.LockedBy + " ";
-                        lockingProcesses = ServiceInterface.WhoIsLocking(v01path);
+                        lockingProcesses = ServiceInterface.WhoIsLocking(webCachePath);
                         lockingProcesses.ForEach(e =>
                         {
                             errmsg += e;
                             if (lockingProcesses.Count > 1) errmsg += "; ";
                         });
-                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = v01path, DatagridViewLogRowMessage = v01path + " " + errmsg, ErrMsg = errmsg });
-                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(v01path, 0, errmsg);
+                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = webCachePath, DatagridViewLogRowMessage = webCachePath + " " + errmsg, ErrMsg = errmsg });
+                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(webCachePath, 0, errmsg);
                         InsertItemsIntoReport(null, inserItemsIntoReport);
                     }
                     else
                     {
-                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(v01path, 0, Strings.DatabaseError);
+                        var inserItemsIntoReport = new InsertItemsIntoReportEventArgs(webCachePath, 0, Strings.DatabaseError);
                         InsertItemsIntoReport(null, inserItemsIntoReport);
-                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = v01path, DatagridViewLogRowMessage = v01path + " " + Strings.DatabaseError, ErrMsg = Strings.DatabaseError });
+                        FileFoldersWipingChangedState(null, new ExecutionEventArgs(taskToDo) { Result = result == 0, ObjectName = webCachePath, DatagridViewLogRowMessage = webCachePath + " " + Strings.DatabaseError, ErrMsg = Strings.DatabaseError });
                     }
                     IEHelper.CleanUpIETempFiles();
                 }
@@ -238,13 +238,13 @@ namespace FunctionNano
             {
                 if (listEventArgs.processStep.HasFlag(EProcessingStep.ePsCalculateTime)) //geschätzte verbleibende Zeit
                 {
-                    var eEv = new ExecutionEventArgs(_task) { Status = Strings.CalculatingRemainingTime, Result = true };
-                    FileFoldersWipingChangedState(null, eEv);
+                    var stepArgs = new ExecutionEventArgs(_task) { Status = Strings.CalculatingRemainingTime, Result = true };
+                    FileFoldersWipingChangedState(null, stepArgs);
                 }
                 if (listEventArgs.processStep.HasFlag(EProcessingStep.ePsMarkHdrs))
                 {
-                    var eEv = new ExecutionEventArgs(_task) { Status = Strings.DeletingObjects, Result = true };
-                    FileFoldersWipingChangedState(null, eEv);
+                    var stepArgs = new ExecutionEventArgs(_task) { Status = Strings.DeletingObjects, Result = true };
+                    FileFoldersWipingChangedState(null, stepArgs);
                 }
             }
             myProgress = new ExecutionEventArgs(_task) { Result = !listEventArgs.isErrorOccured };
@@ -298,7 +298,7 @@ namespace FunctionNano
                 myProgress.DatagridViewLogRowMessage = myProgress.ObjectName + " " + myProgress.ErrMsg;
                 if (InsertItemsIntoReport != null)
                 {
-                    var insertItemsIntoReport = new InsertItemsIntoReportEventArgs(myProgress.ObjectName, (long)listEventArgs.itemDoneSize, myProgress.ErrMsg);
+                    var insertItemsIntoReport = new InsertItemsIntoReportEventArgs(myProgress.ObjectName, listEventArgs.itemDoneSize, myProgress.ErrMsg);
                     InsertItemsIntoReport(null, insertItemsIntoReport);
                 }
                 FileFoldersWipingChangedState(null, myProgress);
@@ -308,7 +308,7 @@ namespace FunctionNano
             {
                 if (InsertItemsIntoReport != null)
                 {
-                    var insertItemsIntoReport = new InsertItemsIntoReportEventArgs(myProgress.ObjectName, (long)listEventArgs.itemDoneSize, Strings.CanSecurelyDeleted);
+                    var insertItemsIntoReport = new InsertItemsIntoReportEventArgs(myProgress.ObjectName, listEventArgs.itemDoneSize, Strings.CanSecurelyDeleted);
                     InsertItemsIntoReport(null, insertItemsIntoReport);
                 }
                 myProgress.DatagridViewLogRowMessage = String.Format(Strings.DeletingObject, myProgress.ObjectName);
@@ -325,7 +325,7 @@ namespace FunctionNano
             {
                 if (InsertItemsIntoReport != null)
                 {
-                    var insertItemsIntoReport = new InsertItemsIntoReportEventArgs(myProgress.ObjectName, (long)listEventArgs.itemDoneSize, Strings.SecurelyDeleted);
+                    var insertItemsIntoReport = new InsertItemsIntoReportEventArgs(myProgress.ObjectName, listEventArgs.itemDoneSize, Strings.SecurelyDeleted);
                     InsertItemsIntoReport(null, insertItemsIntoReport);
                 }
                 return 1;
