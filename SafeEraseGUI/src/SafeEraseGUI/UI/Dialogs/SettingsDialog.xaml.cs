@@ -326,12 +326,12 @@ public partial class SettingsDialog : Window
     private void InitMethodList()
     {
         // Items appear in the list in the order they are added here.
-        SetStandardMethod.Items.Add(new Constants.TMethod((FunctionNative.NativeMethods.ESafeEraseMethode)6));
-        SetStandardMethod.Items.Add(new Constants.TMethod((FunctionNative.NativeMethods.ESafeEraseMethode)4));
-        SetStandardMethod.Items.Add(new Constants.TMethod((FunctionNative.NativeMethods.ESafeEraseMethode)0));
-        SetStandardMethod.Items.Add(new Constants.TMethod((FunctionNative.NativeMethods.ESafeEraseMethode)3));
-        SetStandardMethod.Items.Add(new Constants.TMethod((FunctionNative.NativeMethods.ESafeEraseMethode)1));
-        SetStandardMethod.Items.Add(new Constants.TMethod((FunctionNative.NativeMethods.ESafeEraseMethode)2));
+        SetStandardMethod.Items.Add(new Constants.TMethod(FunctionNative.NativeMethods.ESafeEraseMethode.GutmannMethod));
+        SetStandardMethod.Items.Add(new Constants.TMethod(FunctionNative.NativeMethods.ESafeEraseMethode.GostMethod));
+        SetStandardMethod.Items.Add(new Constants.TMethod(FunctionNative.NativeMethods.ESafeEraseMethode.Zeroes));
+        SetStandardMethod.Items.Add(new Constants.TMethod(FunctionNative.NativeMethods.ESafeEraseMethode.SecureMethod));
+        SetStandardMethod.Items.Add(new Constants.TMethod(FunctionNative.NativeMethods.ESafeEraseMethode.FastMethodNoVerify));
+        SetStandardMethod.Items.Add(new Constants.TMethod(FunctionNative.NativeMethods.ESafeEraseMethode.FastMethod));
     }
 
     private void PrepareBrowserToDelete()
