@@ -160,7 +160,7 @@ namespace SafeEraseGUI.UI.Dialogs
             ServiceInterface.WriteToLog("starte Prüfung nach Updates in Backgroundworker");
             // The static fields are shared by every instance of this dialog, so two dialogs open
             // at once write to and read the same result.
-            success = ManagedMethods.CheckForUpdates((uint)1, true, out updateAvailable, out upgradeAvailable, out bothAvailable);
+            success = ManagedMethods.CheckForUpdates(1, true, out updateAvailable, out upgradeAvailable, out bothAvailable);
             ServiceInterface.WriteToLog($"Prüfung nach Updates ergab {updateAvailable} für updateAvilable und {upgradeAvailable} für upgradeAvailable");
         }
 
@@ -299,7 +299,7 @@ namespace SafeEraseGUI.UI.Dialogs
             ServiceInterface.WriteToLog("starte OOLU");
             // Mode 0 with false differs from the background call's mode 1 with true. The out
             // values here are locals and do not update the static fields that setTB reads.
-            if (!ManagedMethods.CheckForUpdates((uint)0, false, out var updateAvailable, out var upgradeAvailable, out var bothAvailable))
+            if (!ManagedMethods.CheckForUpdates(0, false, out var updateAvailable, out var upgradeAvailable, out var bothAvailable))
             {
                 About_UpdatesAvailable.Text = Strings.UpdateFailed;
             }
