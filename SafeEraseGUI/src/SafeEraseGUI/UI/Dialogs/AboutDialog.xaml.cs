@@ -260,7 +260,7 @@ namespace SafeEraseGUI.UI.Dialogs
                 var path = Path.Combine(AppContext.BaseDirectory, SafeEraseResources.Config.Globals.OOSEAExecutableName);
                 var argument = "/ABOUT " + SafeEraseResources.Config.Globals.ProductName;
 
-                using var securedFileProccess = new System.Diagnostics.Process
+                using var oosea = new System.Diagnostics.Process
                 {
                     StartInfo =
                     {
@@ -271,15 +271,15 @@ namespace SafeEraseGUI.UI.Dialogs
                 };
 
                 ServiceInterface.WriteToLog("Start: " + path);
-                securedFileProccess.Start();
+                oosea.Start();
 
                 // This blocks the UI thread until the external program exits, so the dialog stays
                 // unresponsive while it is open.
-                securedFileProccess.WaitForExit();
+                oosea.WaitForExit();
 
                 // Exit code 1 is logged as an aborted run; every other exit code counts as
                 // success.
-                if (securedFileProccess.ExitCode == 1)
+                if (oosea.ExitCode == 1)
                 {
                     ServiceInterface.WriteToLog("About was aborted.");
                     return;
