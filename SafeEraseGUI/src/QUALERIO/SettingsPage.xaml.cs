@@ -116,7 +116,7 @@ public partial class SettingsPage : Page
                 this.AutoSave.IsChecked = SettingClass.AutomaticSaveReports;
                 this.Anonymize.IsChecked = SettingClass.AnonymizeReports;
                 this.Sign.IsChecked = SettingClass.ShowLocationAndSignatureOnReports;
-                this.Max1000Files.IsChecked = SettingClass.Max10000Files;
+                this.Max10000Files.IsChecked = SettingClass.Max10000Files;
 
                 this.DelBrowserdata.IsChecked = SettingClass.AnalyseBrowserData;
                 this.DelTempWinData.IsChecked = SettingClass.AnalyseTempWinData;
@@ -320,12 +320,12 @@ public partial class SettingsPage : Page
         SettingClass.ShowLocationAndSignatureOnReports = true;
     }
 
-    private void Max1000Files_Checked(object sender, RoutedEventArgs e)
+    private void Max10000Files_Checked(object sender, RoutedEventArgs e)
     {
         SettingClass.Max10000Files = true;
     }
 
-    private void Max1000Files_Unchecked(object sender, RoutedEventArgs e)
+    private void Max10000Files_Unchecked(object sender, RoutedEventArgs e)
     {
         SettingClass.Max10000Files = false;
     }
