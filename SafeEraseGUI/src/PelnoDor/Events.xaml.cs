@@ -17,20 +17,17 @@ namespace PelnoDor
         /// </summary>
         private void HelpButton_Click(object sender, RoutedEventArgs e)
         {
-            var nav = QUALERIO.MainWindow.main;
-            nav?.HelpButton_Click(sender, e);
+            QUALERIO.MainWindow.main?.HelpButton_Click(sender, e);
         }
 
         private void UpdateButton_Click(object sender, RoutedEventArgs e)
         {
-            var nav = QUALERIO.MainWindow.main;
-            nav?.UpdateButton_Click(sender, e);
+            QUALERIO.MainWindow.main?.UpdateButton_Click(sender, e);
         }
 
         private void InfoButton_Click(object sender, RoutedEventArgs e)
         {
-            var nav = QUALERIO.MainWindow.main;
-            nav?.InfoButton_Click(sender, e);
+            QUALERIO.MainWindow.main?.InfoButton_Click(sender, e);
         }
 
         #endregion
