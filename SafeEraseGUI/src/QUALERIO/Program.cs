@@ -110,8 +110,8 @@ namespace QUALERIO
             // finde button
             var all = GetVisualChildCollection<FrameworkElement>(MainWindow.main);
             if (all == null) return;
-            // findElement returns -1 when no element matches, which gives null here.
-            var element = all.ElementAtOrDefault(findElement("NextButton", all));
+            // IndexOfElement returns -1 when no element matches, which gives null here.
+            var element = all.ElementAtOrDefault(IndexOfElement("NextButton", all));
             if (element is System.Windows.Controls.Button btn)
             {
                 btn.IsEnabled = true;
@@ -123,7 +123,7 @@ namespace QUALERIO
             // finde button
             var all = GetVisualChildCollection<FrameworkElement>(MainWindow.main);
             if (all == null) return;
-            var element = all.ElementAtOrDefault(findElement("NextButton", all));
+            var element = all.ElementAtOrDefault(IndexOfElement("NextButton", all));
             if (element is System.Windows.Controls.Button btn)
             {
                 btn.IsEnabled = false;
@@ -134,7 +134,7 @@ namespace QUALERIO
         {
             var all = GetVisualChildCollection<FrameworkElement>(MainWindow.main);
             if (all == null) return;
-            var element = all.ElementAtOrDefault(findElement("TopPanel", all));
+            var element = all.ElementAtOrDefault(IndexOfElement("TopPanel", all));
             if (element is Grid grid)
             {
                 grid.Visibility = Visibility.Visible;
@@ -187,7 +187,7 @@ namespace QUALERIO
             {
                 var all = GetVisualChildCollection<FrameworkElement>(parent);
                 // The -1 "not found" result gives null.
-                return all == null ? null : all.ElementAtOrDefault(findElement(Name, all));
+                return all == null ? null : all.ElementAtOrDefault(IndexOfElement(Name, all));
             }
             catch (Exception ex)
             {
@@ -200,7 +200,7 @@ namespace QUALERIO
         /// Returns the position of the first element whose Name equals name in depth-first order,
         /// or -1 when the list is null or nothing matches.
         /// </summary>
-        public static int findElement(string? name, List<FrameworkElement> AllElements)
+        public static int IndexOfElement(string? name, List<FrameworkElement> AllElements)
         {
             if (AllElements == null)
                 return -1;
