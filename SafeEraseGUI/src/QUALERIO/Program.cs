@@ -163,9 +163,9 @@ namespace QUALERIO
                 // temporary HwndSource is created only to read the system transform and is
                 // disposed straight away.
                 if ((vTransform is null ? null : PresentationSource.FromVisual(vTransform)) is not { } source)
-                    using (var source1 = new HwndSource(new HwndSourceParameters()))
+                    using (var tempSource = new HwndSource(new HwndSourceParameters()))
                     {
-                        matrix = source1.CompositionTarget.TransformToDevice;
+                        matrix = tempSource.CompositionTarget.TransformToDevice;
                     }
                 else
                     matrix = source.CompositionTarget.TransformToDevice;
@@ -250,13 +250,12 @@ namespace QUALERIO
                 var child = VisualTreeHelper.GetChild(parent, i);
                 if (child != null)
                 {
-                    var v = child;
-                    if (child is T variable)
+                    if (child is T match)
                     {
-                        visualCollection.Add(child as T);
+                        visualCollection.Add(match);
                     }
 
-                    GetVisualChildCollection(v, visualCollection);
+                    GetVisualChildCollection(child, visualCollection);
                 }
             }
         }
