@@ -641,11 +641,9 @@ namespace QUALERIO
         /// </summary>
         private void SetSize(FileSystemObjectDataGridViewRow item)
         {
-            var readableSize = (item.FileSystemObjectSize / 1024 / 1024 / 1024) != 0 ? FunctionNano.Helper.ConvertSize(item.FileSystemObjectSize, "GB") + " GB"
+            item.ReadableSize = (item.FileSystemObjectSize / 1024 / 1024 / 1024) != 0 ? FunctionNano.Helper.ConvertSize(item.FileSystemObjectSize, "GB") + " GB"
                     : ((item.FileSystemObjectSize / 1024 / 1024) != 0 ? FunctionNano.Helper.ConvertSize(item.FileSystemObjectSize, "MB") + " MB"
                     : ((item.FileSystemObjectSize / 1024) != 0 ? FunctionNano.Helper.ConvertSize(item.FileSystemObjectSize, "KB") + " KB" : item.FileSystemObjectSize + " B"));
-
-            item.ReadableSize = readableSize;
         }
     }
 }
