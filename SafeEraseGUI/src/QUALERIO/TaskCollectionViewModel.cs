@@ -54,9 +54,8 @@ namespace QUALERIO {
 				BindingOperations.EnableCollectionSynchronization(Tasks, _syncLock);
 			});
 			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Tasks)));
-			var l = TasksToExecute.MarkedForExecution;
 
-			foreach (var task in l) {
+			foreach (var task in TasksToExecute.MarkedForExecution) {
 				// Jobs are matched by comparing names with each job's singleton instance, not by
 				// type.
 				if (task.Name == DeleteFilesFoldersTask.Instance.Name) {
