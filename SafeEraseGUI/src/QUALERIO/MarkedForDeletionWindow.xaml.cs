@@ -129,7 +129,7 @@ namespace QUALERIO
 			var s = (ScrollViewer)sender;
 			// Scrolls by the raw wheel delta (120 per notch) and marks the event handled so inner
 			// grids do not scroll as well.
-			s.ScrollToVerticalOffset(((ScrollViewer)sender).VerticalOffset - e.Delta);
+			s.ScrollToVerticalOffset(s.VerticalOffset - e.Delta);
 			e.Handled = true;
 		}
 
