@@ -85,11 +85,11 @@ namespace QUALERIO
             {
                 new CustomMessageWindow(SafeEraseResources.Strings.invalidCaptcha, false, false).Show();
                 var random = new Random();
-                var _c = random.Next(1000, 9999).ToString();
+                var captcha = random.Next(1000, 9999).ToString();
                 string captchaLetters = RandomString(2);
-                _c = _c.Insert(1, captchaLetters.Substring(0, 1));
-                _c = _c.Insert(3, captchaLetters.Substring(1, 1));
-                CaptchaCode.Text = _c;
+                captcha = captcha.Insert(1, captchaLetters.Substring(0, 1));
+                captcha = captcha.Insert(3, captchaLetters.Substring(1, 1));
+                CaptchaCode.Text = captcha;
                 CaptchaInput.Clear();
                 FinishButton.IsEnabled = false;
                 return;
