@@ -31,8 +31,7 @@ namespace QUALERIO
         /// </summary>
         public bool? ShowDialog()
         {
-            var uiButton = MessageBoxButton.OK;
-            MessageBoxEx.Show(Message, Globals.ProductName ?? string.Empty, uiButton, MessageBoxImage.Error);
+            MessageBoxEx.Show(Message, Globals.ProductName ?? string.Empty, MessageBoxButton.OK, MessageBoxImage.Error);
             DialogResult = true;
             return DialogResult;
         }

@@ -82,8 +82,7 @@ namespace QUALERIO
             // input and disables Finish again.
             if (CaptchaCode.Text != CaptchaInput.Text.ToUpper())
             {
-                var error = new CustomMessageWindow(Strings.invalidCaptcha, false, false);
-                error.Show();
+                new CustomMessageWindow(Strings.invalidCaptcha, false, false).Show();
                 Random dice = new();
                 string captcha = dice.Next(1000, 9999).ToString();
                 string randomString = RandomString(2);
