@@ -104,8 +104,7 @@ namespace QUALERIO
                     }
                 }
             }
-            Version vresion = new Version(Constants.AssemblyFileVersion);
-            CurrentVersionTB.Text = "Version " + vresion.ToString();
+            CurrentVersionTB.Text = "Version " + new Version(Constants.AssemblyFileVersion).ToString();
             // Flushes clicks queued while the wait cursor was shown, so they do not fire buttons
             // once the page is interactive.
             FunctionNano.Helper.FlushMouseMessages();
@@ -261,14 +260,14 @@ namespace QUALERIO
             ServiceInterface.WriteToLog("showabout");
             try
             {
-                string codeBase = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                string appDirectory = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 // GetDirectoryName returns null for a root path or an empty Location. The
                 // exception is then caught below.
-                if (codeBase == null)
+                if (appDirectory == null)
                 {
-                    throw new System.IO.FileNotFoundException(codeBase);
+                    throw new System.IO.FileNotFoundException(appDirectory);
                 }
-                var path = System.IO.Path.Combine(codeBase, SafeEraseResources.Config.Globals.OOSEAExecutableName);
+                var path = System.IO.Path.Combine(appDirectory, SafeEraseResources.Config.Globals.OOSEAExecutableName);
                 var args = "/ABOUT " + MainWindow.ProductName;
                 var oosea = new Process
                 {
