@@ -21,13 +21,13 @@ public static class StringHelper
         if (explanation.Length > 0 && !explanation.EndsWith(' ') && additionalExplanations.Length > 0)
             explanation += " ";
 
-        additionalExplanations.ForEach((Action<string>)(text =>
+        additionalExplanations.ForEach(text =>
         {
             if (text != null)
             {
                 explanation += text;
             }
-        }));
+        });
 
         return explanation;
     }
