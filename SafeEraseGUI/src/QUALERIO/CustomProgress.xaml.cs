@@ -57,7 +57,7 @@ namespace QUALERIO {
 			}
 
 			if ((bool)e.NewValue) {
-				BitmapImage myBitmap = CustomProgress.SetBitmap("ProgressSpriteSheet", false);
+				BitmapImage myBitmap = CustomProgress.LoadBitmap("ProgressSpriteSheet", false);
 				// Frames are stacked vertically. For example, a 144×384 sheet gives 24 frames of
 				// 144×16; any leftover rows are dropped.
 				FrameHeight = myBitmap.PixelHeight / NumberOfFrames;
@@ -66,7 +66,7 @@ namespace QUALERIO {
 				CroppedBitmaps.Clear();
 				for (int i = 0; i < NumberOfFrames; i++) {
 					Int32Rect rect = new(0, i * FrameHeight, FrameWidth, FrameHeight);
-					CroppedBitmap croppedBitmap = new(SetBitmap("ProgressSpriteSheet", true), rect);
+					CroppedBitmap croppedBitmap = new(LoadBitmap("ProgressSpriteSheet", true), rect);
 					CroppedBitmaps.Add(croppedBitmap);
 				}
 
@@ -82,7 +82,7 @@ namespace QUALERIO {
 		/// <summary>
 		/// Picks the 144 dpi or 96 dpi copy of the PNG. Freezing makes the bitmap read-only.
 		/// </summary>
-		public static BitmapImage SetBitmap(string ResourceName, bool freeze) {
+		public static BitmapImage LoadBitmap(string ResourceName, bool freeze) {
 			string resourceName = ResourceName + ".png";
 
 			string basePath;
