@@ -110,8 +110,8 @@ namespace QUALERIO
             // finde button
             var all = GetVisualChildCollection<FrameworkElement>(MainWindow.main);
             if (all == null) return;
-            // findElement returns -1 when no element matches, which gives null here.
-            var element = all.ElementAtOrDefault(findElement("NextButton", all));
+            // IndexOfElement returns -1 when no element matches, which gives null here.
+            var element = all.ElementAtOrDefault(IndexOfElement("NextButton", all));
             if (element is System.Windows.Controls.Button btn)
             {
                 btn.IsEnabled = true;
@@ -123,7 +123,7 @@ namespace QUALERIO
             // finde button
             var all = GetVisualChildCollection<FrameworkElement>(MainWindow.main);
             if (all == null) return;
-            var element = all.ElementAtOrDefault(findElement("NextButton", all));
+            var element = all.ElementAtOrDefault(IndexOfElement("NextButton", all));
             if (element is System.Windows.Controls.Button btn)
             {
                 btn.IsEnabled = false;
@@ -134,7 +134,7 @@ namespace QUALERIO
         {
             var all = GetVisualChildCollection<FrameworkElement>(MainWindow.main);
             if (all == null) return;
-            var element = all.ElementAtOrDefault(findElement("TopPanel", all));
+            var element = all.ElementAtOrDefault(IndexOfElement("TopPanel", all));
             if (element is Grid grid)
             {
                 grid.Visibility = Visibility.Visible;
@@ -163,9 +163,9 @@ namespace QUALERIO
                 // temporary HwndSource is created only to read the system transform and is
                 // disposed straight away.
                 if ((vTransform is null ? null : PresentationSource.FromVisual(vTransform)) is not { } source)
-                    using (var source1 = new HwndSource(new HwndSourceParameters()))
+                    using (var tempSource = new HwndSource(new HwndSourceParameters()))
                     {
-                        matrix = source1.CompositionTarget.TransformToDevice;
+                        matrix = tempSource.CompositionTarget.TransformToDevice;
                     }
                 else
                     matrix = source.CompositionTarget.TransformToDevice;
@@ -187,7 +187,7 @@ namespace QUALERIO
             {
                 var all = GetVisualChildCollection<FrameworkElement>(parent);
                 // The -1 "not found" result gives null.
-                return all == null ? null : all.ElementAtOrDefault(findElement(Name, all));
+                return all == null ? null : all.ElementAtOrDefault(IndexOfElement(Name, all));
             }
             catch (Exception ex)
             {
@@ -200,7 +200,7 @@ namespace QUALERIO
         /// Returns the position of the first element whose Name equals name in depth-first order,
         /// or -1 when the list is null or nothing matches.
         /// </summary>
-        public static int findElement(string? name, List<FrameworkElement> AllElements)
+        public static int IndexOfElement(string? name, List<FrameworkElement> AllElements)
         {
             if (AllElements == null)
                 return -1;
@@ -250,13 +250,12 @@ namespace QUALERIO
                 var child = VisualTreeHelper.GetChild(parent, i);
                 if (child != null)
                 {
-                    var v = child;
-                    if (child is T variable)
+                    if (child is T match)
                     {
-                        visualCollection.Add(child as T);
+                        visualCollection.Add(match);
                     }
 
-                    GetVisualChildCollection(v, visualCollection);
+                    GetVisualChildCollection(child, visualCollection);
                 }
             }
         }
@@ -642,11 +641,9 @@ namespace QUALERIO
         /// </summary>
         private void SetSize(FileSystemObjectDataGridViewRow item)
         {
-            var readableSize = (item.FileSystemObjectSize / 1024 / 1024 / 1024) != 0 ? FunctionNano.Helper.ConvertSize(item.FileSystemObjectSize, "GB") + " GB"
+            item.ReadableSize = (item.FileSystemObjectSize / 1024 / 1024 / 1024) != 0 ? FunctionNano.Helper.ConvertSize(item.FileSystemObjectSize, "GB") + " GB"
                     : ((item.FileSystemObjectSize / 1024 / 1024) != 0 ? FunctionNano.Helper.ConvertSize(item.FileSystemObjectSize, "MB") + " MB"
                     : ((item.FileSystemObjectSize / 1024) != 0 ? FunctionNano.Helper.ConvertSize(item.FileSystemObjectSize, "KB") + " KB" : item.FileSystemObjectSize + " B"));
-
-            item.ReadableSize = readableSize;
         }
     }
 }
